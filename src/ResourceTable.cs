@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ResourceTable : ScriptableObject
+{
+    public string[] mResourcePathes;
+    public UnityEngine.Object GetCacheObject() => this;
+}
