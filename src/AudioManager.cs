@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Audio;
 using DG.Tweening;
 using UniRx.Async;
-using UnityEngine.Video;
 using System;
 
 /// <summary>

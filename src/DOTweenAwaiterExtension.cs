@@ -1,7 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
-using Cysharp.Threading.Tasks;
 using System.Threading;
 
 public static class DOTweenAwaiterExtension

@@ -1,6 +1,3 @@
-using SoldanexModel;
-using SoldanexStandard;
-using SoldanexUtility;
 using UnityEngine;
 using UniRx.Async;
 using DG.Tweening;

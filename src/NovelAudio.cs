@@ -46,8 +46,8 @@ public class NovelAudio : MonoBehaviour
 		float time		= -1.0f;
 		#endregion
 		SoldanexNovel.Assert(string.IsNullOrEmpty(name) == false, "name[{0}] is not registered for bgm name", name);
-		// Unknown names fall back to BgmList.None rather than failing.
-		BgmList bgm = SoldanexEnum.Parse<BgmList>(name, BgmList.None);
+		// Unknown names fall back to BgmList.NONE rather than failing.
+		BgmList bgm = SoldanexEnum.Parse<BgmList>(name, BgmList.NONE);
 		AudioManager.gi().PlayBgm(bgm, time, false);
 	}
 	#endregion

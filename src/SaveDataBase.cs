@@ -1,5 +1,4 @@
 using Soldanex.Core.NovelEngine;
-using Soldanex.Task;
 using System;
 using UnityEngine;
 

@@ -67,7 +67,7 @@ public static class SoldanexAnim
         //今回追加したkeyframe
         var keyframe = curve.keys[index];
 
-        if (ipType == eIpType.Liner)
+        if (ipType == eIpType.Linear)
         {
             // Linear segment: both tangents get the slope between the two keys, e.g. values 0 to 2
             // over 0.5s give a slope of 4.

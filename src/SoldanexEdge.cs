@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using iTween = Mocha.Common.ITweenPlus;
 
 /// <summary>
 /// One edge between two nodes; mCp holds control points in this object's local space, first and

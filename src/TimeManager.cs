@@ -167,7 +167,7 @@ public class TimeManager : MonoBehaviour {
 			foreach (var audioSource in audioSources) {
 				if (audioSource.loop) {
 					if (audioSource.gameObject.name != "model") {
-						if (pauseState == ePauseState.eNone) {
+						if (pauseState == ePauseState.eAllActive) {
 							audioSource.Play();
 						}
 						else {

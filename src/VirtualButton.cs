@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Child = ChildAttribute;
 
 public class VirtualButton : CacheBehaviour, IPointerDownHandler, IPointerUpHandler, ICanvasRaycastFilter
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx.Async;
-using Child = ChildAttribute;
 
 /// <summary>
 /// Yesボタンか、Noボタンを押したら終了する

@@ -1,4 +1,3 @@
-using SoldanexGUI;
 using UnityEngine;
 using TMPro;
 using CharTween;

@@ -5,7 +5,6 @@ using UniRx.Async;
 using Soldanex.Controller.InputSystem;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
-using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.Events;
 
 namespace Soldanex.Controller.InputSystem
@@ -592,7 +591,7 @@ namespace Soldanex.Controller.InputSystem
 			mDevicesBuffer[0] = Keyboard.current;
 			mDevicesBuffer[1] = Gamepad.current;
 			mDevicesBuffer[2] = Pointer.current;
-			mDevicesBuffer[3] = Joystick.current;
+			mDevicesBuffer[3] = UnityEngine.InputSystem.Joystick.current;
 			foreach (var device in mDevicesBuffer)
 			{
 				if (TryGetAnyButtonDown(device, out result)) return true;

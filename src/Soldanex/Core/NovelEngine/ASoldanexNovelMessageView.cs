@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UniRx.Async;
 using System.Collections.Generic;
-using SoldanexGUI;
 
 namespace Soldanex.Core.NovelEngine
 {
