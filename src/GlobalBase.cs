@@ -187,6 +187,7 @@ public abstract class GlobalBase : MonoBehaviour
 
     protected virtual void Update()
     {
+        TimeManager.gi().ExecUpdate();
         if (mLoadLevelRequest != null)
         {
             mLoadLevelRequest.MyUpdate();

@@ -16,7 +16,18 @@ public class LabelLocalizer : CacheBehaviour, ILocalizer
         return true;
     }
 
+    private void Start()
+    {
+        ApplyLocalize();
+    }
+
+    public void ApplyLocalize()
+    {
+        mLabel.text = MyLocalize.Get("MainMessage", mKey);
+    }
+
     public void OnPostLanguageChanged()
     {
+        ApplyLocalize();
     }
 }

@@ -264,6 +264,10 @@ public class MyLocalize
         {
             listener.OnLanguageChanged();
         }
+        foreach (var localizer in InterfaceHelper.FindObjects<ILocalizer>(false))
+        {
+            localizer.OnPostLanguageChanged();
+        }
     }
 
     static LocalizeFileDb LoadLocalizeFileDb()

@@ -91,5 +91,6 @@ public static class SoldanexSave
             Debug.LogError($"Save is not exist but backup called.");
             return;
         }
+        File.Copy(cSaveFile, cSaveFile + ".bak", true);
     }
 }
