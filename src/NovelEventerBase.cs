@@ -30,7 +30,7 @@ public abstract class NovelEventerBase : CacheBehaviour, INovelEventer
     protected Transform GetNovelObjByKeyTrans(
         Dictionary<string, string> attr, string key)
     {
-        SoldanexDic.GetValue(out var res, attr, key);
+        SoldanexDic.GetValue(out string res, attr, key);
         return GetNovelObj(res);
     }
 

@@ -215,7 +215,7 @@ public class PoserCamera : CacheBehaviour {
 
         Quaternion out_rot = Quaternion.LookRotation(pos2 - pos1, Vector3.up);
         Vector3 right, up, forwad;
-        SoldanexVec.GetUnitXyz(out right, out up, out forwad, out_rot);
+        SoldanexVec.GetUnitXyz(out forwad, out up, out right, out_rot);
 
         Vector3 out_pos = pos1;
         // The visible height at the look-at distance is 2·d·tan(fov/2); moving by (focus−0.5) of

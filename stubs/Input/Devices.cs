@@ -1,0 +1,345 @@
+// Stand-in for the devices of the Unity Input System package (InputDevice, Keyboard, Key, Pointer, Mouse, Touchscreen,
+// Gamepad, Joystick and the DualShock/Switch/XInput pads): plain controls that the host sets; nothing reads hardware.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.Utilities;
+
+namespace UnityEngine.InputSystem
+{
+    public enum InputDeviceChange { Added, Removed, Disconnected, Reconnected, Enabled, Disabled, UsageChanged, ConfigurationChanged }
+
+    public partial class InputDevice : InputControl
+    {
+        InputControl[] mAllControls;
+        internal int mLastUsed;
+
+        public int deviceId { get; internal set; }
+        public bool added { get; internal set; }
+        // The layout is the class name; a device also matches the layouts of its base classes.
+        public string layout => GetType().Name;
+        public ReadOnlyArray<InputControl> allControls => new ReadOnlyArray<InputControl>(AllControls());
+
+        public override object ReadValueAsObject() => null;
+
+        internal InputControl[] AllControls()
+        {
+            if (mAllControls != null) return mAllControls;
+            var list = new List<InputControl>();
+            void Walk(InputControl c)
+            {
+                foreach (var child in c.mChildren)
+                {
+                    child.mDevice = this;
+                    list.Add(child);
+                    Walk(child);
+                }
+            }
+            mDevice = this;
+            Walk(this);
+            return mAllControls = list.ToArray();
+        }
+
+        internal IEnumerable<string> layouts
+        {
+            get
+            {
+                for (var t = GetType(); t != typeof(InputDevice); t = t.BaseType) yield return t.Name;
+            }
+        }
+
+        // Recomputes the derived controls after a set value.
+        internal void Refresh()
+        {
+            foreach (var c in AllControls())
+                if (c is AxisControl a && a.mSource != null) a.SetValue(a.mSource());
+        }
+
+        internal void Set(AxisControl control, float value)
+        {
+            control.SetValue(value);
+            Refresh();
+            MakeCurrent();
+        }
+
+        internal virtual void OnBeginFrame() { }
+
+        public virtual void MakeCurrent() { mLastUsed = ++InputState.useCounter; }
+        internal virtual void OnRemoved() { }
+    }
+
+    public enum Key
+    {
+        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket,
+        Minus, Equals, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
+        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, UpArrow, DownArrow,
+        Backspace, PageDown, PageUp, Home, End, Insert, Delete,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+    }
+
+    public partial class Keyboard : InputDevice
+    {
+        readonly Dictionary<Key, KeyControl> mKeys = new Dictionary<Key, KeyControl>();
+
+        public static Keyboard current { get { InputState.EnsureDevices(); return sCurrent; } internal set => sCurrent = value; }
+        static Keyboard sCurrent;
+
+        public AnyKeyControl anyKey { get; }
+        public ButtonControl shiftKey { get; }
+        public ButtonControl ctrlKey { get; }
+        public ButtonControl altKey { get; }
+        public KeyControl escapeKey => this[Key.Escape];
+
+        public KeyControl this[Key key] => mKeys.TryGetValue(key, out var k) ? k : throw new ArgumentOutOfRangeException(nameof(key));
+
+        public Keyboard()
+        {
+            displayName = "Keyboard";
+            anyKey = AddChild(new AnyKeyControl { mSynthetic = true }, "anyKey", "Any Key");
+            foreach (Key key in Enum.GetValues(typeof(Key)))
+            {
+                if (key == Key.None) continue;
+                var n = key.ToString();
+                var controlName = n.StartsWith("Digit") ? n.Substring(5) : char.ToLowerInvariant(n[0]) + n.Substring(1);
+                mKeys[key] = AddChild(new KeyControl { keyCode = key }, controlName, KeyDisplayName(n));
+            }
+            shiftKey = AddChild(new ButtonControl { mSynthetic = true, mSource = () => Math.Max(this[Key.LeftShift].mValue, this[Key.RightShift].mValue) }, "shift", "Shift");
+            ctrlKey = AddChild(new ButtonControl { mSynthetic = true, mSource = () => Math.Max(this[Key.LeftCtrl].mValue, this[Key.RightCtrl].mValue) }, "ctrl", "Ctrl");
+            altKey = AddChild(new ButtonControl { mSynthetic = true, mSource = () => Math.Max(this[Key.LeftAlt].mValue, this[Key.RightAlt].mValue) }, "alt", "Alt");
+            anyKey.mSource = () => mKeys.Values.Any(k => k.isPressed) ? 1f : 0f;
+        }
+
+        // "LeftArrow" -> "Left Arrow", "Digit1" -> "1", "A" -> "A".
+        static string KeyDisplayName(string n)
+        {
+            if (n.StartsWith("Digit")) return n.Substring(5);
+            var s = new System.Text.StringBuilder();
+            for (var i = 0; i < n.Length; ++i)
+            {
+                if (i > 0 && char.IsUpper(n[i]) && !char.IsDigit(n[i - 1])) s.Append(' ');
+                s.Append(n[i]);
+            }
+            return s.ToString();
+        }
+
+        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void OnRemoved() { if (sCurrent == this) sCurrent = null; }
+    }
+
+    public partial class Pointer : InputDevice
+    {
+        public static Pointer current { get { InputState.EnsureDevices(); return sCurrent; } internal set => sCurrent = value; }
+        static Pointer sCurrent;
+
+        public Vector2Control position { get; }
+        public Vector2Control delta { get; }
+        public ButtonControl press { get; }
+
+        public Pointer()
+        {
+            displayName = "Pointer";
+            position = AddChild(new Vector2Control(), "position", "Position");
+            delta = AddChild(new Vector2Control(), "delta", "Delta");
+            press = AddChild(new ButtonControl { mSynthetic = true }, "press", "Press");
+        }
+
+        internal override void OnBeginFrame() { delta.SetValue(Vector2.zero); }
+        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void OnRemoved() { if (sCurrent == this) sCurrent = null; }
+    }
+
+    public partial class Mouse : Pointer
+    {
+        public static new Mouse current { get { InputState.EnsureDevices(); return sCurrent; } internal set => sCurrent = value; }
+        static Mouse sCurrent;
+
+        public Vector2Control scroll { get; }
+        public ButtonControl leftButton { get; }
+        public ButtonControl rightButton { get; }
+        public ButtonControl middleButton { get; }
+
+        public Mouse()
+        {
+            displayName = "Mouse";
+            scroll = AddChild(new Vector2Control(), "scroll", "Scroll");
+            leftButton = AddChild(new ButtonControl(), "leftButton", "Left Button", "LMB");
+            rightButton = AddChild(new ButtonControl(), "rightButton", "Right Button", "RMB");
+            middleButton = AddChild(new ButtonControl(), "middleButton", "Middle Button", "MMB");
+            press.mSource = () => leftButton.mValue;
+        }
+
+        internal override void OnBeginFrame() { base.OnBeginFrame(); scroll.SetValue(Vector2.zero); }
+        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void OnRemoved() { base.OnRemoved(); if (sCurrent == this) sCurrent = null; }
+    }
+
+    public partial class Touchscreen : Pointer
+    {
+        public static new Touchscreen current { get { InputState.EnsureDevices(); return sCurrent; } internal set => sCurrent = value; }
+        static Touchscreen sCurrent;
+
+        // Touches of this frame; ones that ended stay listed (phase Ended) until the next frame.
+        internal readonly List<EnhancedTouch.Touch> mTouches = new List<EnhancedTouch.Touch>();
+
+        public Touchscreen() { displayName = "Touchscreen"; }
+
+        internal override void OnBeginFrame()
+        {
+            base.OnBeginFrame();
+            mTouches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
+            for (var i = 0; i < mTouches.Count; ++i)
+            {
+                var t = mTouches[i];
+                t.phase = TouchPhase.Stationary;
+                t.delta = Vector2.zero;
+                mTouches[i] = t;
+            }
+        }
+
+        internal void ApplyTouch(int id, Vector2 pos, TouchPhase phase)
+        {
+            var i = mTouches.FindIndex(t => t.touchId == id);
+            if (phase == TouchPhase.Began)
+            {
+                if (i >= 0) mTouches.RemoveAt(i);
+                mTouches.Add(new EnhancedTouch.Touch { touchId = id, screenPosition = pos, startScreenPosition = pos, phase = TouchPhase.Began });
+            }
+            else if (i >= 0)
+            {
+                var t = mTouches[i];
+                if (phase == TouchPhase.Moved)
+                {
+                    t.delta += pos - t.screenPosition;
+                    t.screenPosition = pos;
+                    if (t.phase != TouchPhase.Began) t.phase = TouchPhase.Moved;
+                }
+                else t.phase = phase;
+                mTouches[i] = t;
+            }
+            // The pointer controls follow the first touch that is still down.
+            var down = mTouches.FindIndex(t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled);
+            if (down >= 0) position.SetValue(mTouches[down].screenPosition);
+            press.SetValue(down >= 0 ? 1f : 0f);
+            MakeCurrent();
+        }
+
+        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void OnRemoved() { base.OnRemoved(); if (sCurrent == this) sCurrent = null; }
+    }
+
+    public partial class Gamepad : InputDevice
+    {
+        public static Gamepad current { get { InputState.EnsureDevices(); return sCurrent; } internal set => sCurrent = value; }
+        static Gamepad sCurrent;
+
+        public DpadControl dpad { get; }
+        public ButtonControl buttonSouth { get; }
+        public ButtonControl buttonEast { get; }
+        public ButtonControl buttonWest { get; }
+        public ButtonControl buttonNorth { get; }
+        public ButtonControl leftShoulder { get; }
+        public ButtonControl rightShoulder { get; }
+        public ButtonControl leftTrigger { get; }
+        public ButtonControl rightTrigger { get; }
+        public ButtonControl startButton { get; }
+        public ButtonControl selectButton { get; }
+        public ButtonControl leftStickButton { get; }
+        public ButtonControl rightStickButton { get; }
+        public StickControl leftStick { get; }
+        public StickControl rightStick { get; }
+
+        public Gamepad()
+        {
+            displayName = "Gamepad";
+            dpad = AddChild(new DpadControl(), "dpad", "D-Pad");
+            buttonSouth = AddChild(new ButtonControl(), "buttonSouth", "Button South", "A");
+            buttonEast = AddChild(new ButtonControl(), "buttonEast", "Button East", "B");
+            buttonWest = AddChild(new ButtonControl(), "buttonWest", "Button West", "X");
+            buttonNorth = AddChild(new ButtonControl(), "buttonNorth", "Button North", "Y");
+            leftShoulder = AddChild(new ButtonControl(), "leftShoulder", "Left Shoulder", "LB");
+            rightShoulder = AddChild(new ButtonControl(), "rightShoulder", "Right Shoulder", "RB");
+            leftTrigger = AddChild(new ButtonControl(), "leftTrigger", "Left Trigger", "LT");
+            rightTrigger = AddChild(new ButtonControl(), "rightTrigger", "Right Trigger", "RT");
+            startButton = AddChild(new ButtonControl(), "start", "Start");
+            selectButton = AddChild(new ButtonControl(), "select", "Select");
+            leftStickButton = AddChild(new ButtonControl(), "leftStickPress", "Left Stick Press", "LS");
+            rightStickButton = AddChild(new ButtonControl(), "rightStickPress", "Right Stick Press", "RS");
+            leftStick = AddChild(new StickControl(), "leftStick", "Left Stick", "LS");
+            rightStick = AddChild(new StickControl(), "rightStick", "Right Stick", "RS");
+        }
+
+        // Pads name their face buttons differently.
+        protected void SetFaceNames(string south, string east, string west, string north)
+        {
+            buttonSouth.displayName = buttonSouth.shortDisplayName = south;
+            buttonEast.displayName = buttonEast.shortDisplayName = east;
+            buttonWest.displayName = buttonWest.shortDisplayName = west;
+            buttonNorth.displayName = buttonNorth.shortDisplayName = north;
+        }
+
+        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void OnRemoved() { if (sCurrent == this) sCurrent = null; }
+    }
+
+    public partial class Joystick : InputDevice
+    {
+        public static Joystick current { get { InputState.EnsureDevices(); return sCurrent; } internal set => sCurrent = value; }
+        static Joystick sCurrent;
+
+        public ButtonControl trigger { get; }
+        public StickControl stick { get; }
+
+        public Joystick()
+        {
+            displayName = "Joystick";
+            trigger = AddChild(new ButtonControl(), "trigger", "Trigger");
+            stick = AddChild(new StickControl(), "stick", "Stick");
+        }
+
+        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void OnRemoved() { if (sCurrent == this) sCurrent = null; }
+    }
+}
+
+namespace UnityEngine.InputSystem.Controls
+{
+    public partial class AnyKeyControl : ButtonControl { }
+}
+
+namespace UnityEngine.InputSystem.DualShock
+{
+    public partial class DualShockGamepad : Gamepad
+    {
+        public DualShockGamepad()
+        {
+            displayName = "Wireless Controller";
+            SetFaceNames("Cross", "Circle", "Square", "Triangle");
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.Switch
+{
+    public partial class SwitchProControllerHID : Gamepad
+    {
+        public SwitchProControllerHID()
+        {
+            displayName = "Pro Controller";
+            SetFaceNames("B", "A", "Y", "X");
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.XInput
+{
+    public partial class XInputController : Gamepad
+    {
+        public XInputController()
+        {
+            displayName = "Xbox Controller";
+            SetFaceNames("A", "B", "X", "Y");
+        }
+    }
+}

@@ -1,0 +1,102 @@
+// Stand-in host API for input (plays the player and the devices): press keys/buttons, move the pointer, touch.
+// Changes are queued and applied at the start of the next Host.Step, so a press made between frames reads as
+// wasPressedThisFrame during that Step.
+using System;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine
+{
+    public static partial class Host
+    {
+        public static void PressKey(Key key) => SetKey(key, 1f);
+        public static void ReleaseKey(Key key) => SetKey(key, 0f);
+
+        static void SetKey(Key key, float value)
+        {
+            var k = Keyboard.current ?? InputSystem.InputSystem.AddDevice<Keyboard>();
+            InputState.Enqueue(() => k.Set(k[key], value));
+        }
+
+        /// <summary>Presses the control a path names on the present devices, e.g. "&lt;Gamepad&gt;/buttonSouth".</summary>
+        public static void PressControl(string path) => SetControl(path, 1f);
+        public static void ReleaseControl(string path) => SetControl(path, 0f);
+
+        /// <summary>Sets an axis or button, e.g. ("&lt;Gamepad&gt;/leftStick/x", -1).</summary>
+        public static void SetControl(string path, float value)
+        {
+            var list = InputState.Resolve(path);
+            if (list.Count == 0 || !(list[0] is AxisControl axis)) throw new ArgumentException($"No axis or button control at '{path}'", nameof(path));
+            InputState.Enqueue(() => axis.device.Set(axis, value));
+        }
+
+        /// <summary>0 left, 1 right, 2 middle.</summary>
+        public static void PressMouseButton(int button = 0) => SetMouseButton(button, 1f);
+        public static void ReleaseMouseButton(int button = 0) => SetMouseButton(button, 0f);
+
+        static void SetMouseButton(int button, float value)
+        {
+            var m = Mouse.current ?? InputSystem.InputSystem.AddDevice<Mouse>();
+            var b = button == 0 ? m.leftButton : button == 1 ? m.rightButton : m.middleButton;
+            InputState.Enqueue(() => m.Set(b, value));
+        }
+
+        /// <summary>Moves the mouse to a screen position (pixels); delta adds up the frame's moves.</summary>
+        public static void MoveMouse(Vector2 position)
+        {
+            var m = Mouse.current ?? InputSystem.InputSystem.AddDevice<Mouse>();
+            InputState.Enqueue(() =>
+            {
+                m.delta.SetValue(m.delta.ReadValue() + (position - m.position.ReadValue()));
+                m.position.SetValue(position);
+                m.Refresh();
+                m.MakeCurrent();
+            });
+        }
+
+        /// <summary>Scrolls the mouse wheel for the next frame (scroll reads zero again the frame after).</summary>
+        public static void ScrollMouse(Vector2 delta)
+        {
+            var m = Mouse.current ?? InputSystem.InputSystem.AddDevice<Mouse>();
+            InputState.Enqueue(() =>
+            {
+                m.scroll.SetValue(m.scroll.ReadValue() + delta);
+                m.MakeCurrent();
+            });
+        }
+
+        /// <summary>Sets a gamepad stick (adds a plain Gamepad if none is present).</summary>
+        public static void SetGamepadStick(Vector2 value, bool rightStick = false)
+        {
+            var g = Gamepad.current ?? InputSystem.InputSystem.AddDevice<Gamepad>();
+            var stick = rightStick ? g.rightStick : g.leftStick;
+            InputState.Enqueue(() =>
+            {
+                stick.SetValue(value);
+                g.Refresh();
+                g.MakeCurrent();
+            });
+        }
+
+        /// <summary>Connects a device (InputSystem.onDeviceChange hears Added); it becomes current.</summary>
+        public static T AddInputDevice<T>() where T : InputDevice, new()
+        {
+            InputState.EnsureDevices();
+            return InputSystem.InputSystem.AddDevice<T>();
+        }
+
+        /// <summary>Disconnects a device (onDeviceChange hears Removed).</summary>
+        public static void RemoveInputDevice(InputDevice device) => InputSystem.InputSystem.RemoveDevice(device);
+
+        /// <summary>Begins touch <paramref name="id"/> at a screen position (adds a Touchscreen if none is present).</summary>
+        public static void TouchBegin(int id, Vector2 position) => ApplyTouchEvent(id, position, InputSystem.TouchPhase.Began);
+        public static void TouchMove(int id, Vector2 position) => ApplyTouchEvent(id, position, InputSystem.TouchPhase.Moved);
+        public static void TouchEnd(int id) => ApplyTouchEvent(id, default, InputSystem.TouchPhase.Ended);
+
+        static void ApplyTouchEvent(int id, Vector2 position, InputSystem.TouchPhase phase)
+        {
+            var t = Touchscreen.current ?? AddInputDevice<Touchscreen>();
+            InputState.Enqueue(() => t.ApplyTouch(id, position, phase));
+        }
+    }
+}

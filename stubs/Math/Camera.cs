@@ -1,0 +1,72 @@
+// Stand-in for UnityEngine.Camera (Unity engine): a component holding projection values, with real perspective/orthographic
+// screen, viewport and world conversions. Renders nothing. The view ignores the transform's scale, as Unity's view matrix does.
+using System;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public partial class Camera : Behaviour
+    {
+        bool m_Orthographic;
+        float m_OrthographicSize = 5f;
+        float m_FieldOfView = 60f;
+        float m_Aspect = -1f; // < 0: from the pixel rect
+        float m_NearClipPlane = 0.3f;
+        float m_FarClipPlane = 1000f;
+        Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
+
+        /// <summary>The first enabled camera tagged "MainCamera".</summary>
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
+
+        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
+        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
+        public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
+        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
+        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
+        public float aspect
+        {
+            get => m_Aspect >= 0f ? m_Aspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
+            set => m_Aspect = value;
+        }
+
+        /// <summary>Viewport rect, normalised.</summary>
+        public Rect rect { get => m_Rect; set => m_Rect = value; }
+        public Rect pixelRect => new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height);
+        public int pixelWidth => (int)pixelRect.width;
+        public int pixelHeight => (int)pixelRect.height;
+
+        // half extents of the view at distance z along forward
+        void HalfExtents(float z, out float halfW, out float halfH)
+        {
+            halfH = m_Orthographic ? m_OrthographicSize : (float)Math.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad) * z;
+            halfW = halfH * aspect;
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Transform t = transform;
+            Vector3 local = Quaternion.Inverse(t.rotation) * (position - t.position);
+            HalfExtents(local.z, out float hw, out float hh);
+            return new Vector3(hw != 0f ? 0.5f + local.x / (2f * hw) : 0.5f, hh != 0f ? 0.5f + local.y / (2f * hh) : 0.5f, local.z);
+        }
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            Transform t = transform;
+            HalfExtents(position.z, out float hw, out float hh);
+            Vector3 local = new Vector3((position.x - 0.5f) * 2f * hw, (position.y - 0.5f) * 2f * hh, position.z);
+            return t.position + t.rotation * local;
+        }
+        public Vector3 ViewportToScreenPoint(Vector3 position)
+        {
+            Rect p = pixelRect;
+            return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
+        }
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+        {
+            Rect p = pixelRect;
+            return new Vector3(p.width != 0f ? (position.x - p.x) / p.width : 0f, p.height != 0f ? (position.y - p.y) / p.height : 0f, position.z);
+        }
+        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
+        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
+    }
+}

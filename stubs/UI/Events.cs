@@ -1,0 +1,56 @@
+// Stand-in for UnityEngine.Events (Unity engine): UnityAction delegates and UnityEvent with runtime listeners.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    [Serializable]
+    public partial class UnityEvent
+    {
+        readonly List<UnityAction> mCalls = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) => mCalls.Add(call);
+        public void RemoveListener(UnityAction call) => mCalls.Remove(call);
+        public void RemoveAllListeners() => mCalls.Clear();
+
+        // Listeners added or removed during Invoke take effect on the next Invoke.
+        public void Invoke()
+        {
+            foreach (var c in mCalls.ToArray()) c();
+        }
+    }
+
+    [Serializable]
+    public partial class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> mCalls = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) => mCalls.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => mCalls.Remove(call);
+        public void RemoveAllListeners() => mCalls.Clear();
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (var c in mCalls.ToArray()) c(arg0);
+        }
+    }
+
+    [Serializable]
+    public partial class UnityEvent<T0, T1>
+    {
+        readonly List<UnityAction<T0, T1>> mCalls = new List<UnityAction<T0, T1>>();
+
+        public void AddListener(UnityAction<T0, T1> call) => mCalls.Add(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => mCalls.Remove(call);
+        public void RemoveAllListeners() => mCalls.Clear();
+
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (var c in mCalls.ToArray()) c(arg0, arg1);
+        }
+    }
+}
