@@ -60,7 +60,7 @@ namespace UnityEngine
         static GameObject Build(GameObject src, Dictionary<object, object> map, List<(object, object)> pairs)
         {
             var go = new GameObject(true);
-            go.m_ActiveSelf = src.m_ActiveSelf;
+            go.m_ActiveSelf = src.m_ActiveSelf || Host.IsPrefab(src); // a prefab asset is held inactive, its copies are not
             map[src] = go;
             pairs.Add((src, go));
             foreach (var c in src.m_Components)

@@ -80,7 +80,13 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type, bool includeInactive) => World.FindAll(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => World.FindAll(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => World.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => World.FindAll(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => World.FindAll(type, includeInactive).ToArray();
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            // An array of the asked type, as Unity gives, so callers may cast it.
+            var found = World.FindAll(type, false).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
+        }
     }
 }

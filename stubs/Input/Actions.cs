@@ -214,6 +214,7 @@ namespace UnityEngine.InputSystem
             enabled = false;
             phase = InputActionPhase.Disabled;
             mFloat = 0; mVector = default; mMagnitude = 0; mPressed = false;
+            mPressedFrame = mReleasedFrame = mPerformedFrame = -1;
             mIgnored.Clear();
         }
 

@@ -125,7 +125,6 @@ namespace UnityEngine.InputSystem
             Joystick.current = null;
             EnhancedTouch.EnhancedTouchSupport.enabled = false;
             sDefaultsAdded = false;
-            frame = 0;
         }
 
         // Every control of the present devices that the path names.
