@@ -27,7 +27,24 @@ namespace UnityEngine
             var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             try { ctor?.Invoke(o, null); }
             catch (TargetInvocationException e) { throw e.InnerException; }
+            FillSerializedNulls(o);
             return (Object)o;
+        }
+
+        /// <summary>As Unity's serializer does: a null serialized field of a [Serializable] class, a list or an array gets an empty value.</summary>
+        static void FillSerializedNulls(object o)
+        {
+            for (var t = o.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(o) != null) continue;
+                    var ft = f.FieldType;
+                    if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && !ft.IsAbstract && ft != typeof(string)
+                             && (ft.IsSerializable || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                             && ft.GetConstructor(Type.EmptyTypes) != null)
+                        f.SetValue(o, Activator.CreateInstance(ft));
+                }
         }
 
         /// <summary>Objects of go's subtree, depth first, parent before children; inactive branches only if includeInactive.</summary>

@@ -1,6 +1,4 @@
-// Stand-in for InputActionSetupExtensions and InputActionRebindingExtensions (Unity Input System package): building
-// maps in code (AddAction, AddBinding, composites), the binding syntax accessor, binding overrides and interactive
-// rebinding, which ends on the next matching button pressed on a stand-in device.
+// Stand-in for InputActionSetupExtensions and InputActionRebindingExtensions (Unity Input System package): maps built in code, binding overrides, interactive rebinding.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
-// Stand-in for the actions of the Unity Input System package (InputBinding, InputAction, InputActionMap,
-// IInputActionCollection, CallbackContext): bindings resolve their (override) paths to the stand-in devices' controls,
-// composites combine their parts, and each input frame sets values, phases and started/performed/canceled callbacks.
+// Stand-in for InputBinding, InputAction, InputActionMap and IInputActionCollection (Unity Input System package): bindings resolve to the stand-in devices' controls each input frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for the controls of the Unity Input System package (InputControl, AxisControl, ButtonControl, KeyControl,
-// Vector2Control, StickControl, DpadControl): values set by the host, press/release edges counted by input frame.
+// Stand-in for the Input System controls (InputControl, AxisControl, ButtonControl, KeyControl, Vector2Control, StickControl, DpadControl): host-set values, press edges by input frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;

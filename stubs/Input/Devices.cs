@@ -1,5 +1,4 @@
-// Stand-in for the devices of the Unity Input System package (InputDevice, Keyboard, Key, Pointer, Mouse, Touchscreen,
-// Gamepad, Joystick and the DualShock/Switch/XInput pads): plain controls that the host sets; nothing reads hardware.
+// Stand-in for the Input System devices (InputDevice, Keyboard, Key, Pointer, Mouse, Touchscreen, Gamepad, Joystick, DualShock/Switch/XInput pads): plain controls the host sets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,6 +90,16 @@ namespace UnityEngine.InputSystem
         public ButtonControl ctrlKey { get; }
         public ButtonControl altKey { get; }
         public KeyControl escapeKey => this[Key.Escape];
+        public KeyControl spaceKey => this[Key.Space];
+        public KeyControl enterKey => this[Key.Enter];
+        public KeyControl leftArrowKey => this[Key.LeftArrow];
+        public KeyControl rightArrowKey => this[Key.RightArrow];
+        public KeyControl upArrowKey => this[Key.UpArrow];
+        public KeyControl downArrowKey => this[Key.DownArrow];
+        public KeyControl leftShiftKey => this[Key.LeftShift];
+        public KeyControl rightShiftKey => this[Key.RightShift];
+        public KeyControl leftCtrlKey => this[Key.LeftCtrl];
+        public KeyControl rightCtrlKey => this[Key.RightCtrl];
 
         public KeyControl this[Key key] => mKeys.TryGetValue(key, out var k) ? k : throw new ArgumentOutOfRangeException(nameof(key));
 

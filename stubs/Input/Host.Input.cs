@@ -1,6 +1,4 @@
-// Stand-in host API for input (plays the player and the devices): press keys/buttons, move the pointer, touch.
-// Changes are queued and applied at the start of the next Host.Step, so a press made between frames reads as
-// wasPressedThisFrame during that Step.
+// Stand-in host API for input: press keys/buttons, move the pointer, touch; queued and applied at the start of the next Host.Step.
 using System;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;

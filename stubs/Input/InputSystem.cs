@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.InputSystem.InputSystem and InputControlPath (Unity Input System package): the device list,
-// device change events, control path matching, and the per-frame input update run from the host's EarlyUpdate.
+// Stand-in for UnityEngine.InputSystem.InputSystem and InputControlPath (Unity Input System package): devices, device changes, path matching, the per-frame input update.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for the legacy UnityEngine.Input class (Unity engine) with Touch, TouchPhase and KeyCode: it reads the
-// Input System stand-in's current Mouse and Touchscreen.
+// Stand-in for the legacy UnityEngine.Input class with Touch, TouchPhase and KeyCode (Unity engine): reads the Input System stand-in's Mouse and Touchscreen.
 using System.Linq;
 using UnityEngine.InputSystem;
 

@@ -1,5 +1,4 @@
-// Stand-in for the Input System's EnhancedTouch API (EnhancedTouchSupport, Touch.activeTouches) and TouchPhase:
-// the touches of the current Touchscreen stand-in, as the host began, moved and ended them.
+// Stand-in for the Input System EnhancedTouch API (EnhancedTouchSupport, Touch.activeTouches) and TouchPhase: the current Touchscreen stand-in's touches.
 using System;
 using UnityEngine.InputSystem.Utilities;
 

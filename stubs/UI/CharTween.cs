@@ -32,7 +32,7 @@ namespace CharTween
 
         /// <summary>
         /// Moves the letter once round a circle of the given radius per loop, starting and ending at its offset when
-        /// the tween was made (the circle's centre is radius to the left of it).
+        /// the tween was made (the circle's centre is radius to the left of it), at an even speed (linear ease).
         /// </summary>
         public Tweener DOMoveCircle(int charIndex, float radius, float duration)
         {
@@ -42,7 +42,7 @@ namespace CharTween
             {
                 angle = a;
                 SetOffsetPosition(charIndex, start + new Vector3(Mathf.Cos(a) - 1f, Mathf.Sin(a), 0f) * radius);
-            }, Mathf.PI * 2f, duration);
+            }, Mathf.PI * 2f, duration).SetEase(Ease.Linear);
             mTweens.Add(t);
             return t;
         }

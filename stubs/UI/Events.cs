@@ -11,7 +11,9 @@ namespace UnityEngine.Events
     [Serializable]
     public partial class UnityEvent
     {
-        readonly List<UnityAction> mCalls = new List<UnityAction>();
+        // Runtime listeners only; a copy made by Instantiate starts without them, as in Unity.
+        [NoClone] List<UnityAction> mCallList;
+        List<UnityAction> mCalls => mCallList ??= new List<UnityAction>();
 
         public void AddListener(UnityAction call) => mCalls.Add(call);
         public void RemoveListener(UnityAction call) => mCalls.Remove(call);
@@ -27,7 +29,9 @@ namespace UnityEngine.Events
     [Serializable]
     public partial class UnityEvent<T0>
     {
-        readonly List<UnityAction<T0>> mCalls = new List<UnityAction<T0>>();
+        // Runtime listeners only; a copy made by Instantiate starts without them, as in Unity.
+        [NoClone] List<UnityAction<T0>> mCallList;
+        List<UnityAction<T0>> mCalls => mCallList ??= new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => mCalls.Add(call);
         public void RemoveListener(UnityAction<T0> call) => mCalls.Remove(call);
@@ -42,7 +46,9 @@ namespace UnityEngine.Events
     [Serializable]
     public partial class UnityEvent<T0, T1>
     {
-        readonly List<UnityAction<T0, T1>> mCalls = new List<UnityAction<T0, T1>>();
+        // Runtime listeners only; a copy made by Instantiate starts without them, as in Unity.
+        [NoClone] List<UnityAction<T0, T1>> mCallList;
+        List<UnityAction<T0, T1>> mCalls => mCallList ??= new List<UnityAction<T0, T1>>();
 
         public void AddListener(UnityAction<T0, T1> call) => mCalls.Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => mCalls.Remove(call);

@@ -31,7 +31,7 @@ namespace TMPro
         [SerializeField] List<Vector3> m_charScales = new List<Vector3>();
         [SerializeField] List<Color> m_charColors = new List<Color>();
         [SerializeField] List<bool> m_charColorSet = new List<bool>();
-        TMP_TextInfo m_textInfo;
+        [NoClone] TMP_TextInfo m_textInfo;
 
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
