@@ -103,13 +103,14 @@ public class SoldanexGraph : MonoBehaviour
         openList.Add(0.0f, sourceInd);
         // The source maps to itself so path rebuilding stops there.
         parentMap.Add(sourceInd, sourceInd);
+        gDic.Add(sourceInd, 0.0f);
 
         while (openList.Count > 0)
         {
             //  Pop Min value
             var currentInd = openList.GetByIndex(0);
-            // The key includes the heuristic, yet it is carried as g-cost into neighbours.
-            var currentCost = openList.GetKey(0);
+            // The key includes the heuristic; the g-cost carried into neighbours is kept in gDic.
+            var currentCost = gDic[currentInd];
 
             openList.RemoveAt(0);
             closed.Add(currentInd);

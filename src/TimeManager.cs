@@ -196,7 +196,7 @@ public class TimeManager : MonoBehaviour {
 		return GetTimeSpeed() == 1f;
 	}
 	public float GetDeltaTime() {
-		return Time.deltaTime * GetTimeSpeed();
+		return Time.unscaledDeltaTime * GetTimeSpeed();
 	}
 	public float GetGamePlaySpeed() {
 		return mGamePlaySpeed;

@@ -32,7 +32,7 @@ namespace UnityEngine
         }
 
         /// <summary>As Unity's serializer does: a null serialized field of a [Serializable] class, a list or an array gets an empty value.</summary>
-        static void FillSerializedNulls(object o)
+        static void FillSerializedNulls(object o, int depth = 0)
         {
             for (var t = o.GetType(); t != null && t != typeof(Object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -43,7 +43,10 @@ namespace UnityEngine
                     else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && !ft.IsAbstract && ft != typeof(string)
                              && (ft.IsSerializable || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                              && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
                         f.SetValue(o, Activator.CreateInstance(ft));
+                        if (depth < 10) FillSerializedNulls(f.GetValue(o), depth + 1); // nested classes too, to Unity's depth limit
+                    }
                 }
         }
 

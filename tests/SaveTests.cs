@@ -1,0 +1,46 @@
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+public class SaveTests : WorldTest
+{
+    [Fact]
+    public void SaveData_RoundTripsThroughEncryptedFileAndBackupCopiesIt()
+    {
+        var global = MakeGlobal();
+        global.mSaveData.mPlayCount = 7;
+        global.mSaveData.mLanguage = eLanguage.Japanese;
+        SoldanexSave.SaveSaveData(global.mSaveData);
+
+        var bytes = File.ReadAllBytes("save/save.dat");
+        Assert.DoesNotContain("ExampleSaveData", Encoding.UTF8.GetString(bytes));
+
+        ExampleSaveData loaded = null;
+        SoldanexSave.LoadSaveData(ref loaded);
+        Assert.NotSame(global.mSaveData, loaded);
+        Assert.Equal(7, loaded.mPlayCount);
+        Assert.Equal(eLanguage.Japanese, loaded.mLanguage);
+        Assert.Equal(global.mSaveData.mTimeStamp, loaded.mTimeStamp);
+
+        SoldanexSave.BackupSaveData(loaded);
+        Assert.Equal(bytes, File.ReadAllBytes("save/save.dat.bak"));
+    }
+
+    [Fact]
+    public void MissingFile_GivesFreshInitSaveAndBackupOnlyLogs()
+    {
+        QualitySettings.SetQualityLevel(2);
+        SoldanexSave.InitSavePath();
+        ExampleSaveData save = null;
+        SoldanexSave.LoadSaveData(ref save);
+        Assert.Equal(2, save.mSaveDataVersion);
+        Assert.NotNull(save.mAudioSettings);
+        // a loaded save follows the engine's quality level
+        Assert.Equal(eGameQualityLevel.Medium, save.mGameQualityLevel);
+
+        SoldanexSave.BackupSaveData(save);
+        Assert.False(File.Exists("save/save.dat.bak"));
+        Assert.Contains(Host.logs, l => l.type == LogType.Error);
+    }
+
+}
