@@ -26,7 +26,7 @@ public class ExampleSaveData : SaveDataBase
 
 public class ExampleGlobal : GlobalBase
 {
-    public ExampleSaveData mSaveData;
+    [NonSerialized] public ExampleSaveData mSaveData; // made by LoadSaveData, not by the serializer
 
     public override SaveDataBase SaveDataBase => mSaveData;
 

@@ -42,5 +42,4 @@ public class SaveTests : WorldTest
         Assert.False(File.Exists("save/save.dat.bak"));
         Assert.Contains(Host.logs, l => l.type == LogType.Error);
     }
-
 }
