@@ -3,6 +3,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using CharTween;
+using DG.Tweening;
+using Soldanex.Core.NovelEngine;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -92,4 +95,15 @@ public class ExampleNovelEventer : NovelEventerBase
     {
         return transform.Find(obj_str);
     }
+}
+
+/// <summary>The game's letter effect: [wave r=...]text[/wave] moves each letter round a circle.</summary>
+public class WaveTagHandler : ASoldanexNovelCharTweenTagHandler
+{
+    float mRadius;
+    public override string TagName => "wave";
+    protected override void ResetToDefault() => mRadius = 1f;
+    protected override void ParseAttribute(string key, string value) { if (key == "r") mRadius = float.Parse(value); }
+    protected override Tween ApplyToChar(CharTweener tweener, int charIndex, float timeAfterRefresh)
+        => tweener.DOMoveCircle(charIndex, mRadius, 0.5f).SetLoops(-1, LoopType.Restart);
 }

@@ -94,9 +94,7 @@ public static class SoldanexAnim
             // Manual: the parameter blends between a linear slope (0) and a flat out-tangent (1);
             // with val_dif 2, time_dif 1 and parameter 0.5 this gives an out-tangent of 1.
             preKey.outTangent = val_dif * (1 - ipParameter) / time_dif;
-            // The parameter-weighted term is divided by time_dif squared, so short segments get
-            // steep in-tangents.
-            keyframe.inTangent = val_dif * (2 * paramter / (time_dif * time_dif) + (1 - paramter) / time_dif);
+            keyframe.inTangent = val_dif * (2 * paramter / time_dif + (1 - paramter) / time_dif);
             curve.MoveKey(index - 1, preKey);
             curve.MoveKey(index, keyframe);
             return;

@@ -118,7 +118,7 @@ public class SoldanexEdge : MonoBehaviour
         // e.g. speed 0.5 on a 10-long edge adds 0.05.
         var next_normalTime = normalTime + (speed / length);
 
-        if (next_normalTime > 1.0f) //進みきってしまったら
+        if (next_normalTime > 1.0f || next_normalTime < 0.0f) //進みきってしまったら
         {
             isEnd = true;
         }

@@ -7,17 +7,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-/// <summary>A caller's char-tween tag, &lt;wave r=..&gt;: each tagged letter circles with radius r (default 1).</summary>
-public class WaveTagHandler : ASoldanexNovelCharTweenTagHandler
-{
-    float mRadius;
-    public override string TagName => "wave";
-    protected override void ResetToDefault() => mRadius = 1f;
-    protected override void ParseAttribute(string key, string value) { if (key == "r") mRadius = float.Parse(value); }
-    protected override Tween ApplyToChar(CharTweener tweener, int charIndex, float timeAfterRefresh)
-        => tweener.DOMoveCircle(charIndex, mRadius, 0.5f).SetLoops(-1, LoopType.Restart);
-}
-
 /// <summary>The message window as a game's scene holds it, built in code and baked as the editor does.</summary>
 public static class NovelTestScene
 {
@@ -27,22 +16,7 @@ public static class NovelTestScene
     /// </summary>
     public static SoldanexTMPNovelMessageView BuildView()
     {
-        var go = new GameObject("MessageWindow", typeof(RectTransform));
-        go.SetActive(false);
-        var window = go.AddComponent<KuiComponent>();
-        var view = go.AddComponent<SoldanexTMPNovelMessageView>();
-        var fill = new GameObject("Fill", typeof(RectTransform));
-        fill.transform.SetParent(go.transform);
-        var label = new GameObject("Label", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
-        label.transform.SetParent(fill.transform);
-        label.fontSize = 20f;
-        label.rectTransform.sizeDelta = new Vector2(400f, 100f);
-        var indicator = new GameObject("PageIndicator");
-        indicator.transform.SetParent(go.transform);
-        Host.SetField(view, "<Window>k__BackingField", window);
-        Host.SetField(view, "<PageIndicator>k__BackingField", indicator.transform);
-        window.InitCache();
-        view.InitCache();
+        var view = ExampleScene.BuildMessageWindow(null);
         view.RegisterCharTweenTagHandler(new WaveTagHandler());
         return view;
     }
