@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-public class DragRotater : CacheBehaviour, IUseTouch
+public class DragRotater : CacheBehaviour, IUseTouch, IPointerDownHandler, IPointerUpHandler
 {
 	DragBlock mTarget;
 	bool mIsHover=false;
@@ -118,5 +118,15 @@ public class DragRotater : CacheBehaviour, IUseTouch
 	public bool IsYield()
 	{
 		return mIsHover;
+	}
+
+	public void OnPointerDown(PointerEventData eventData)
+	{
+		OnPress(true);
+	}
+
+	public void OnPointerUp(PointerEventData eventData)
+	{
+		OnPress(false);
 	}
 }
