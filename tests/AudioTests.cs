@@ -160,6 +160,10 @@ public class AudioTests : WorldTest, IDisposable
         Assert.False(intro.IsPlaying());
         Assert.True(loop.IsPlaying());
         Assert.InRange(loop.Aus.time, 0.2f, 0.3f);
+        Host.Run(AudioRig.cLoopLength); // the loop queues itself again at its end
+        loop = Assert.Single(AudioRig.Active<BgmSection>(am), b => b.IsPlaying());
+        Assert.Equal("town_loop", loop.Aus.clip.name);
+        Assert.InRange(loop.Aus.time, 0.2f, 0.3f);
 
         var fade = am.FadeoutBgm(1f);
         Host.Run(0.5f);
