@@ -11,7 +11,6 @@ static class AudioRig
 
     public static AudioManager Build()
     {
-        PoolObj<Se2d>.ClearPool(); PoolObj<Se3d>.ClearPool(); PoolObj<BgmSection>.ClearPool();
         var paths = Enum.GetNames(typeof(SeList)).Select(n => "Audio/Se/" + n).ToArray();
         foreach (var p in paths) Host.RegisterAsset(p, Host.CreateAudioClip(p, cSeLength));
         var se_table = Host.RegisterAsset("Table/SeTable", ScriptableObject.CreateInstance<SeTable>());
@@ -49,10 +48,8 @@ static class AudioRig
     public static AudioSource Src(Component c) => c.GetComponent<AudioSource>();
 }
 
-public class AudioTests : WorldTest, IDisposable
+public class AudioTests : WorldTest
 {
-    public void Dispose() { PoolObj<Se2d>.ClearPool(); PoolObj<Se3d>.ClearPool(); PoolObj<BgmSection>.ClearPool(); }
-
     [Fact]
     public void Play2dSe_PlaysNamedEffectOnPooledPlayerAndPoolsItWhenDone()
     {

@@ -4,7 +4,7 @@ using UnityEngine;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Every test starts from an empty world: no objects, time 0, no save file.</summary>
+/// <summary>Every test starts as a new run: an empty world (no objects, time 0), no save file, empty player pools.</summary>
 public abstract class WorldTest
 {
     protected WorldTest()
@@ -12,6 +12,10 @@ public abstract class WorldTest
         Host.Reset();
         Host.logToConsole = false;
         if (Directory.Exists("save")) Directory.Delete("save", true);
+        PoolObj<Se2d>.ClearPool();
+        PoolObj<Se3d>.ClearPool();
+        PoolObj<BgmSection>.ClearPool();
+        Effect.ClearPool();
     }
 
     /// <summary>The first scene's core as a game sets it up: its global object, TimeManager and input.</summary>

@@ -32,27 +32,6 @@ public class CursorTests : WorldTest
         root.SetActive(true);
     }
 
-    /// <summary>The AudioManager prefab that AudioManager.gi() loads: SE table, clips, pooled 2D/3D players.</summary>
-    static void MakeAudio()
-    {
-        var table = ScriptableObject.CreateInstance<SeTable>();
-        var names = new[] { "se/dummy", "se/atk", "se/submit", "se/cancel", "se/select", "se/disable" };
-        Host.SetField(table, "mSeTable", names);
-        Host.RegisterAsset("Table/SeTable", table);
-        Host.RegisterAsset("Table/BgmTable", ScriptableObject.CreateInstance<BgmTable>());
-        foreach (var n in names) Host.RegisterAsset(n, Host.CreateAudioClip(n, 0.5f));
-        PoolObj<Se2d>.ClearPool(); // static pools outlive the world's reset
-        PoolObj<Se3d>.ClearPool();
-        var se2d = Host.NewPrefab("Se2d", typeof(AudioSource), typeof(Se2d));
-        var se3d = Host.NewPrefab("Se3d", typeof(AudioSource), typeof(Se3d));
-        var am = Host.NewPrefab("AudioManager", typeof(AudioManager));
-        foreach (var c in new[] { se2d, se3d, am }) c.GetComponent<IUseCacheField>().InitCache();
-        Host.SetField(am.GetComponent<AudioManager>(), "mSe2dPrefab", se2d);
-        Host.SetField(am.GetComponent<AudioManager>(), "mSe3dPrefab", se3d);
-        am.GetComponent<AudioManager>().mMixer = new UnityEngine.Audio.AudioMixer();
-        Host.RegisterAsset("Prefab/Audio/AudioManager", am);
-    }
-
     /// <summary>A cursor and one panel of the given buttons ("Close" is its close button), each reporting to the panel.</summary>
     static (PanelCursor cursor, CursorMenuPanel panel, GameObject root) MakeMenu(params (string name, Vector3 pos, System.Type type)[] buttons)
         => MakeMenu(null, buttons);
@@ -60,7 +39,7 @@ public class CursorTests : WorldTest
     static (PanelCursor cursor, CursorMenuPanel panel, GameObject root) MakeMenu(System.Action<GameObject> dress, params (string name, Vector3 pos, System.Type type)[] buttons)
     {
         MakeGlobal();
-        MakeAudio();
+        ExampleScene.RegisterAudioManager();
         var root = new GameObject("Canvas");
         root.SetActive(false);
         var cursor = Child(root, "Cursor", Vector3.zero, typeof(PanelCursor)).GetComponent<PanelCursor>();

@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 
-public class EffectTests : WorldTest, IDisposable
+public class EffectTests : WorldTest
 {
-    public void Dispose() => Effect.ClearPool();
-
     /// <summary>An effect prefab registered as the EffectTable's Generic entry.</summary>
     static Effect MakeEffectTable(float life_time = 1f, bool use_pool = true)
     {
