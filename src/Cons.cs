@@ -2,9 +2,6 @@
 public enum ePlatform
 {
     Standalone = 0,
-    Android = 1,
-    iOS = 2,
-    Switch = 3,
 }
 
 /// <summary>Project-wide constants.</summary>

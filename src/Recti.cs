@@ -12,6 +12,4 @@ public struct Recti
         Min = min;
         Max = max;
     }
-
-    public override string ToString() => $"[{Min} - {Max})";
 }

@@ -4,7 +4,7 @@ using System.Globalization;
 public static class SoldanexCast
 {
     /// <summary>
-    /// A script attribute string as T (string, number, bool or enum name). A type it cannot make or
+    /// A script attribute string as T (string, number or bool). A type it cannot make or
     /// a string it cannot read throws NotSupportedException.
     /// </summary>
     public static T Parse<T>(string str)
@@ -16,13 +16,9 @@ public static class SoldanexCast
         }
         try
         {
-            if (type.IsEnum)
-            {
-                return (T)Enum.Parse(type, str);
-            }
             return (T)Convert.ChangeType(str, type, CultureInfo.InvariantCulture);
         }
-        catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException || e is ArgumentException)
+        catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
         {
             throw new NotSupportedException($"cannot parse \"{str}\" as {type.Name}", e);
         }

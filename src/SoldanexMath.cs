@@ -6,23 +6,18 @@ public static class SoldanexMath
     public const float cMinDecibel = -80.0f;
 
     /// <summary>
-    /// Shapes a 0..1 rate like SoldanexAnim's key tangents: Linear as is, Auto eased in and out,
-    /// Manual from linear (param 0) to an ease-in t² (param 1).
+    /// Interpolates from -> to at the 0..1 rate t, shaped like SoldanexAnim's key tangents: Linear as is,
+    /// Auto eased in and out, Manual from linear (param 0) to an ease-in t² (param 1).
     /// </summary>
-    public static float CalcIpRate(float t, eIpType ip_type, float ip_param)
+    public static float CalcIpLerp(float from, float to, float t, eIpType ip_type, float ip_param)
     {
         t = Mathf.Clamp01(t);
         switch (ip_type)
         {
-            case eIpType.Auto: return RateSmooth(t);
-            case eIpType.Manual: return (1.0f - ip_param) * t + ip_param * t * t;
-            default: return t;
+            case eIpType.Auto: t = RateSmooth(t); break;
+            case eIpType.Manual: t = (1.0f - ip_param) * t + ip_param * t * t; break;
         }
-    }
-
-    public static float CalcIpLerp(float from, float to, float t, eIpType ip_type = eIpType.Auto, float ip_param = 0)
-    {
-        return from + (to - from) * CalcIpRate(t, ip_type, ip_param);
+        return from + (to - from) * t;
     }
 
     /// <summary>Nearest multiple of grid_unit, e.g. 100 with 90 gives 90.</summary>

@@ -16,7 +16,7 @@ public static class SoldanexTrans
             {
                 return null;
             }
-            if (name.Length == 0 || name == ".")
+            if (name.Length == 0)
             {
                 continue;
             }
@@ -48,7 +48,7 @@ public static class SoldanexTrans
     /// <summary>
     /// Calls process on root (unless skip_root) and on every descendant, parents before children.
     /// </summary>
-    public static void RecursiveProcess(Transform root, Action<Transform> process, bool skip_root = false)
+    public static void RecursiveProcess(Transform root, Action<Transform> process, bool skip_root)
     {
         if (!skip_root)
         {

@@ -20,9 +20,10 @@ public static class SoldanexVec
         return line_pos + line_dir * t;
     }
 
-    public static Vector3 CalcIpLerp(Vector3 from, Vector3 to, float t, eIpType ip_type = eIpType.Auto, float ip_param = 0)
+    /// <summary>Interpolates from -> to at the 0..1 rate t, eased in and out (as eIpType.Auto).</summary>
+    public static Vector3 CalcIpLerp(Vector3 from, Vector3 to, float t)
     {
-        return from + (to - from) * SoldanexMath.CalcIpRate(t, ip_type, ip_param);
+        return from + (to - from) * SoldanexMath.RateSmooth(t);
     }
 
     /// <summary>

@@ -6,7 +6,7 @@ using UnityEngine;
 /// z stands for y.
 /// </summary>
 [Serializable]
-public struct Veci2 : IEquatable<Veci2>
+public struct Veci2
 {
     public int x;
     public int z;
@@ -39,8 +39,6 @@ public struct Veci2 : IEquatable<Veci2>
     public static bool operator ==(Veci2 a, Veci2 b) => a.x == b.x && a.z == b.z;
     public static bool operator !=(Veci2 a, Veci2 b) => !(a == b);
 
-    public bool Equals(Veci2 other) => this == other;
     public override bool Equals(object obj) => obj is Veci2 other && this == other;
     public override int GetHashCode() => HashCode.Combine(x, z);
-    public override string ToString() => $"({x}, {z})";
 }

@@ -19,6 +19,4 @@ public struct Veci3
     public static Veci3 Round(Vector3 v) => new Veci3(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y), Mathf.RoundToInt(v.z));
 
     public Vector3 vector3 => new Vector3(x, y, z);
-
-    public override string ToString() => $"({x}, {y}, {z})";
 }

@@ -95,7 +95,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result { get; }
         public AsyncOperationStatus Status { get; }
         public Exception OperationException { get; }
-        public bool IsDone => true;
         public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(Result);
         public TObject WaitForCompletion() => Result;
         public TaskAwaiter<TObject> GetAwaiter() => Task.GetAwaiter();

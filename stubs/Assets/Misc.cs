@@ -23,8 +23,6 @@ namespace UnityEngine.Pool
             mMaxSize = maxSize;
         }
 
-        public int CountInactive => mFree.Count;
-
         public T Get()
         {
             var item = mFree.Count > 0 ? mFree.Pop() : mCreate();

@@ -1,4 +1,4 @@
-// Stand-in for Unity coroutines (Unity engine): Coroutine, YieldInstruction, WaitForEndOfFrame, WaitForSeconds(Realtime), WaitUntil/WaitWhile, CustomYieldInstruction, and the scheduler.
+// Stand-in for Unity coroutines (Unity engine): Coroutine, YieldInstruction, WaitForEndOfFrame, CustomYieldInstruction, and the scheduler.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,25 +12,14 @@ namespace UnityEngine
     public sealed partial class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
-        internal string methodName;
-        internal bool isInvoke;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal Coroutines.Wait wait;
         internal int waitFrame, waitTick;
-        internal float waitUntil;
         internal object waitOn;
     }
 
     public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
-
-    public sealed partial class WaitForSeconds : YieldInstruction
-    {
-        internal float m_Seconds;
-        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-    }
 
     public abstract partial class CustomYieldInstruction : IEnumerator
     {
@@ -40,47 +29,15 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public partial class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_WaitUntil = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0f) m_WaitUntil = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_WaitUntil) return true;
-                m_WaitUntil = -1f;
-                return false;
-            }
-        }
-        public override void Reset() => m_WaitUntil = -1f;
-    }
-
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
-    /// <summary>The coroutine scheduler: resumes after Update (null, WaitForSeconds, awaited coroutines) and at end of frame.</summary>
+    /// <summary>The coroutine scheduler: resumes after Update (null, awaited coroutines, operations) and at end of frame.</summary>
     internal static class Coroutines
     {
-        internal enum Wait { None, NextFrame, EndOfFrame, Seconds, Routine, Done }
+        internal enum Wait { None, NextFrame, EndOfFrame, Routine, Done }
 
         static readonly List<Coroutine> sRunning = new List<Coroutine>();
         static int sTick;
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string name = null, bool isInvoke = false)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) return null;
             if (!owner.gameObject.activeInHierarchy)
@@ -88,7 +45,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!", owner);
                 return null;
             }
-            var co = new Coroutine { owner = owner, root = routine, methodName = name, isInvoke = isInvoke };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             sRunning.Add(co);
             Step(co);
@@ -129,7 +86,6 @@ namespace UnityEngine
                 {
                     case null: co.wait = Wait.NextFrame; return;
                     case WaitForEndOfFrame _: co.wait = Wait.EndOfFrame; return;
-                    case WaitForSeconds w: co.wait = Wait.Seconds; co.waitUntil = Time.time + w.m_Seconds; return;
                     case Coroutine c:
                         if (c.done) continue;
                         co.wait = Wait.Routine; co.waitOn = c; return;
@@ -148,7 +104,6 @@ namespace UnityEngine
             switch (co.wait)
             {
                 case Wait.NextFrame: return co.waitFrame < Time.frameCount;
-                case Wait.Seconds: return co.waitFrame < Time.frameCount && Time.time >= co.waitUntil;
                 case Wait.Routine: return ((Coroutine)co.waitOn).done;
                 case Wait.Done: return (bool)co.waitOn.GetType().GetProperty("isDone").GetValue(co.waitOn);
                 default: return false;
@@ -162,7 +117,7 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>After Update: resume coroutines waiting on null, seconds, another coroutine or an operation.</summary>
+        /// <summary>After Update: resume coroutines waiting on null, another coroutine or an operation.</summary>
         internal static void RunUpdatePhase()
         {
             sTick++;
@@ -177,28 +132,10 @@ namespace UnityEngine
                 if (Alive(co) && co.wait == Wait.EndOfFrame && co.waitTick < tick) { co.wait = Wait.None; Step(co); }
         }
 
-        internal static void Stop(MonoBehaviour owner, Coroutine co)
-        {
-            if (co != null && co.owner == owner) Finish(co);
-        }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var co in sRunning.Where(c => c.owner == owner && c.root == routine).ToArray()) Finish(co);
-        }
-        internal static void StopByName(MonoBehaviour owner, string name)
-        {
-            foreach (var co in sRunning.Where(c => c.owner == owner && !c.isInvoke && c.methodName == name).ToArray()) Finish(co);
-        }
         internal static void StopAll(MonoBehaviour owner)
         {
-            foreach (var co in sRunning.Where(c => ReferenceEquals(c.owner, owner) && !c.isInvoke).ToArray()) Finish(co);
+            foreach (var co in sRunning.Where(c => ReferenceEquals(c.owner, owner)).ToArray()) Finish(co);
         }
-        internal static void StopInvokes(MonoBehaviour owner, string name)
-        {
-            foreach (var co in sRunning.Where(c => c.owner == owner && c.isInvoke && (name == null || c.methodName == name)).ToArray()) Finish(co);
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-            => sRunning.Any(c => !c.done && c.owner == owner && c.isInvoke && c.methodName == name);
 
         internal static void Clear() { foreach (var co in sRunning) co.done = true; sRunning.Clear(); sTick = 0; }
     }

@@ -7,15 +7,10 @@ namespace UnityEngine
 
     public partial class UnityException : Exception
     {
-        public UnityException() { }
-        public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     public static partial class Debug
     {
-        public static bool isDebugBuild => true;
-
         internal static void Write(LogType type, object message)
         {
             var text = message?.ToString() ?? "Null";
@@ -26,7 +21,6 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
@@ -37,10 +31,7 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, Object context) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Break() => Host.breakCount++;
+        public static void Break() { } // pauses the editor player: nothing to pause here
     }
 }

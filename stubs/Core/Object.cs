@@ -21,8 +21,6 @@ namespace UnityEngine
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string value) => m_Name = value;
 
-        public int GetInstanceID() => m_InstanceID;
-
         public override string ToString() => $"{name} ({GetType().FullName})";
         public override bool Equals(object other) => other is Object o ? this == o : (other == null && m_Destroyed);
         public override int GetHashCode() => m_InstanceID;
@@ -41,20 +39,12 @@ namespace UnityEngine
         // ---- Instantiate ----
         public static Object Instantiate(Object original) => Clone.Instantiate(original, null, false, default, default, false);
         public static Object Instantiate(Object original, Transform parent) => Clone.Instantiate(original, parent, false, default, default, false);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-            => Clone.Instantiate(original, parent, instantiateInWorldSpace, default, default, false);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
             => Clone.Instantiate(original, null, true, position, rotation, true);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-            => Clone.Instantiate(original, parent, true, position, rotation, true);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-            => (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Instantiate((Object)original, position, rotation, parent);
 
         // ---- Destroy ----
         public static void Destroy(Object obj) => Destroy(obj, 0f);
@@ -64,7 +54,6 @@ namespace UnityEngine
             World.QueueDestroy(obj, Time.time + t);
         }
         public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => World.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -75,8 +64,6 @@ namespace UnityEngine
 
         // ---- Find ----
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) => World.FindAll(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => World.FindAll(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => World.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();

@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float timeSinceLevelLoad { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float smoothDeltaTime => deltaTime;
 
         internal static void Advance(float dt)
         {

@@ -47,24 +47,5 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
         internal List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : World.RootList;
-        public int GetSiblingIndex() => Siblings.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            var list = Siblings;
-            list.Remove(this);
-            list.Insert(Math.Clamp(index, 0, list.Count), this);
-        }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (var c in m_Children.ToArray()) c.SetParentRaw(null);
-        }
-        public bool IsChildOf(Transform parent)
-        {
-            for (var t = this; t != null; t = t.m_Parent) if (t == parent) return true;
-            return false;
-        }
     }
 }

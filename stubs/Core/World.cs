@@ -77,8 +77,7 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(type)) return ReplaceTransform(go, type);
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
+                if (go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0);
             var c = (Component)Create(type, go);
             go.m_Components.Add(c);
             if (c is Behaviour b)
@@ -325,16 +324,6 @@ namespace UnityEngine
             try { m.Invoke(target, m.GetParameters().Length == 1 ? new[] { value } : null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException, target); }
             return true;
-        }
-
-        /// <summary>Calls a method by name (Invoke, StartCoroutine(string)) and returns its result.</summary>
-        internal static object Invoke(MonoBehaviour target, string name, object value)
-        {
-            var ms = Find(target.GetType(), name);
-            var m = ms.FirstOrDefault(x => x.GetParameters().Length == (value == null ? 0 : 1)) ?? ms.FirstOrDefault();
-            if (m == null) { Debug.LogError($"Trying to Invoke method: {target.GetType().Name}.{name} couldn't be called."); return null; }
-            try { return m.Invoke(target, m.GetParameters().Length == 1 ? new[] { value } : null); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException, target); return null; }
         }
     }
 }

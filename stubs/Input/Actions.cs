@@ -12,7 +12,7 @@ namespace UnityEngine.InputSystem
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
     [Serializable]
-    public partial struct InputBinding : IEquatable<InputBinding>
+    public partial struct InputBinding
     {
         public const char Separator = ';';
 
@@ -27,12 +27,7 @@ namespace UnityEngine.InputSystem
 
         public string effectivePath => overridePath ?? path;
 
-        public InputBinding(string path, string action = null, string groups = null) : this()
-        {
-            this.path = path;
-            this.action = action;
-            this.groups = groups;
-        }
+        public InputBinding(string path) : this() { this.path = path; }
 
         public static InputBinding MaskByGroup(string group) => new InputBinding { groups = group };
 
@@ -40,8 +35,6 @@ namespace UnityEngine.InputSystem
         public bool Matches(InputBinding binding)
         {
             if (id != Guid.Empty && binding.id != id) return false;
-            if (name != null && !Same(name, binding.name)) return false;
-            if (action != null && !Same(action, binding.action)) return false;
             if (path != null && !Same(path, binding.path) && !Same(path, binding.effectivePath)) return false;
             if (groups != null)
             {
@@ -55,15 +48,7 @@ namespace UnityEngine.InputSystem
         static string[] Split(string s) => (s ?? "").Split(Separator, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
         /// <summary>The effective path for a person to read, e.g. "Space" or "Button South".</summary>
-        public string ToDisplayString() => InputControlPath.ToHumanReadableString(effectivePath, InputControlPath.HumanReadableStringOptions.OmitDevice);
-
-        public bool Equals(InputBinding other) =>
-            name == other.name && id == other.id && path == other.path && overridePath == other.overridePath &&
-            groups == other.groups && action == other.action && isComposite == other.isComposite && isPartOfComposite == other.isPartOfComposite;
-        public override bool Equals(object obj) => obj is InputBinding b && Equals(b);
-        public override int GetHashCode() => HashCode.Combine(id, path, overridePath, action);
-
-        public override string ToString() => $"{action}:{effectivePath}";
+        public string ToDisplayString() => InputControlPath.ToHumanReadableString(effectivePath);
     }
 
     public partial interface IInputActionCollection : IEnumerable<InputAction>
@@ -78,20 +63,13 @@ namespace UnityEngine.InputSystem
         internal readonly List<InputBinding> mBindings = new List<InputBinding>();
 
         public string name { get; }
-        public Guid id { get; } = Guid.NewGuid();
         public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(mActions.ToArray());
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(mBindings.ToArray());
-        public bool enabled => mActions.Any(a => a.enabled);
 
         public InputActionMap(string name = null) { this.name = name; }
 
-        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
-        {
-            var a = mActions.FirstOrDefault(x => string.Equals(x.name, actionNameOrId, StringComparison.OrdinalIgnoreCase)
-                                              || x.id.ToString() == actionNameOrId.Trim('{', '}'));
-            if (a == null && throwIfNotFound) throw new ArgumentException($"No action '{actionNameOrId}' in map '{name}'", nameof(actionNameOrId));
-            return a;
-        }
+        public InputAction FindAction(string actionName) =>
+            mActions.FirstOrDefault(x => string.Equals(x.name, actionName, StringComparison.OrdinalIgnoreCase));
 
         public void Enable() { foreach (var a in mActions) a.Enable(); }
         public void Disable() { foreach (var a in mActions) a.Disable(); }
@@ -141,11 +119,10 @@ namespace UnityEngine.InputSystem
         Vector2 mVector;
         float mMagnitude;
         bool mPressed;
-        int mPressedFrame = -1, mReleasedFrame = -1, mPerformedFrame = -1;
+        int mReleasedFrame = -1, mPerformedFrame = -1;
 
         public string name { get; }
         public InputActionType type { get; }
-        public Guid id { get; } = Guid.NewGuid();
         public InputActionMap actionMap => mMap;
         public bool enabled { get; private set; }
         public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
@@ -157,10 +134,6 @@ namespace UnityEngine.InputSystem
 
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(mMap.IndicesOf(this).Select(i => mMap.mBindings[i]).ToArray());
 
-        /// <summary>The controls the bindings resolve to now.</summary>
-        public ReadOnlyArray<InputControl> controls =>
-            new ReadOnlyArray<InputControl>(bindings.Where(b => !b.isComposite).SelectMany(b => InputState.Resolve(b.effectivePath)).Distinct().ToArray());
-
         internal InputAction(InputActionMap map, string name, InputActionType type)
         {
             mMap = map;
@@ -168,9 +141,7 @@ namespace UnityEngine.InputSystem
             this.type = type;
         }
 
-        public bool triggered => WasPerformedThisFrame();
         public bool IsPressed() => enabled && mPressed;
-        public bool WasPressedThisFrame() => enabled && mPressedFrame == InputState.frame;
         public bool WasReleasedThisFrame() => enabled && mReleasedFrame == InputState.frame;
         public bool WasPerformedThisFrame() => enabled && mPerformedFrame == InputState.frame;
 
@@ -212,7 +183,7 @@ namespace UnityEngine.InputSystem
             enabled = false;
             phase = InputActionPhase.Disabled;
             mFloat = 0; mVector = default; mMagnitude = 0; mPressed = false;
-            mPressedFrame = mReleasedFrame = mPerformedFrame = -1;
+            mReleasedFrame = mPerformedFrame = -1;
             mIgnored.Clear();
         }
 
@@ -294,7 +265,6 @@ namespace UnityEngine.InputSystem
             mMagnitude = bestMag;
             mPressed = bestMag >= cPressPoint;
             if (bestControl != null) activeControl = bestControl;
-            if (!wasPressed && mPressed) mPressedFrame = InputState.frame;
             if (wasPressed && !mPressed) mReleasedFrame = InputState.frame;
             var changed = oldFloat != mFloat || oldVec != mVector;
 
@@ -325,8 +295,6 @@ namespace UnityEngine.InputSystem
             mPerformedFrame = InputState.frame;
             Fire(performed, InputActionPhase.Performed);
         }
-
-        public override string ToString() => mMap?.name != null ? $"{mMap.name}/{name}" : name;
 
         public partial struct CallbackContext
         {

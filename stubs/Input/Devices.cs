@@ -7,14 +7,13 @@ using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputDeviceChange { Added, Removed, Disconnected, Reconnected, Enabled, Disabled, UsageChanged, ConfigurationChanged }
+    public enum InputDeviceChange { Added, Removed }
 
     public partial class InputDevice : InputControl
     {
         InputControl[] mAllControls;
         internal int mLastUsed;
 
-        public int deviceId { get; internal set; }
         public bool added { get; internal set; }
         // The layout is the class name; a device also matches the layouts of its base classes.
         public string layout => GetType().Name;
@@ -87,19 +86,8 @@ namespace UnityEngine.InputSystem
 
         public AnyKeyControl anyKey { get; }
         public ButtonControl shiftKey { get; }
-        public ButtonControl ctrlKey { get; }
-        public ButtonControl altKey { get; }
         public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
-        public KeyControl leftArrowKey => this[Key.LeftArrow];
         public KeyControl rightArrowKey => this[Key.RightArrow];
-        public KeyControl upArrowKey => this[Key.UpArrow];
-        public KeyControl downArrowKey => this[Key.DownArrow];
-        public KeyControl leftShiftKey => this[Key.LeftShift];
-        public KeyControl rightShiftKey => this[Key.RightShift];
-        public KeyControl leftCtrlKey => this[Key.LeftCtrl];
-        public KeyControl rightCtrlKey => this[Key.RightCtrl];
 
         public KeyControl this[Key key] => mKeys.TryGetValue(key, out var k) ? k : throw new ArgumentOutOfRangeException(nameof(key));
 
@@ -115,8 +103,6 @@ namespace UnityEngine.InputSystem
                 mKeys[key] = AddChild(new KeyControl { keyCode = key }, controlName, KeyDisplayName(n));
             }
             shiftKey = AddChild(new ButtonControl { mSynthetic = true, mSource = () => Math.Max(this[Key.LeftShift].mValue, this[Key.RightShift].mValue) }, "shift", "Shift");
-            ctrlKey = AddChild(new ButtonControl { mSynthetic = true, mSource = () => Math.Max(this[Key.LeftCtrl].mValue, this[Key.RightCtrl].mValue) }, "ctrl", "Ctrl");
-            altKey = AddChild(new ButtonControl { mSynthetic = true, mSource = () => Math.Max(this[Key.LeftAlt].mValue, this[Key.RightAlt].mValue) }, "alt", "Alt");
             anyKey.mSource = () => mKeys.Values.Any(k => k.isPressed) ? 1f : 0f;
         }
 

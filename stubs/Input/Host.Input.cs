@@ -18,7 +18,6 @@ namespace UnityEngine
 
         /// <summary>Presses the control a path names on the present devices, e.g. "&lt;Gamepad&gt;/buttonSouth".</summary>
         public static void PressControl(string path) => SetControl(path, 1f);
-        public static void ReleaseControl(string path) => SetControl(path, 0f);
 
         /// <summary>Sets an axis or button, e.g. ("&lt;Gamepad&gt;/leftStick/x", -1).</summary>
         public static void SetControl(string path, float value)
@@ -60,19 +59,6 @@ namespace UnityEngine
             {
                 m.scroll.SetValue(m.scroll.ReadValue() + delta);
                 m.MakeCurrent();
-            });
-        }
-
-        /// <summary>Sets a gamepad stick (adds a plain Gamepad if none is present).</summary>
-        public static void SetGamepadStick(Vector2 value, bool rightStick = false)
-        {
-            var g = Gamepad.current ?? InputSystem.InputSystem.AddDevice<Gamepad>();
-            var stick = rightStick ? g.rightStick : g.leftStick;
-            InputState.Enqueue(() =>
-            {
-                stick.SetValue(value);
-                g.Refresh();
-                g.MakeCurrent();
             });
         }
 

@@ -9,22 +9,19 @@ namespace UnityEngine.InputSystem
     public static partial class InputSystem
     {
         internal static readonly List<InputDevice> sDevices = new List<InputDevice>();
-        static int sNextDeviceId = 1;
 
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
 
         public static ReadOnlyArray<InputDevice> devices { get { InputState.EnsureDevices(); return new ReadOnlyArray<InputDevice>(sDevices.ToArray()); } }
 
-        public static TDevice AddDevice<TDevice>(string name = null) where TDevice : InputDevice, new()
+        public static TDevice AddDevice<TDevice>() where TDevice : InputDevice, new()
         {
             InputState.EnsureHooked();
             var device = new TDevice();
             device.AllControls();
-            var baseName = name ?? device.layout;
-            var deviceName = baseName;
-            for (var n = 1; sDevices.Any(d => d.name == deviceName); ++n) deviceName = baseName + n;
+            var deviceName = device.layout;
+            for (var n = 1; sDevices.Any(d => d.name == deviceName); ++n) deviceName = device.layout + n;
             device.name = deviceName;
-            device.deviceId = sNextDeviceId++;
             device.added = true;
             sDevices.Add(device);
             device.MakeCurrent();
@@ -58,7 +55,6 @@ namespace UnityEngine.InputSystem
         internal static void ClearForReset()
         {
             sDevices.Clear();
-            sNextDeviceId = 1;
             onDeviceChange = null;
         }
     }
@@ -178,8 +174,6 @@ namespace UnityEngine.InputSystem
 
     public static partial class InputControlPath
     {
-        public enum HumanReadableStringOptions { None = 0, OmitDevice = 2 }
-
         static string[] Split(string path) => path.Trim().TrimStart('/').Split('/');
 
         static bool DeviceMatches(InputDevice device, string part)
@@ -222,8 +216,8 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        /// <summary>"&lt;Keyboard&gt;/space" becomes "Space [Keyboard]", or "Space" with OmitDevice.</summary>
-        public static string ToHumanReadableString(string path, HumanReadableStringOptions options = HumanReadableStringOptions.None)
+        /// <summary>"&lt;Keyboard&gt;/space" becomes "Space" (the device omitted, as with OmitDevice).</summary>
+        internal static string ToHumanReadableString(string path)
         {
             if (string.IsNullOrEmpty(path)) return string.Empty;
             var parts = Split(path);
@@ -237,9 +231,7 @@ namespace UnityEngine.InputSystem
                 c = c?.FindChild(part);
                 names.Add(c?.displayName ?? part);
             }
-            var text = string.Join("/", names);
-            if ((options & HumanReadableStringOptions.OmitDevice) != 0) return text;
-            return $"{text} [{(t != null ? InputState.Sample(t).displayName : devicePart)}]";
+            return string.Join("/", names);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-    public enum KeyCode { None = 0, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325 }
+    public enum KeyCode { None = 0, Mouse0 = 323 }
 
     public partial struct Touch
     {
@@ -56,8 +56,6 @@ namespace UnityEngine
         static InputSystem.Controls.ButtonControl MouseButton(int button) =>
             button == 0 ? Mouse.current?.leftButton : button == 1 ? Mouse.current?.rightButton : Mouse.current?.middleButton;
 
-        public static bool GetMouseButton(int button) => MouseButton(button)?.isPressed ?? false;
         public static bool GetMouseButtonDown(int button) => MouseButton(button)?.wasPressedThisFrame ?? false;
-        public static bool GetMouseButtonUp(int button) => MouseButton(button)?.wasReleasedThisFrame ?? false;
     }
 }

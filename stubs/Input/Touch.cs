@@ -13,7 +13,6 @@ namespace UnityEngine.InputSystem.EnhancedTouch
     {
         public static bool enabled { get; internal set; }
         public static void Enable() { enabled = true; }
-        public static void Disable() { enabled = false; }
     }
 
     public partial struct Touch

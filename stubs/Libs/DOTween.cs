@@ -51,11 +51,7 @@ namespace DG.Tweening
         }
 
         public int CompletedLoops() => completedLoops;
-        public bool IsActive() => active;
-        public bool IsPlaying() => active && isPlaying;
         public bool IsComplete() => active && isComplete;
-        public float Duration(bool includeLoops = true) => includeLoops ? (loops < 0 ? float.PositiveInfinity : duration * loops) : duration;
-        public float Elapsed(bool includeLoops = true) => includeLoops ? fullPosition : position;
 
         /// <summary>Stops and removes the tween; with complete it first goes to its end (firing onComplete).</summary>
         public void Kill(bool complete = false)
@@ -74,16 +70,6 @@ namespace DG.Tweening
             if (!active || isComplete || loops < 0) return;
             Goto(duration * loops);
             if (isComplete && autoKill) Kill();
-        }
-
-        /// <summary>Back to the start (value applied), delay replayed unless told not to, and playing.</summary>
-        public void Restart(bool includeDelay = true)
-        {
-            if (!active) return;
-            isComplete = false;
-            Goto(0f);
-            elapsedDelay = includeDelay ? 0f : delay;
-            isPlaying = true;
         }
 
         internal void Goto(float to)
@@ -195,23 +181,10 @@ namespace DG.Tweening
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
             => TweenManager.Add(new ValueTweener<float>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b));
 
-        public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
-            => TweenManager.Add(new ValueTweener<Vector3>(getter, setter, endValue, duration,
-                (a, b, t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t),
-                (a, b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z)));
-
         public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
             => TweenManager.Add(new ValueTweener<Color>(getter, setter, endValue, duration,
                 (a, b, t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t),
                 (a, b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a)));
-
-        /// <summary>Kills every tween; returns how many.</summary>
-        public static int KillAll(bool complete = false)
-        {
-            var all = TweenManager.sTweens.ToArray();
-            foreach (var t in all) t.Kill(complete);
-            return all.Length;
-        }
     }
 
     /// <summary>The tweens alive, advanced in the Host's Update stage.</summary>
@@ -265,19 +238,8 @@ namespace DG.Tweening
             return t;
         }
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.easeType = ease; return t; }
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
-        public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { t.isRelative = isRelative; return t; }
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.isIndependentUpdate = isIndependentUpdate; return t; }
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { t.autoKill = autoKillOnCompletion; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
-    }
-
-    public static partial class TweenExtensions
-    {
-        public static T Pause<T>(this T t) where T : Tween { t.isPlaying = false; return t; }
-        public static T Play<T>(this T t) where T : Tween { t.isPlaying = true; return t; }
     }
 
     public static partial class ShortcutExtensions

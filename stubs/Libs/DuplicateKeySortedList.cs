@@ -26,7 +26,6 @@ namespace MelnoTix.Core.Collections
             mValues.Insert(lo, value);
         }
 
-        public TKey GetKey(int index) => mKeys[index];
         public TValue GetByIndex(int index) => mValues[index];
 
         public void RemoveAt(int index)

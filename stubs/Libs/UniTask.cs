@@ -183,10 +183,6 @@ namespace UniRx.Async
             }
             return new UniTask(p);
         }
-
-        public static UniTask WhenAll(IEnumerable<UniTask> tasks) => WhenAll(new List<UniTask>(tasks).ToArray());
-
-        public static UniTask<T> FromResult<T>(T value) => new UniTask<T>(value);
     }
 
     [AsyncMethodBuilder(typeof(CompilerServices.AsyncUniTaskMethodBuilder<>))]

@@ -24,12 +24,6 @@ namespace UnityEngine
             m_Center = min + m_Extents;
         }
         public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
-        public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
         public Vector3 ClosestPoint(Vector3 point)
         {
             Vector3 lo = min, hi = max;
@@ -50,11 +44,6 @@ namespace UnityEngine
         Vector3Int m_Position, m_Size;
 
         public BoundsInt(Vector3Int position, Vector3Int size) { m_Position = position; m_Size = size; }
-        public BoundsInt(int xMin, int yMin, int zMin, int sizeX, int sizeY, int sizeZ)
-        {
-            m_Position = new Vector3Int(xMin, yMin, zMin);
-            m_Size = new Vector3Int(sizeX, sizeY, sizeZ);
-        }
 
         public Vector3Int position { get => m_Position; set => m_Position = value; }
         public Vector3Int size { get => m_Size; set => m_Size = value; }
@@ -71,20 +60,7 @@ namespace UnityEngine
         public int zMax { get => Math.Max(m_Position.z, m_Position.z + m_Size.z); set => m_Size.z = value - m_Position.z; }
         public Vector3 center => new Vector3(x + m_Size.x / 2f, y + m_Size.y / 2f, z + m_Size.z / 2f);
 
-        public bool Contains(Vector3Int p) =>
-            p.x >= xMin && p.y >= yMin && p.z >= zMin && p.x < xMax && p.y < yMax && p.z < zMax;
-
         // every cell from min (inclusive) to max (exclusive), x fastest
-        public IEnumerable<Vector3Int> allPositionsWithin
-        {
-            get
-            {
-                for (int iz = zMin; iz < zMax; iz++)
-                    for (int iy = yMin; iy < yMax; iy++)
-                        for (int ix = xMin; ix < xMax; ix++)
-                            yield return new Vector3Int(ix, iy, iz);
-            }
-        }
 
         public static bool operator ==(BoundsInt a, BoundsInt b) => a.m_Position == b.m_Position && a.m_Size == b.m_Size;
         public static bool operator !=(BoundsInt a, BoundsInt b) => !(a == b);

@@ -12,7 +12,6 @@ namespace UnityEngine
         float m_FieldOfView = 60f;
         float m_Aspect = -1f; // < 0: from the pixel rect
         float m_NearClipPlane = 0.3f;
-        float m_FarClipPlane = 1000f;
         Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
@@ -22,7 +21,6 @@ namespace UnityEngine
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
         public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
-        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
         public float aspect
         {
             get => m_Aspect >= 0f ? m_Aspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
@@ -42,13 +40,6 @@ namespace UnityEngine
             halfW = halfH * aspect;
         }
 
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Transform t = transform;
-            Vector3 local = Quaternion.Inverse(t.rotation) * (position - t.position);
-            HalfExtents(local.z, out float hw, out float hh);
-            return new Vector3(hw != 0f ? 0.5f + local.x / (2f * hw) : 0.5f, hh != 0f ? 0.5f + local.y / (2f * hh) : 0.5f, local.z);
-        }
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
             Transform t = transform;
@@ -56,17 +47,11 @@ namespace UnityEngine
             Vector3 local = new Vector3((position.x - 0.5f) * 2f * hw, (position.y - 0.5f) * 2f * hh, position.z);
             return t.position + t.rotation * local;
         }
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            Rect p = pixelRect;
-            return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
-        }
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
             Rect p = pixelRect;
             return new Vector3(p.width != 0f ? (position.x - p.x) / p.width : 0f, p.height != 0f ? (position.y - p.y) / p.height : 0f, position.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
     }
 }

@@ -12,8 +12,6 @@ namespace UnityEngine
         public static float value => (float)(sRng.Next(0, 16777217) / 16777216.0);
 
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
-        public static int Range(int minInclusive, int maxExclusive) =>
-            minInclusive < maxExclusive ? sRng.Next(minInclusive, maxExclusive) : minInclusive > maxExclusive ? maxExclusive + 1 + sRng.Next(0, minInclusive - maxExclusive) : minInclusive;
 
         public static Vector3 insideUnitSphere
         {
@@ -21,15 +19,6 @@ namespace UnityEngine
             {
                 Vector3 v;
                 do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f);
-                return v;
-            }
-        }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                Vector2 v;
-                do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f);
                 return v;
             }
         }

@@ -9,28 +9,12 @@ namespace UnityEngine
         Vector2 m_SizeDelta = new Vector2(100f, 100f);
         Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
-        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
         Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
 
         // the parent-local point the anchored position is measured from
-        Vector2 AnchorReference()
-        {
-            Rect pr = ParentRect;
-            Vector2 anchor = new Vector2(
-                m_AnchorMin.x + (m_AnchorMax.x - m_AnchorMin.x) * m_Pivot.x,
-                m_AnchorMin.y + (m_AnchorMax.y - m_AnchorMin.y) * m_Pivot.y);
-            return new Vector2(pr.x + pr.width * anchor.x, pr.y + pr.height * anchor.y);
-        }
-
-        public Vector2 anchoredPosition
-        {
-            get { Vector3 lp = localPosition; return new Vector2(lp.x, lp.y) - AnchorReference(); }
-            set { Vector2 r = AnchorReference(); localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
-        }
 
         /// <summary>Size from sizeDelta and the anchors' share of the parent's rect; origin at -pivot*size.</summary>
         public Rect rect

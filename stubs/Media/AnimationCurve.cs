@@ -75,8 +75,6 @@ namespace UnityEngine
             return AddKey(key);
         }
 
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-
         /// <summary>
         /// Sets both tangents of the key to one slope: the blend (1+w)/2 * left slope + (1-w)/2 * right slope
         /// of its neighbour segments (weight 0 averages them); an end key takes its one segment's slope.

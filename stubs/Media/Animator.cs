@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Loop = 2, PingPong = 4, ClampForever = 8 }
 
     /// <summary>A clip of a given length; curves set on it are kept (and give the length when none was set).</summary>
     public partial class AnimationClip : Object
@@ -15,10 +15,7 @@ namespace UnityEngine
         List<(string path, Type type, string property, AnimationCurve curve)> m_Curves
             = new List<(string, Type, string, AnimationCurve)>();
 
-        public bool legacy { get; set; }
-        public float frameRate { get; set; } = 60f;
-        public WrapMode wrapMode { get; set; }
-        public bool isLooping => m_Loop || wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong;
+        public bool isLooping => m_Loop;
 
         public float length
         {
@@ -87,7 +84,6 @@ namespace UnityEngine
             m_Length = length; m_Speed = speed; m_Loop = loop;
         }
 
-        public int fullPathHash => m_FullPath;
         public int shortNameHash => m_Name;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
@@ -243,8 +239,6 @@ namespace UnityEngine
             m_States.Add(new AnimationState { clip = clip, name = newName });
             if (this.clip == null) this.clip = clip;
         }
-
-        public int GetClipCount() => m_States.Count;
 
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
 

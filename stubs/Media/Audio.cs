@@ -7,17 +7,16 @@ namespace UnityEngine
     /// <summary>A blank clip: only its sample count, rate and channels.</summary>
     public partial class AudioClip : Object
     {
-        int m_Samples, m_Channels, m_Frequency;
+        int m_Samples, m_Frequency;
 
         AudioClip() { }
 
         public int samples => m_Samples;
-        public int channels => m_Channels;
         public int frequency => m_Frequency;
         public float length => m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
+            => new AudioClip { name = name, m_Samples = lengthSamples, m_Frequency = frequency };
     }
 
     /// <summary>The DSP clock: advances by the unscaled frame time (MediaLoop).</summary>

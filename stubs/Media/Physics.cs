@@ -12,7 +12,6 @@ namespace UnityEngine
     public partial class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        public Vector2 offset { get; set; }
     }
 
     /// <summary>

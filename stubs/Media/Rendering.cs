@@ -56,7 +56,6 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => m_Pixels[Index(x, y)];
-        public void SetPixel(int x, int y, Color color) => m_Pixels[Index(x, y)] = color;
     }
 
     public partial class Sprite : Object
@@ -72,7 +71,7 @@ namespace UnityEngine
             => new Sprite { texture = texture, rect = rect, textureRect = rect, pivot = pivot };
     }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     public partial class RenderTexture : Texture
     {
@@ -88,11 +87,8 @@ namespace UnityEngine
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public bool IsCreated() => m_Created;
-        [NoClone] bool m_Created;
-
-        public bool Create() { m_Created = true; return true; }
-        public void Release() => m_Created = false;
+        public bool Create() => true;
+        public void Release() { }
     }
 
     public static partial class GL
@@ -117,17 +113,9 @@ namespace UnityEngine
         public GradientColorKey(Color col, float time) { color = col; this.time = time; }
     }
 
-    public partial struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
     public partial class Gradient
     {
         public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
     }
 
     /// <summary>enabled and materials are kept; material gives this renderer its own copy of the shared one.</summary>
@@ -190,14 +178,13 @@ namespace UnityEngine
         }
 
         MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
-        [NoClone] bool m_Playing, m_Paused;
+        [NoClone] bool m_Playing;
 
         public MainModule main => new MainModule(this);
         public bool isPlaying => m_Playing;
-        public bool isPaused => m_Paused;
 
-        public void Play() { m_Playing = true; m_Paused = false; }
-        public void Pause() { if (m_Playing) { m_Playing = false; m_Paused = true; } }
-        public void Stop() { m_Playing = false; m_Paused = false; }
+        public void Play() { m_Playing = true; }
+        public void Pause() { m_Playing = false; }
+        public void Stop() { m_Playing = false; }
     }
 }

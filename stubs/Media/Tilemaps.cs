@@ -21,7 +21,6 @@ namespace UnityEngine.Tilemaps
         public Vector3Int size => m_Max - m_Min;
 
         public TileBase GetTile(Vector3Int position) => m_Tiles.TryGetValue(position, out var t) ? t : null;
-        public bool HasTile(Vector3Int position) => m_Tiles.ContainsKey(position);
 
         public void SetTile(Vector3Int position, TileBase tile)
         {

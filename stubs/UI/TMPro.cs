@@ -93,7 +93,6 @@ namespace TMPro
         public Vector3 GetCharOffset(int index) => index < m_charOffsets.Count ? m_charOffsets[index] : Vector3.zero;
         public void SetCharOffset(int index, Vector3 offset) { Grow(index); m_charOffsets[index] = offset; }
 
-        public Vector3 GetCharScale(int index) => index < m_charScales.Count ? m_charScales[index] : Vector3.one;
         public void SetCharScale(int index, Vector3 scale) { Grow(index); m_charScales[index] = scale; }
 
         /// <summary>The letter's own colour, or the text colour while none was set.</summary>

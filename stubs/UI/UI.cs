@@ -12,7 +12,6 @@ namespace UnityEngine
     public partial class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
 }
@@ -24,7 +23,6 @@ namespace UnityEngine.UI
         [SerializeField] Color m_Color = Color.white;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
     }
 
@@ -65,32 +63,23 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
+        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
+        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value); } }
 
         public virtual float value
         {
             get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
-            set => Set(value, true);
+            set => Set(value);
         }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         // Clamps to min..max (rounded when wholeNumbers); fires onValueChanged only when the value changes.
-        protected virtual void Set(float input, bool sendCallback)
+        protected virtual void Set(float input)
         {
             var v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
             if (m_WholeNumbers) v = Mathf.Round(v);
             if (m_Value == v) return;
             m_Value = v;
-            if (sendCallback) m_OnValueChanged?.Invoke(v);
+            m_OnValueChanged?.Invoke(v);
         }
     }
 }
