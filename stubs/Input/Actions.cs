@@ -7,9 +7,7 @@ using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
-
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+    public enum InputActionType { Value, Button }
 
     [Serializable]
     public partial struct InputBinding
@@ -112,25 +110,21 @@ namespace UnityEngine.InputSystem
     public sealed partial class InputAction
     {
         internal InputActionMap mMap;
-        // Controls that were held when the bindings changed or the action was enabled: a Button or PassThrough
-        // action ignores them until they are released, as the package reacts to new input only.
+        // Controls that were held when the bindings changed or the action was enabled: a Button action ignores
+        // them until they are released, as the package reacts to new input only.
         readonly HashSet<InputControl> mIgnored = new HashSet<InputControl>();
         float mFloat;
-        Vector2 mVector;
         float mMagnitude;
         bool mPressed;
+        InputControl mControl; // the last control that drove the action
         int mReleasedFrame = -1, mPerformedFrame = -1;
 
         public string name { get; }
         public InputActionType type { get; }
         public InputActionMap actionMap => mMap;
         public bool enabled { get; private set; }
-        public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
-        public InputControl activeControl { get; private set; }
 
-        public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
-        public event Action<CallbackContext> canceled;
 
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(mMap.IndicesOf(this).Select(i => mMap.mBindings[i]).ToArray());
 
@@ -145,27 +139,14 @@ namespace UnityEngine.InputSystem
         public bool WasReleasedThisFrame() => enabled && mReleasedFrame == InputState.frame;
         public bool WasPerformedThisFrame() => enabled && mPerformedFrame == InputState.frame;
 
-        public TValue ReadValue<TValue>() where TValue : struct
-        {
-            object v = ReadValueAsObject();
-            if (v is TValue t) return t;
-            if (typeof(TValue) == typeof(float)) return (TValue)(object)mMagnitude;
-            return default;
-        }
-
-        public object ReadValueAsObject()
-        {
-            if (!enabled) return null;
-            return mIsVector ? mVector : (object)mFloat;
-        }
-        bool mIsVector;
+        /// <summary>The value as a float (0 while disabled); the project reads no other type.</summary>
+        public TValue ReadValue<TValue>() where TValue : struct => (TValue)(object)mFloat;
 
         public void Enable()
         {
             if (enabled) return;
             InputState.EnsureHooked();
             enabled = true;
-            phase = InputActionPhase.Waiting;
             CaptureHeld();
             InputState.sEnabledActions.Add(this);
         }
@@ -173,7 +154,6 @@ namespace UnityEngine.InputSystem
         public void Disable()
         {
             if (!enabled) return;
-            if (phase == InputActionPhase.Started || phase == InputActionPhase.Performed) Fire(canceled, InputActionPhase.Canceled);
             ResetForHost();
         }
 
@@ -181,8 +161,7 @@ namespace UnityEngine.InputSystem
         {
             InputState.sEnabledActions.Remove(this);
             enabled = false;
-            phase = InputActionPhase.Disabled;
-            mFloat = 0; mVector = default; mMagnitude = 0; mPressed = false;
+            mFloat = 0; mMagnitude = 0; mPressed = false;
             mReleasedFrame = mPerformedFrame = -1;
             mIgnored.Clear();
         }
@@ -197,23 +176,15 @@ namespace UnityEngine.InputSystem
                     if (c.EvaluateMagnitude() > 0) mIgnored.Add(c);
         }
 
-        void Fire(Action<CallbackContext> callback, InputActionPhase p)
-        {
-            phase = p;
-            callback?.Invoke(new CallbackContext(this, activeControl, p));
-        }
-
         const float cPressPoint = 0.5f;
 
-        // One input frame: the strongest bound control (or composite) drives the action.
+        // One input frame: the strongest bound control (or 1D axis composite) drives the action.
         internal void Update()
         {
             var list = bindings.ToArray();
             mIgnored.RemoveWhere(c => c.EvaluateMagnitude() == 0 || !c.device.added);
 
             float bestMag = 0, bestFloat = 0;
-            Vector2 bestVec = default;
-            bool bestIsVector = false;
             InputControl bestControl = null;
             for (var i = 0; i < list.Length; ++i)
             {
@@ -230,90 +201,41 @@ namespace UnityEngine.InputSystem
                             if (!parts.TryGetValue(list[k].name ?? "", out var cur) || m > cur.value) parts[list[k].name ?? ""] = (m, c);
                         }
                     float Part(string n) => parts.TryGetValue(n, out var p) ? p.value : 0f;
-                    var strongest = parts.Values.OrderByDescending(p => p.value).FirstOrDefault();
-                    var composite = (b.effectivePath ?? "").ToLowerInvariant();
-                    if (composite == "2dvector" || composite == "dpad")
-                    {
-                        var v = new Vector2(Part("right") - Part("left"), Part("up") - Part("down"));
-                        if (v.magnitude > 1) v = v.normalized;
-                        if (v.magnitude > bestMag) { bestMag = v.magnitude; bestVec = v; bestIsVector = true; bestControl = strongest.control; }
-                    }
-                    else
-                    {
-                        var f = Part("positive") - Part("negative");
-                        if (Math.Abs(f) > bestMag) { bestMag = Math.Abs(f); bestFloat = f; bestIsVector = false; bestControl = strongest.control; }
-                    }
+                    var f = Part("positive") - Part("negative");
+                    if (Math.Abs(f) > bestMag) { bestMag = Math.Abs(f); bestFloat = f; bestControl = parts.Values.OrderByDescending(p => p.value).First().control; }
                     continue;
                 }
                 foreach (var c in InputState.Resolve(b.effectivePath))
                 {
-                    if (mIgnored.Contains(c)) continue;
-                    var m = c.EvaluateMagnitude();
+                    if (mIgnored.Contains(c) || !(c is AxisControl a)) continue;
+                    var m = a.EvaluateMagnitude();
                     if (m <= bestMag) continue;
                     bestMag = m;
                     bestControl = c;
-                    bestIsVector = c is Vector2Control;
-                    if (c is Vector2Control v2) bestVec = v2.ReadValue();
-                    else if (c is AxisControl a) bestFloat = a.ReadValue();
+                    bestFloat = a.ReadValue();
                 }
             }
 
-            var oldFloat = mFloat; var oldVec = mVector; var wasPressed = mPressed;
-            mFloat = bestIsVector ? 0 : bestFloat;
-            mVector = bestIsVector ? bestVec : default;
-            mIsVector = bestIsVector;
+            var oldFloat = mFloat; var oldMagnitude = mMagnitude; var wasPressed = mPressed;
+            mFloat = bestFloat;
             mMagnitude = bestMag;
             mPressed = bestMag >= cPressPoint;
-            if (bestControl != null) activeControl = bestControl;
+            if (bestControl != null) mControl = bestControl;
             if (wasPressed && !mPressed) mReleasedFrame = InputState.frame;
-            var changed = oldFloat != mFloat || oldVec != mVector;
 
-            switch (type)
+            // A button performs when pressed; a value when it starts to be actuated and each time it changes.
+            if (type == InputActionType.Button ? !wasPressed && mPressed : bestMag > 0 && (oldMagnitude == 0 || oldFloat != mFloat))
             {
-                case InputActionType.Button:
-                    if (phase == InputActionPhase.Waiting && bestMag > 0) Fire(started, InputActionPhase.Started);
-                    if (!wasPressed && mPressed) Perform();
-                    if (bestMag == 0 && phase != InputActionPhase.Waiting) { Fire(canceled, InputActionPhase.Canceled); phase = InputActionPhase.Waiting; }
-                    break;
-                case InputActionType.Value:
-                    if (bestMag > 0)
-                    {
-                        var first = phase == InputActionPhase.Waiting;
-                        if (first) Fire(started, InputActionPhase.Started);
-                        if (first || changed) Perform();
-                    }
-                    else if (phase != InputActionPhase.Waiting) { Fire(canceled, InputActionPhase.Canceled); phase = InputActionPhase.Waiting; }
-                    break;
-                case InputActionType.PassThrough:
-                    if (changed) Perform();
-                    break;
+                mPerformedFrame = InputState.frame;
+                performed?.Invoke(new CallbackContext(mControl));
             }
-        }
-
-        void Perform()
-        {
-            mPerformedFrame = InputState.frame;
-            Fire(performed, InputActionPhase.Performed);
         }
 
         public partial struct CallbackContext
         {
-            public InputAction action { get; }
             public InputControl control { get; }
-            public InputActionPhase phase { get; }
 
-            internal CallbackContext(InputAction action, InputControl control, InputActionPhase phase)
-            {
-                this.action = action;
-                this.control = control;
-                this.phase = phase;
-            }
-
-            public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
-            public object ReadValueAsObject() => action.ReadValueAsObject();
+            internal CallbackContext(InputControl control) { this.control = control; }
         }
     }
 }

@@ -12,14 +12,11 @@ namespace UnityEngine.InputSystem
     public partial class InputDevice : InputControl
     {
         InputControl[] mAllControls;
-        internal int mLastUsed;
 
         public bool added { get; internal set; }
         // The layout is the class name; a device also matches the layouts of its base classes.
         public string layout => GetType().Name;
         public ReadOnlyArray<InputControl> allControls => new ReadOnlyArray<InputControl>(AllControls());
-
-        public override object ReadValueAsObject() => null;
 
         internal InputControl[] AllControls()
         {
@@ -63,19 +60,11 @@ namespace UnityEngine.InputSystem
 
         internal virtual void OnBeginFrame() { }
 
-        public virtual void MakeCurrent() { mLastUsed = ++InputState.useCounter; }
+        internal virtual void MakeCurrent() { }
         internal virtual void OnRemoved() { }
     }
 
-    public enum Key
-    {
-        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket,
-        Minus, Equals, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, UpArrow, DownArrow,
-        Backspace, PageDown, PageUp, Home, End, Insert, Delete,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-    }
+    public enum Key { None, Space, Enter, C, U, X, Z, LeftShift, RightShift, LeftCtrl, Escape, LeftArrow, RightArrow, UpArrow, DownArrow }
 
     public partial class Keyboard : InputDevice
     {
@@ -93,33 +82,30 @@ namespace UnityEngine.InputSystem
 
         public Keyboard()
         {
-            displayName = "Keyboard";
             anyKey = AddChild(new AnyKeyControl { mSynthetic = true }, "anyKey", "Any Key");
             foreach (Key key in Enum.GetValues(typeof(Key)))
             {
                 if (key == Key.None) continue;
                 var n = key.ToString();
-                var controlName = n.StartsWith("Digit") ? n.Substring(5) : char.ToLowerInvariant(n[0]) + n.Substring(1);
-                mKeys[key] = AddChild(new KeyControl { keyCode = key }, controlName, KeyDisplayName(n));
+                mKeys[key] = AddChild(new KeyControl(), char.ToLowerInvariant(n[0]) + n.Substring(1), KeyDisplayName(n));
             }
             shiftKey = AddChild(new ButtonControl { mSynthetic = true, mSource = () => Math.Max(this[Key.LeftShift].mValue, this[Key.RightShift].mValue) }, "shift", "Shift");
             anyKey.mSource = () => mKeys.Values.Any(k => k.isPressed) ? 1f : 0f;
         }
 
-        // "LeftArrow" -> "Left Arrow", "Digit1" -> "1", "A" -> "A".
+        // "LeftArrow" -> "Left Arrow", "Z" -> "Z".
         static string KeyDisplayName(string n)
         {
-            if (n.StartsWith("Digit")) return n.Substring(5);
             var s = new System.Text.StringBuilder();
             for (var i = 0; i < n.Length; ++i)
             {
-                if (i > 0 && char.IsUpper(n[i]) && !char.IsDigit(n[i - 1])) s.Append(' ');
+                if (i > 0 && char.IsUpper(n[i])) s.Append(' ');
                 s.Append(n[i]);
             }
             return s.ToString();
         }
 
-        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void MakeCurrent() { sCurrent = this; }
         internal override void OnRemoved() { if (sCurrent == this) sCurrent = null; }
     }
 
@@ -129,19 +115,15 @@ namespace UnityEngine.InputSystem
         static Pointer sCurrent;
 
         public Vector2Control position { get; }
-        public Vector2Control delta { get; }
         public ButtonControl press { get; }
 
         public Pointer()
         {
-            displayName = "Pointer";
             position = AddChild(new Vector2Control(), "position", "Position");
-            delta = AddChild(new Vector2Control(), "delta", "Delta");
             press = AddChild(new ButtonControl { mSynthetic = true }, "press", "Press");
         }
 
-        internal override void OnBeginFrame() { delta.SetValue(Vector2.zero); }
-        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void MakeCurrent() { sCurrent = this; }
         internal override void OnRemoved() { if (sCurrent == this) sCurrent = null; }
     }
 
@@ -157,7 +139,6 @@ namespace UnityEngine.InputSystem
 
         public Mouse()
         {
-            displayName = "Mouse";
             scroll = AddChild(new Vector2Control(), "scroll", "Scroll");
             leftButton = AddChild(new ButtonControl(), "leftButton", "Left Button", "LMB");
             rightButton = AddChild(new ButtonControl(), "rightButton", "Right Button", "RMB");
@@ -165,8 +146,8 @@ namespace UnityEngine.InputSystem
             press.mSource = () => leftButton.mValue;
         }
 
-        internal override void OnBeginFrame() { base.OnBeginFrame(); scroll.SetValue(Vector2.zero); }
-        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void OnBeginFrame() { scroll.SetValue(Vector2.zero); }
+        internal override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
         internal override void OnRemoved() { base.OnRemoved(); if (sCurrent == this) sCurrent = null; }
     }
 
@@ -178,11 +159,8 @@ namespace UnityEngine.InputSystem
         // Touches of this frame; ones that ended stay listed (phase Ended) until the next frame.
         internal readonly List<EnhancedTouch.Touch> mTouches = new List<EnhancedTouch.Touch>();
 
-        public Touchscreen() { displayName = "Touchscreen"; }
-
         internal override void OnBeginFrame()
         {
-            base.OnBeginFrame();
             mTouches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
             for (var i = 0; i < mTouches.Count; ++i)
             {
@@ -220,7 +198,7 @@ namespace UnityEngine.InputSystem
             MakeCurrent();
         }
 
-        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
         internal override void OnRemoved() { base.OnRemoved(); if (sCurrent == this) sCurrent = null; }
     }
 
@@ -229,52 +207,16 @@ namespace UnityEngine.InputSystem
         public static Gamepad current { get { InputState.EnsureDevices(); return sCurrent; } internal set => sCurrent = value; }
         static Gamepad sCurrent;
 
-        public DpadControl dpad { get; }
         public ButtonControl buttonSouth { get; }
         public ButtonControl buttonEast { get; }
-        public ButtonControl buttonWest { get; }
-        public ButtonControl buttonNorth { get; }
-        public ButtonControl leftShoulder { get; }
-        public ButtonControl rightShoulder { get; }
-        public ButtonControl leftTrigger { get; }
-        public ButtonControl rightTrigger { get; }
-        public ButtonControl startButton { get; }
-        public ButtonControl selectButton { get; }
-        public ButtonControl leftStickButton { get; }
-        public ButtonControl rightStickButton { get; }
-        public StickControl leftStick { get; }
-        public StickControl rightStick { get; }
 
         public Gamepad()
         {
-            displayName = "Gamepad";
-            dpad = AddChild(new DpadControl(), "dpad", "D-Pad");
             buttonSouth = AddChild(new ButtonControl(), "buttonSouth", "Button South", "A");
             buttonEast = AddChild(new ButtonControl(), "buttonEast", "Button East", "B");
-            buttonWest = AddChild(new ButtonControl(), "buttonWest", "Button West", "X");
-            buttonNorth = AddChild(new ButtonControl(), "buttonNorth", "Button North", "Y");
-            leftShoulder = AddChild(new ButtonControl(), "leftShoulder", "Left Shoulder", "LB");
-            rightShoulder = AddChild(new ButtonControl(), "rightShoulder", "Right Shoulder", "RB");
-            leftTrigger = AddChild(new ButtonControl(), "leftTrigger", "Left Trigger", "LT");
-            rightTrigger = AddChild(new ButtonControl(), "rightTrigger", "Right Trigger", "RT");
-            startButton = AddChild(new ButtonControl(), "start", "Start");
-            selectButton = AddChild(new ButtonControl(), "select", "Select");
-            leftStickButton = AddChild(new ButtonControl(), "leftStickPress", "Left Stick Press", "LS");
-            rightStickButton = AddChild(new ButtonControl(), "rightStickPress", "Right Stick Press", "RS");
-            leftStick = AddChild(new StickControl(), "leftStick", "Left Stick", "LS");
-            rightStick = AddChild(new StickControl(), "rightStick", "Right Stick", "RS");
         }
 
-        // Pads name their face buttons differently.
-        protected void SetFaceNames(string south, string east, string west, string north)
-        {
-            buttonSouth.displayName = buttonSouth.shortDisplayName = south;
-            buttonEast.displayName = buttonEast.shortDisplayName = east;
-            buttonWest.displayName = buttonWest.shortDisplayName = west;
-            buttonNorth.displayName = buttonNorth.shortDisplayName = north;
-        }
-
-        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void MakeCurrent() { sCurrent = this; }
         internal override void OnRemoved() { if (sCurrent == this) sCurrent = null; }
     }
 
@@ -283,17 +225,7 @@ namespace UnityEngine.InputSystem
         public static Joystick current { get { InputState.EnsureDevices(); return sCurrent; } internal set => sCurrent = value; }
         static Joystick sCurrent;
 
-        public ButtonControl trigger { get; }
-        public StickControl stick { get; }
-
-        public Joystick()
-        {
-            displayName = "Joystick";
-            trigger = AddChild(new ButtonControl(), "trigger", "Trigger");
-            stick = AddChild(new StickControl(), "stick", "Stick");
-        }
-
-        public override void MakeCurrent() { base.MakeCurrent(); sCurrent = this; }
+        internal override void MakeCurrent() { sCurrent = this; }
         internal override void OnRemoved() { if (sCurrent == this) sCurrent = null; }
     }
 }
@@ -305,36 +237,23 @@ namespace UnityEngine.InputSystem.Controls
 
 namespace UnityEngine.InputSystem.DualShock
 {
+    /// <summary>Names its face buttons by their symbols.</summary>
     public partial class DualShockGamepad : Gamepad
     {
         public DualShockGamepad()
         {
-            displayName = "Wireless Controller";
-            SetFaceNames("Cross", "Circle", "Square", "Triangle");
+            buttonSouth.displayName = buttonSouth.shortDisplayName = "Cross";
+            buttonEast.displayName = buttonEast.shortDisplayName = "Circle";
         }
     }
 }
 
 namespace UnityEngine.InputSystem.Switch
 {
-    public partial class SwitchProControllerHID : Gamepad
-    {
-        public SwitchProControllerHID()
-        {
-            displayName = "Pro Controller";
-            SetFaceNames("B", "A", "Y", "X");
-        }
-    }
+    public partial class SwitchProControllerHID : Gamepad { }
 }
 
 namespace UnityEngine.InputSystem.XInput
 {
-    public partial class XInputController : Gamepad
-    {
-        public XInputController()
-        {
-            displayName = "Xbox Controller";
-            SetFaceNames("A", "B", "X", "Y");
-        }
-    }
+    public partial class XInputController : Gamepad { }
 }

@@ -16,15 +16,12 @@ namespace UnityEngine
             InputState.Enqueue(() => k.Set(k[key], value));
         }
 
-        /// <summary>Presses the control a path names on the present devices, e.g. "&lt;Gamepad&gt;/buttonSouth".</summary>
-        public static void PressControl(string path) => SetControl(path, 1f);
-
-        /// <summary>Sets an axis or button, e.g. ("&lt;Gamepad&gt;/leftStick/x", -1).</summary>
-        public static void SetControl(string path, float value)
+        /// <summary>Presses the button a path names on the present devices, e.g. "&lt;Gamepad&gt;/buttonSouth".</summary>
+        public static void PressControl(string path)
         {
             var list = InputState.Resolve(path);
-            if (list.Count == 0 || !(list[0] is AxisControl axis)) throw new ArgumentException($"No axis or button control at '{path}'", nameof(path));
-            InputState.Enqueue(() => axis.device.Set(axis, value));
+            if (list.Count == 0 || !(list[0] is ButtonControl button)) throw new ArgumentException($"No button control at '{path}'", nameof(path));
+            InputState.Enqueue(() => button.device.Set(button, 1f));
         }
 
         /// <summary>0 left, 1 right, 2 middle.</summary>
@@ -38,15 +35,13 @@ namespace UnityEngine
             InputState.Enqueue(() => m.Set(b, value));
         }
 
-        /// <summary>Moves the mouse to a screen position (pixels); delta adds up the frame's moves.</summary>
+        /// <summary>Moves the mouse to a screen position (pixels).</summary>
         public static void MoveMouse(Vector2 position)
         {
             var m = Mouse.current ?? InputSystem.InputSystem.AddDevice<Mouse>();
             InputState.Enqueue(() =>
             {
-                m.delta.SetValue(m.delta.ReadValue() + (position - m.position.ReadValue()));
                 m.position.SetValue(position);
-                m.Refresh();
                 m.MakeCurrent();
             });
         }

@@ -45,13 +45,6 @@ namespace UnityEngine.InputSystem
                 ?? sDevices.FirstOrDefault(d => d.layouts.Any(l => string.Equals(l, nameOrLayout, StringComparison.OrdinalIgnoreCase)));
         }
 
-        /// <summary>The most recently used device of the type.</summary>
-        public static TDevice GetDevice<TDevice>() where TDevice : InputDevice
-        {
-            InputState.EnsureDevices();
-            return sDevices.OfType<TDevice>().OrderByDescending(d => d.mLastUsed).FirstOrDefault();
-        }
-
         internal static void ClearForReset()
         {
             sDevices.Clear();
@@ -63,7 +56,6 @@ namespace UnityEngine.InputSystem
     internal static partial class InputState
     {
         internal static int frame;
-        internal static int useCounter;
         static bool sHooked;
         static bool sDefaultsAdded;
         static readonly List<Action> sQueue = new List<Action>();

@@ -222,26 +222,12 @@ namespace UnityEngine
 
     public partial class AnimationState
     {
-        public AnimationClip clip { get; internal set; }
-        public string name { get; internal set; }
+        public AnimationClip clip { get; }
     }
 
-    /// <summary>Legacy animation: holds its clips as named states (AddClip); plays nothing.</summary>
+    /// <summary>Legacy animation: holds no states (nothing adds clips to it); plays nothing.</summary>
     public partial class Animation : Behaviour, IEnumerable
     {
-        List<AnimationState> m_States = new List<AnimationState>();
-
-        public AnimationClip clip { get; set; }
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            m_States.RemoveAll(s => s.name == newName);
-            m_States.Add(new AnimationState { clip = clip, name = newName });
-            if (this.clip == null) this.clip = clip;
-        }
-
-        public AnimationState this[string name] => m_States.Find(s => s.name == name);
-
-        public IEnumerator GetEnumerator() => m_States.GetEnumerator();
+        public IEnumerator GetEnumerator() { yield break; }
     }
 }

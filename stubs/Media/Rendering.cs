@@ -14,15 +14,13 @@ namespace UnityEngine
     {
         Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
 
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
         public Material(Material source)
         {
-            shader = source.shader;
             m_Textures = new Dictionary<string, Texture>(source.m_Textures);
             name = source.name;
         }
 
-        public Shader shader { get; set; }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public bool HasProperty(string name) => m_Textures.ContainsKey(name);
@@ -32,8 +30,8 @@ namespace UnityEngine
 
     public partial class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
+        public int width { get; set; }
+        public int height { get; set; }
     }
 
     /// <summary>Pixels kept in memory (readable); GetPixel repeats coordinates outside the texture.</summary>
@@ -58,17 +56,14 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) => m_Pixels[Index(x, y)];
     }
 
+    /// <summary>Nothing makes one here (an Image's sprite stays null).</summary>
     public partial class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Rect textureRect { get; private set; }
-        public Vector2 pivot { get; private set; }
+        public Texture2D texture { get; }
+        public Rect rect { get; }
+        public Rect textureRect { get; }
 
         Sprite() { }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-            => new Sprite { texture = texture, rect = rect, textureRect = rect, pivot = pivot };
     }
 
     public enum RenderTextureFormat { ARGB32 = 0 }
@@ -81,14 +76,9 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public bool Create() => true;
-        public void Release() { }
     }
 
     public static partial class GL

@@ -9,7 +9,7 @@ namespace UnityEngine.Tilemaps
 
     /// <summary>
     /// Tiles by cell. cellBounds grows to take in every cell set (removing a tile does not shrink it);
-    /// CompressBounds shrinks it to the used cells; ClearAllTiles empties it.
+    /// ClearAllTiles empties it.
     /// </summary>
     public partial class Tilemap : Behaviour
     {
@@ -17,8 +17,6 @@ namespace UnityEngine.Tilemaps
         Vector3Int m_Min, m_Max; // max exclusive
 
         public BoundsInt cellBounds => new BoundsInt(m_Min, m_Max - m_Min);
-        public Vector3Int origin => m_Min;
-        public Vector3Int size => m_Max - m_Min;
 
         public TileBase GetTile(Vector3Int position) => m_Tiles.TryGetValue(position, out var t) ? t : null;
 
@@ -26,31 +24,19 @@ namespace UnityEngine.Tilemaps
         {
             if (tile == null) { m_Tiles.Remove(position); return; }
             if (m_Min == m_Max) { m_Min = position; m_Max = position + Vector3Int.one; }
-            else Grow(position);
+            else
+            {
+                var p = position;
+                m_Min = new Vector3Int(System.Math.Min(m_Min.x, p.x), System.Math.Min(m_Min.y, p.y), System.Math.Min(m_Min.z, p.z));
+                m_Max = new Vector3Int(System.Math.Max(m_Max.x, p.x + 1), System.Math.Max(m_Max.y, p.y + 1), System.Math.Max(m_Max.z, p.z + 1));
+            }
             m_Tiles[position] = tile;
-        }
-
-        void Grow(Vector3Int p)
-        {
-            m_Min = new Vector3Int(System.Math.Min(m_Min.x, p.x), System.Math.Min(m_Min.y, p.y), System.Math.Min(m_Min.z, p.z));
-            m_Max = new Vector3Int(System.Math.Max(m_Max.x, p.x + 1), System.Math.Max(m_Max.y, p.y + 1), System.Math.Max(m_Max.z, p.z + 1));
         }
 
         public void ClearAllTiles()
         {
             m_Tiles.Clear();
             m_Min = m_Max = Vector3Int.zero;
-        }
-
-        public void CompressBounds()
-        {
-            m_Min = m_Max = Vector3Int.zero;
-            bool first = true;
-            foreach (var p in m_Tiles.Keys)
-            {
-                if (first) { m_Min = p; m_Max = p + Vector3Int.one; first = false; }
-                else Grow(p);
-            }
         }
     }
 }
