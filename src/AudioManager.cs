@@ -491,6 +491,7 @@ public class AudioManager : CacheBehaviour
     void DestroyBgmSectionAll()
     {
         foreach (var bs in mBgmSections) {
+            if (bs.IsSleep()) continue; // already back in the pool
             Destroy(bs.gameObject);
         }
         mBgmSections.Clear();

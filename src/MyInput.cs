@@ -226,9 +226,8 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
 
         if (is_touch)
         {
-            // Touch movement is tracked from the mouse position even for finger touches. Without a
-            // mouse the position is zero.
-            var position = (Vector3)(Mouse.current?.position.ReadValue() ?? Vector2.zero);
+            // Touch movement is tracked from the center of the touches, or the mouse without one.
+            var position = (Vector3)GetTouchCenterPosition();
 
             if (mIsTouch)
             {
@@ -284,6 +283,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
                     pitch_rate = 1.0f + vec.y * 0.07f;
                 }
 
+                mPanMoveNormalized = Vector2.zero;
                 if (mIsTwoTouch)
                 {
                     var touch_center_position = GetTouchCenterPosition();
@@ -302,8 +302,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
                     }
 
                     // The pan is divided by screen height, so a vertical swipe across the full
-                    // screen gives 1. The first two-finger frame leaves the previous pan value in
-                    // place.
+                    // screen gives 1. The first two-finger frame reads zero.
                     mPanMoveNormalized = move / Screen.height;
                 }
                 mPinchRate = pitch_rate;
@@ -338,9 +337,9 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
     /// </summary>
     void UpdateAxis()
     {
-        // The counters rise by one per frame while the action is held and reset to 0 on release.
+        // The counters rise by one per frame while the action or virtual input is held, else reset to 0.
         // GetIntMove and the repeat pacing read them.
-        if (mInputSystemController.GetButtonHold(mInputSystemActionMap, "Vertical"))
+        if (mInputSystemController.GetButtonHold(mInputSystemActionMap, "Vertical") || CalcVirtualVerticalRaw() != 0.0f)
         {
             mVerticalInputCount++;
         }
@@ -349,7 +348,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
             mVerticalInputCount = 0;
         }
 
-        if (mInputSystemController.GetButtonHold(mInputSystemActionMap, "Horizontal"))
+        if (mInputSystemController.GetButtonHold(mInputSystemActionMap, "Horizontal") || CalcVirtualHorizontalRaw() != 0.0f)
         {
             mHorizontalInputCount++;
         }

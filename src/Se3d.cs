@@ -12,6 +12,7 @@ public class Se3d : PoolObj<Se3d>
 
 	protected override void Sleep()
 	{
+		this.mSource.loop = false;
 		this.gameObject.SetActive(false);
 	}
 

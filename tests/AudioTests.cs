@@ -138,6 +138,18 @@ public class AudioTests : WorldTest
     }
 
     [Fact]
+    public void Play3dSeClip_OnAPlayerPooledFromALoop_PlaysOnceAndPools()
+    {
+        MakeGlobal();
+        var am = AudioRig.Build();
+        am.Play3dSeLoop(SeList.PLAYER_ATK1, am.transform).Stop();
+        Frames(1);
+        var se = am.Play3dSe(Host.CreateAudioClip("short", 0.2f), Vector3.zero);
+        Host.Run(0.5f);
+        Assert.False(se.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void PlayBgm_PlaysIntro_SchedulesLoopAtIntroEnd_FadeoutFadesAndStops()
     {
         MakeGlobal();
@@ -169,6 +181,21 @@ public class AudioTests : WorldTest
         Assert.True(fade.IsCompleted);
         Assert.Empty(AudioRig.Active<BgmSection>(am));
         Assert.DoesNotContain(Host.logs, l => l.type == LogType.Exception || l.type == LogType.Error);
+    }
+
+    [Fact]
+    public void PlayBgm_InTheFrameTheIntroPools_PlaysTheNewIntro()
+    {
+        MakeGlobal();
+        var am = AudioRig.Build();
+        am.PlayBgm(AudioRig.sTown);
+        Host.Step();
+        var intro = Assert.Single(AudioRig.Active<BgmSection>(am));
+        while (!intro.IsSleep()) Host.Step();
+        am.PlayBgm(AudioRig.sTown, -1f, true);
+        Frames(2);
+        Assert.Equal("town_intro", Assert.Single(AudioRig.Active<BgmSection>(am)).Aus.clip.name);
+        Assert.DoesNotContain(Host.logs, l => l.type == LogType.Warning);
     }
 
     [Fact]

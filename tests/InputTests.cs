@@ -45,6 +45,15 @@ public class InputTests : WorldTest
     }
 
     [Fact]
+    public void GetIntMove_HeldLeftPadStepsTheCursor()
+    {
+        var input = Ready();
+        input.SetVirtualButtonDown("Left");
+        Host.Step();
+        Assert.Equal(-1, input.GetIntMove().x);
+    }
+
+    [Fact]
     public void VirtualButton_DownOneFrameUpOneFrame_DirectionsAddToAxesClamped()
     {
         var input = Ready();
@@ -99,6 +108,19 @@ public class InputTests : WorldTest
         Host.Step();
         Assert.True(input.IsTouchUp());
         Assert.False(input.IsFlickDetected());
+    }
+
+    [Fact]
+    public void FingerSwipeAndLift_Flicks()
+    {
+        var input = Ready();
+        Host.TouchBegin(0, new Vector2(500, 500));
+        Host.Step();
+        Host.TouchMove(0, new Vector2(500, 400));
+        Host.TouchEnd(0);
+        Host.Step();
+        Host.Step();
+        Assert.True(input.IsTouchUp() && input.IsFlickDetected(eDirection.Down));
     }
 
     class TouchUser : IUseTouch
@@ -158,6 +180,22 @@ public class InputTests : WorldTest
         Assert.Equal(2f, input.GetPinchRate(), 4);
         Assert.Equal(50f / 1080f, input.GetPanMoveNormalized().x, 5);
         Assert.Equal(new Vector2(200, 100) / 1080f, input.GetPinchCenter());
+    }
+
+    [Fact]
+    public void PanMove_ReadsZeroOnTheFirstFrameOfANewGesture()
+    {
+        var input = Ready();
+        Host.TouchBegin(0, new Vector2(100, 100));
+        Host.TouchBegin(1, new Vector2(200, 100));
+        Host.Step();
+        Host.TouchMove(1, new Vector2(300, 100));
+        Host.TouchEnd(0);
+        Host.TouchEnd(1);
+        Frames(2);
+        Host.ScrollMouse(new Vector2(0, 1));
+        Host.Step();
+        Assert.Equal(Vector2.zero, input.GetPanMoveNormalized());
     }
 
     [Fact]
