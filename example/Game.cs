@@ -97,7 +97,7 @@ public class ExampleNovelEventer : NovelEventerBase
     }
 }
 
-/// <summary>The game's letter effect: [wave r=...]text[/wave] moves each letter round a circle.</summary>
+/// <summary>The game's letter effect: &lt;wave r=...&gt;text&lt;/wave&gt; in a message moves each letter round a circle.</summary>
 public class WaveTagHandler : ASoldanexNovelCharTweenTagHandler
 {
     float mRadius;

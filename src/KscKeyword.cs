@@ -61,7 +61,7 @@ public static class Ksc
         // layer=1' gives name 'bg' and attributes file=a, layer=1. Tokens without '=' are ignored,
         // and a repeated attribute name throws from Dictionary.Add.
         command_no_sym = eraseNoMeanBlank(command_no_sym);
-        if (command_no_sym[command_no_sym.Length - 1] == '\r') // ドラッグ・アンド・ドロップで発生する末尾改行コードを除去
+        if (command_no_sym.Length > 0 && command_no_sym[command_no_sym.Length - 1] == '\r') // ドラッグ・アンド・ドロップで発生する末尾改行コードを除去
         {
             command_no_sym = command_no_sym.Remove(command_no_sym.Length - 1, 1);
         }
@@ -134,12 +134,11 @@ public static class Ksc
     static string eraseNoMeanBlank(string source)
     {
         string dest_str = source;
-        // Expects a non-empty string, because both loops index the first and last character.
-        while (dest_str[0] == ' ') // 最初の空白を排除
+        while (dest_str.Length > 0 && dest_str[0] == ' ') // 最初の空白を排除
         {
             dest_str = dest_str.Remove(0, 1);
         }
-        while (dest_str[dest_str.Length - 1] == ' ') // 文末の空白を削除
+        while (dest_str.Length > 0 && dest_str[dest_str.Length - 1] == ' ') // 文末の空白を削除
         {
             dest_str = dest_str.Remove(dest_str.Length - 1, 1);
         }
@@ -204,9 +203,9 @@ public static class Ksc
                     ++f_ptr;
                     while (f_ptr < command.Length && command[f_ptr] == ' ') { ++f_ptr; }
 
-                    // The '*' and the spaces around it are cut out and the original command is
-                    // reparsed, so expansions made earlier in this call are replaced.
-                    work_command = command.Substring(0, b_ptr);
+                    // The '*' and the spaces around it are cut out, and the text expanded so far
+                    // with the rest of the command is reparsed.
+                    work_command = expanded.Substring(0, expanded.Length - (i - b_ptr));
                     if (f_ptr < command.Length)
                     {
                         if (command[f_ptr] != ']') { work_command = work_command + " "; }

@@ -94,6 +94,19 @@ public class NovelTests : WorldTest
         Assert.Equal("@bg file = a", Ksc.ExpandCommmandInMacro("@bg *", new Dictionary<string, string> { { "file", "a" } }));
     }
 
+    [Fact]
+    public void CalcCommandNameAndAttributes_DoubleSpaceParsesAsOneAndEmptyTagDoesNotThrow()
+    {
+        Assert.Equal(new Dictionary<string, string> { { "file", "a" } }, Attrs("[bg  file=a]"));
+        Assert.Empty(Attrs("[]"));
+    }
+
+    [Fact]
+    public void ExpandCommmandInMacro_StarKeepsPercentExpansionBeforeIt()
+    {
+        Assert.Equal("[chara text = Alice name = Alice]", Ksc.ExpandCommmandInMacro("[chara text=%name *]", new Dictionary<string, string> { { "name", "Alice" } }));
+    }
+
     // ---- J2: playback ----
 
     [Fact]
@@ -274,5 +287,22 @@ public class NovelTests : WorldTest
             Assert.True(text.GetCharOffset(i).magnitude > 0f);
             Assert.True(text.GetCharColor(i).b < 1f);
         }
+    }
+
+    [Fact]
+    public void Presenter_TagAfterInMessageCommandTweensItsOwnLetters()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var label = NovelTestScene.Label(view);
+        var presenter = ShownPresenter(view);
+        presenter.RegisterInlineWaitCommand("w", 0.1f);
+
+        presenter.AppendMessage("Look|w| at <wave>this</wave>!");
+        ShowFrames(presenter, 40);
+
+        Assert.Equal("Look at this!", label.text);
+        for (int i = 0; i < label.text.Length; ++i)
+            Assert.Equal(i >= 8 && i < 12, label.GetCharOffset(i).magnitude > 0.01f);
     }
 }
