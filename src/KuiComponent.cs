@@ -401,11 +401,12 @@ public class KuiComponent : CacheBehaviour
     float from_a = this.mAlphaWidget.GetAlpha();
     Vector3 from_p = transform.localPosition;
     Vector3 from_s = transform.localScale;
-    // Nothing to tween, so any tween already running keeps going.
+    // Nothing to tween, so any tween already running stops where it is.
     if (to_a == from_a &&
         to_p == from_p &&
         to_s == from_s)
     {
+      mTweenAlphaToken.Cancel();
       return;
     }
     // Cancels the previous tween so a Hide issued during a Show does not fight it; the new tween

@@ -141,8 +141,8 @@ public class SoldanexEdge : MonoBehaviour
 
     public Vector3 GetCurrentPos(SoldanexNode to, float normalTime)
     {
-        // Unlike GetNextPos, ignores the direction and always measures time from mFrom.
-        return transform.TransformPoint(SoldanexVec.CalcSmoothPos(mCp.ToArray(), normalTime));
+        // Like GetNextPos, moving toward mFrom measures time from mTo.
+        return transform.TransformPoint(SoldanexVec.CalcSmoothPos(mCp.ToArray(), to == mFrom ? 1.0f - normalTime : normalTime));
     }
 
     public void RefleshLine()
@@ -211,8 +211,8 @@ public class SoldanexEdge : MonoBehaviour
     public Vector3 CalcNearPos(Vector3 pos, out float sqrMag)
     {
         var from = transform.TransformPoint(mCp[0]);
-        // Uses only the first two control points, so curved edges are treated as straight here.
-        var to = transform.TransformPoint(mCp[1]);
+        // Uses only the end points, so curved edges are treated as straight here.
+        var to = transform.TransformPoint(mCp[mCp.Count - 1]);
 
         return SoldanexVec.ProjectPointToSegment(pos, from, to, out sqrMag);
     }

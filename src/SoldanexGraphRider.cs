@@ -63,7 +63,6 @@ public class SoldanexGraphRider
             return mRoute[mRoute.Count - 1].transform.position;
         }
 
-        // Passes the next node only for its signature; GetCurrentPos ignores it.
         return mCurrentEdge.GetCurrentPos(mRoute[mCurrentIdx + 1], mTimeInEdge);
     }
 

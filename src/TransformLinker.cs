@@ -36,7 +36,9 @@ public class TransformLinker : MonoBehaviour {
         mFrom = from;
         mToPos = to;
         mTo = null;
+        mIsUseTransLink = false;
         // Called at once so the arc is drawn without waiting a frame.
+        mArrow.SetFromTo(from.position, to);
         Update();
     }
 

@@ -78,4 +78,18 @@ public class FollowerTests : WorldTest
         Host.Step();
         Assert.True(arrow == null);
     }
+
+    [Fact]
+    public void TransformLinker_LinkedThenPointedAtAPoint_DrawsAtOnceAndStays()
+    {
+        var arrow = Object.Instantiate(ArrowPrefab());
+        var linker = arrow.GetComponent<TransformLinker>();
+        var from = new GameObject("From").transform; // at the origin
+        linker.SetFromTo(from, new GameObject("To").transform);
+        Host.Step();
+        linker.SetFromTo(from, new Vector3(0, 0, 6));
+        Assert.Equal(new Vector3(0, 0, 6), Line(arrow, "Tip").GetPosition(0));
+        Host.Step();
+        Assert.True(arrow != null);
+    }
 }

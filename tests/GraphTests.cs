@@ -110,6 +110,26 @@ public class GraphTests : WorldTest
     }
 
     [Fact]
+    public void RailRider_GetCurrentPosOnReversedEdgeIsWhereItRode()
+    {
+        var a = Node("A", 0, 0); var b = Node("B", 0, 6);
+        Edge(b, a);
+        Wake();
+        var rider = SoldanexGraphRider.GenRailRider(mGraph, 0);
+        Assert.Equal(rider.CalcNextPos(2.7f, out _), rider.GetCurrentPos(), Near);
+    }
+
+    [Fact]
+    public void CalcNearestRailPosition_OnCurvedEdgeReachesItsFarEnd()
+    {
+        var a = Node("A", 0, 0); var c = Node("C", 10, 0);
+        Edge(a, c, new Vector3(5, 0, 5));
+        Wake();
+        var rider = SoldanexGraphRider.GenRailRider(mGraph, 0);
+        Assert.Equal(c.transform.position, rider.CalcNearestRailPosition(c.transform.position), Near);
+    }
+
+    [Fact]
     public void CalcNearGridPosition_SnapsWithShiftOnWorldGridOrOnScaledLocalGrid()
     {
         var config = ScriptableObject.CreateInstance<SoldanexGraphConfig>();

@@ -156,6 +156,21 @@ public class PanelTests : WorldTest
         Assert.Equal((Vector3.zero, Vector3.one), (t.localPosition, t.localScale));
     }
 
+    [Fact]
+    public void HideThenShowInOneFrame_StaysShown()
+    {
+        MakeGlobal();
+        var prefab = Host.NewPrefab("Root");
+        UiTestScene.Panel<KuiComponent>("Panel", prefab.transform, 0.2f);
+        var kui = UiTestScene.Spawn(prefab).GetComponentInChildren<KuiComponent>();
+        kui.Show();
+        Host.Run(0.3f);
+        kui.Hide();
+        kui.Show();
+        Host.Run(0.3f);
+        Assert.Equal(1f, kui.GetComponent<CanvasGroup>().alpha);
+    }
+
     class CountingControl : KuiPanelControl
     {
         public int mShows, mHides;
