@@ -169,6 +169,54 @@ public class NovelTests : WorldTest
         Assert.Contains(Host.logs, l => l.type == LogType.Error && l.message.Contains("Unknown command [nosuch]"));
     }
 
+    [Fact]
+    public void Playback_MacroCallRunsItsBodyWithTheCallsAttributes()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var eventer = new GameObject("Eventer").AddComponent<ExampleNovelEventer>();
+        eventer.LoadNovel(new TextAsset("[macro name=greet]\n[show name=%who]\nHi %who\n[endmacro]\n[greet who=Leo]\n"), NovelTestScene.NewPresenter(view));
+        Frames(40);
+        Assert.Equal(new[] { "Leo" }, eventer.mShown);
+        Assert.Equal("Hi Leo", NovelTestScene.Label(view).text);
+        Assert.DoesNotContain(Host.logs, l => l.type != LogType.Log);
+    }
+
+    [Fact]
+    public void Fork_ChildEndingInItsFirstFramePutsAwayOnlyItsWindow()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var side = NovelTestScene.BuildView();
+        var presenter = NovelTestScene.NewPresenter(view);
+        presenter.SetViews(new ISoldanexNovelMessageView[] { view, side });
+        var eventer = new GameObject("Eventer").AddComponent<ExampleNovelEventer>();
+        eventer.LoadNovel(new TextAsset("[fork storage=nosuch processid=kid view=1]\nMain page\n"), presenter);
+        Frames(40);
+        Assert.True(view.gameObject.activeSelf);
+        Assert.False(side.gameObject.activeSelf);
+        Assert.Equal("Main page", NovelTestScene.Label(view).text);
+        Assert.DoesNotContain(Host.logs, l => l.type == LogType.Exception);
+    }
+
+    [Fact]
+    public void LoadNovel_NewScriptReplacesThePlayingOne()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var presenter = NovelTestScene.NewPresenter(view);
+        var eventer = new GameObject("Eventer").AddComponent<ExampleNovelEventer>();
+        var old = eventer.LoadNovel(new TextAsset("Old page\n[show name=Old]\nOld end\n"), presenter);
+        Frames(20);
+        eventer.LoadNovel(new TextAsset("New page\n[show name=New]\n"), presenter);
+        Frames(20);
+        Press(Key.Z);
+        Frames(40);
+        Assert.Equal(new[] { "New" }, eventer.mShown);
+        Assert.Equal("New page", NovelTestScene.Label(view).text);
+        Assert.True(eventer.mIsEnded && old == null);
+    }
+
     // ---- J3: markup and letter tweens ----
 
     /// <summary>What NovelMessage does each frame while shown: the presenter's show update, then the frame.</summary>

@@ -25,6 +25,8 @@ public class NovelEngine : MonoBehaviour
     bool mIsForkedPresenter;
     NovelEngine mRoot;
     readonly Dictionary<string, NovelEngine> mChildren = new Dictionary<string, NovelEngine>();
+    readonly Dictionary<string, List<string>> mMacros = new Dictionary<string, List<string>>();
+    List<string> mMacroBody;
 
     public static NovelEngine GetMainInstance()
     {
@@ -33,6 +35,10 @@ public class NovelEngine : MonoBehaviour
 
     public static NovelEngine LoadInstance(TextAsset novel, ISoldanexNovelMessagePresenter message_presenter)
     {
+        if (sMainInstance != null)
+        {
+            Destroy(sMainInstance.gameObject);
+        }
         var engine = Create(novel, message_presenter, "");
         sMainInstance = engine;
         return engine;
@@ -127,6 +133,11 @@ public class NovelEngine : MonoBehaviour
         {
             await DoCommand(command);
         }
+        if (IsReplacedOrDestroyed())
+        {
+            return;
+        }
+        enabled = false;
 
         if (is_main)
         {
@@ -161,8 +172,25 @@ public class NovelEngine : MonoBehaviour
         Destroy(gameObject);
     }
 
+    /// <summary>
+    /// A replaced or destroyed engine runs no further command and calls no callback.
+    /// </summary>
+    bool IsReplacedOrDestroyed()
+    {
+        return this == null || (string.IsNullOrEmpty(mProcessId) && sMainInstance != this);
+    }
+
     async UniTask DoCommand(string command)
     {
+        if (IsReplacedOrDestroyed())
+        {
+            return;
+        }
+        if (mMacroBody != null && !Ksc.IsCommandNormalAndName(command, "endmacro"))
+        {
+            mMacroBody.Add(command);
+            return;
+        }
         if (Ksc.IsCommandMessageRaw(command))
         {
             mLastCommand = command;
@@ -212,6 +240,18 @@ public class NovelEngine : MonoBehaviour
                 SoldanexDic.TryGetValueT(ref view, attr, "view");
                 StartChildProcess(attr["processid"], SoldanexNovel.LoadScript(attr["storage"]), view);
                 return;
+            // Macro: [macro name=x] ... [endmacro] keeps the body; [x a=b] runs it with %a expanded.
+            case "macro": mMacroBody = mMacros[attr["name"]] = new List<string>(); return;
+            case "endmacro": mMacroBody = null; return;
+        }
+
+        if (mMacros.TryGetValue(name, out var body))
+        {
+            foreach (var body_command in body)
+            {
+                await DoCommand(Ksc.ExpandCommmandInMacro(body_command, attr));
+            }
+            return;
         }
 
         var callbacks = mEventer?.GetCallbacks();

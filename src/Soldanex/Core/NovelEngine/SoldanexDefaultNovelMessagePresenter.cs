@@ -333,12 +333,9 @@ namespace Soldanex.Core.NovelEngine
                 viewsDisposble.Dispose();
             }
 
-            foreach (var view in mViews)
-            {
-                // Every window is deactivated, so a later Init must activate the current window
-                // again.
-                view.Window.gameObject.SetActive(false);
-            }
+            // Only this presenter's own window is put away; the other views are shared with other
+            // presenters.
+            CurrentWindow.gameObject.SetActive(false);
             mViews.Clear();
         }
 
