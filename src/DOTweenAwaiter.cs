@@ -5,7 +5,7 @@ using DG.Tweening;
 
 /// <summary>
 /// Awaitable for a tween: completes when the tween completes or is killed. When the token is
-/// cancelled, the chosen TweenCancelBehaviour is applied to the tween, which then ends the await
+/// cancelled, the chosen TweenCancelBehaviour is applied to the tween and the await ends
 /// normally (no exception).
 /// </summary>
 public class DOTweenAwaiter : INotifyCompletion
@@ -59,7 +59,7 @@ public class DOTweenAwaiter : INotifyCompletion
         mTween.onKill += on_end;
         if (mCancellationToken.CanBeCanceled)
         {
-            registration = mCancellationToken.Register(ApplyCancelBehaviour);
+            registration = mCancellationToken.Register(() => { ApplyCancelBehaviour(); on_end(); });
         }
     }
 

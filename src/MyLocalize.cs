@@ -264,7 +264,7 @@ public class MyLocalize
         {
             listener.OnLanguageChanged();
         }
-        foreach (var localizer in InterfaceHelper.FindObjects<ILocalizer>(false))
+        foreach (var localizer in InterfaceHelper.FindObjects<ILocalizer>(true))
         {
             localizer.OnPostLanguageChanged();
         }

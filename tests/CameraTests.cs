@@ -65,10 +65,11 @@ public class CameraTests : WorldTest
         Host.Step(0.25f);
         AssertNear(new Vector3(0.5f, 0, -10), poser.transform.position); // 0.3 snaps to 0.5
 
-        poser.StartQuake(0.5f, 3f);
+        poser.StartQuake(0.5f, 30f);
         Assert.True(poser.IsQuake());
         Host.Step(0.25f);
         Assert.True(poser.IsQuake());
+        Assert.NotEqual(new Vector3(0.5f, 0, -10), poser.transform.position); // shaken
         Host.Step(0.25f);
         Assert.False(poser.IsQuake());
         Host.Step(0.25f);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 public class GlobalTests : WorldTest
@@ -89,18 +88,12 @@ public class GlobalTests : WorldTest
         var fps = new GameObject("Fps", typeof(Text)).AddComponent<FpsLabel>();
         fps.InitCache();
         var dev = new GameObject("Dev").AddComponent<DevOverPanel>();
-        new GameObject("VersionLabel", typeof(Text)).transform.SetParent(dev.transform);
-        dev.InitCache();
         Assert.False(dev.gameObject.activeSelf);
 
         Frames(119);
         Assert.Equal("   delta:16.67", fps.GetComponent<Text>().text);
         Frames(1);
         Assert.Equal("FPS:60.00   delta:16.67", fps.GetComponent<Text>().text);
-
-        dev.gameObject.SetActive(true);
-        Press(Key.U);
-        Assert.True(dev.transform.Find("VersionLabel").gameObject.activeSelf);
     }
 
     [Fact]

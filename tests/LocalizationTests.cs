@@ -48,8 +48,10 @@ public class LocalizationTests : WorldTest
         Assert.Equal("Title", label.GetComponent<Text>().text);
 
         global.mSaveData.mLanguage = eLanguage.Japanese;
+        label.gameObject.SetActive(false); // hidden during the change, shown after it
         MyLocalize.ApplyAllLocalizerNow();
         Frames(1);
+        label.gameObject.SetActive(true);
         MyLocalize.UnregisterLanguageChangedListener(listener);
 
         Assert.Equal("Taitoru", tmp.GetComponent<TextMeshPro>().text);
@@ -75,6 +77,14 @@ public class LocalizationTests : WorldTest
         Assert.Equal("MainMessage,empty", MyLocalize.GetCommon("MainMessage", "empty"));
         Assert.Equal("Other,title", MyLocalize.Get("Other", "title"));
         Assert.Equal(4, MyLocalize.GetLabelNum("MainMessage"));
+    }
+
+    [Fact]
+    public void CrlfTable_ReadsTheSameOnASecondLoad()
+    {
+        LoadTables("KEY,English\r\na,b\r\nc,d");
+        MyLocalize.InitAndLoadAll();
+        Assert.Equal("d", MyLocalize.GetCommon("MainMessage", "c"));
     }
 
     [Fact]

@@ -30,9 +30,7 @@ public class SaveTests : WorldTest
     public void MissingFile_GivesFreshInitSaveAndBackupOnlyLogs()
     {
         QualitySettings.SetQualityLevel(2);
-        SoldanexSave.InitSavePath();
-        ExampleSaveData save = null;
-        SoldanexSave.LoadSaveData(ref save);
+        var save = MakeGlobal().mSaveData;
         Assert.Equal(2, save.mSaveDataVersion);
         Assert.NotNull(save.mAudioSettings);
         // a loaded save follows the engine's quality level

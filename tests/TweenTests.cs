@@ -53,6 +53,15 @@ public class TweenTests : WorldTest
     }
 
     [Fact]
+    public void ToAwaiter_CancelEndsTheAwaitOfAnInfiniteLoopWithComplete()
+    {
+        var cts = new CancellationTokenSource();
+        Await(MakeTween().SetLoops(-1), cts.Token, TweenCancelBehaviour.Complete);
+        cts.Cancel();
+        Assert.True(mDone);
+    }
+
+    [Fact]
     public void CYInstructions_WaitForLoopsPositionCompletionAndKill()
     {
         var tween = MakeTween(1f).SetLoops(2);

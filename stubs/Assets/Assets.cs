@@ -16,7 +16,7 @@ namespace UnityEngine
         public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
         public TextAsset(byte[] bytes) { mBytes = bytes; }
         public string text => Encoding.UTF8.GetString(mBytes);
-        public byte[] bytes => mBytes;
+        public byte[] bytes => (byte[])mBytes.Clone();
     }
 
     public static partial class Resources
