@@ -63,7 +63,7 @@ namespace UnityEngine
         {
             foreach (var go in AllGameObjects())
             {
-                if (!includeInactive && !go.activeInHierarchy) continue;
+                if (!includeInactive && !go.activeInHierarchy || Host.IsPrefab(go.transform.root.gameObject)) continue; // prefab assets are not in the scene
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (var c in go.m_Components.ToArray())
                     if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
