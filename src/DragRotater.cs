@@ -76,7 +76,7 @@ public class DragRotater : CacheBehaviour, IUseTouch, IPointerDownHandler, IPoin
 	void OnPress(bool isPressed)
 	{
 		if(enabled){
-			if(isPressed && !MyInput.gi().IsTouchDown(this)){//入力イベントは排他的
+			if(isPressed && !MyInput.gi().IsTouchDown()){//入力イベントは排他的
 				return;
 			}
 			if(isPressed){

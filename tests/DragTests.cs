@@ -135,6 +135,7 @@ public class DragTests : WorldTest
         Near(Vector3.zero, block.transform.position);
         Assert.Equal(0f, block.transform.eulerAngles.z, 2);
         Assert.Equal(new[] { "rotstart", "rotrelease" }, panel.mCalls);
+        Assert.DoesNotContain(Host.logs, l => l.type == LogType.Error); // no lookup of a not yet bound touch
     }
 
     [Fact]
