@@ -49,6 +49,7 @@ public class Effect : CacheBehaviour {
         transform.rotation = rot;
         transform.localScale = local_scale;
         mSelfLifeTime = 0f;
+        mTraceTrans = null;
         gameObject.SetActive(true);
     }
 

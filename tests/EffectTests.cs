@@ -107,6 +107,8 @@ public class EffectTests : WorldTest
         Assert.Same(fx, again);
         Assert.Null(again.transform.parent);
         Assert.True(again.gameObject.activeInHierarchy);
+        Frames(1); // the reused effect no longer traces the old target
+        Assert.Equal(Vector3.one, again.transform.position);
         Assert.DoesNotContain(Host.logs, l => l.type == LogType.Error);
     }
 }
