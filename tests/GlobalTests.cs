@@ -77,8 +77,11 @@ public class GlobalTests : WorldTest
 
         var before = new RenderTexture(4, 4, 0, RenderTextureFormat.ARGB32);
         RenderTexture.active = before;
-        SoldanexRender.ClearRenderTexture(new RenderTexture(8, 8, 0, RenderTextureFormat.ARGB32));
+        var target = new RenderTexture(8, 8, 0, RenderTextureFormat.ARGB32);
+        SoldanexRender.ClearRenderTexture(target);
         Assert.Same(before, RenderTexture.active);
+        Assert.Equal(Color.clear, target.m_ClearedTo);
+        Assert.Null(before.m_ClearedTo);
     }
 
     [Fact]

@@ -71,6 +71,8 @@ namespace UnityEngine
     public partial class RenderTexture : Texture
     {
         public static RenderTexture active { get; set; }
+        /// <summary>Stand-in only: the colour GL.Clear last filled this texture with (nothing is drawn).</summary>
+        public Color? m_ClearedTo;
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
@@ -83,7 +85,7 @@ namespace UnityEngine
 
     public static partial class GL
     {
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { if (clearColor && RenderTexture.active != null) RenderTexture.active.m_ClearedTo = backgroundColor; }
     }
 
     /// <summary>Draws nothing; color is kept.</summary>
