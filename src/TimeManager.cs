@@ -124,6 +124,8 @@ public class TimeManager : MonoBehaviour {
 	}
 
 	public void ExecUpdate() {
+		mPauseStatePrePreFrame = mPauseStatePreFrame;
+		mPauseStatePreFrame = mPauseState;
 		var timeSpeed = mGamePlaySpeed;
 		if ((MyInput.gi()).GetDebugKey( Key.LeftCtrl )) {
 			if ((MyInput.gi()).GetDebugKey( Key.LeftShift )) {

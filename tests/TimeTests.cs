@@ -48,6 +48,18 @@ public class TimeTests : WorldTest
     }
 
     [Fact]
+    public void IsChangePauseState_HoldsForTheFrameAfterAChangeOnly()
+    {
+        MakeGlobal();
+        var tm = TimeManager.gi();
+        tm.SetPauseState(ePauseState.eAllStop);
+        Host.Step();
+        Assert.True(tm.IsChangePauseState());
+        Host.Step();
+        Assert.False(tm.IsChangePauseState());
+    }
+
+    [Fact]
     public void WaitWithTimeout_ReturnsAtItsTimeWithWarningOrWhenTheTaskEnds()
     {
         MakeGlobal();
