@@ -134,6 +134,7 @@ public class DialogTests : WorldTest
         Host.Run(0.5f);
         Assert.False(icon.activeSelf);
         OverUiPanel.gi().StartSaving();
+        Host.Run(0.6f); // an unignored call would have hidden it at 1.6 s
         Assert.True(icon.activeSelf);
     }
 
