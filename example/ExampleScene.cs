@@ -2,6 +2,7 @@
 // and baked as the editor does, and the example's data files registered as assets. The tests use it too.
 using System;
 using System.IO;
+using System.Linq;
 using Soldanex.Core.NovelEngine;
 using TMPro;
 using UnityEngine;
@@ -39,7 +40,7 @@ public static class ExampleScene
     /// <summary>The AudioManager prefab with 2D and 3D SE players, the SE table (blank clips) and an empty BGM table.</summary>
     public static void RegisterAudioManager()
     {
-        var names = Enum.GetNames(typeof(SeList));
+        var names = Enum.GetValues<SeList>().Distinct().Select(v => v.ToString()).ToArray(); // one clip per value
         foreach (var n in names) Host.RegisterAsset("Audio/Se/" + n, Host.CreateAudioClip(n, 0.1f));
         var table = ScriptableObject.CreateInstance<SeTable>();
         Host.SetField(table, "mSeTable", Array.ConvertAll(names, n => "Audio/Se/" + n));

@@ -1,9 +1,10 @@
 namespace Constant
 {
-    /// <summary>Sound effects; SeTable's clip list is indexed by these values. 0 is the silent dummy.</summary>
+    /// <summary>Sound effects; SeTable's clip list is indexed by these values. 0 is the silent dummy (Non: no sound).</summary>
     public enum SeList
     {
         DUMMY_2D = 0,
+        Non = DUMMY_2D,
         PLAYER_ATK1 = 1,
         SE_UI_SUBMIT = 2,
         SE_UI_CANCEL = 3,

@@ -11,7 +11,7 @@ static class AudioRig
 
     public static AudioManager Build()
     {
-        var paths = Enum.GetNames(typeof(SeList)).Select(n => "Audio/Se/" + n).ToArray();
+        var paths = Enum.GetValues<SeList>().Distinct().Select(v => "Audio/Se/" + v).ToArray();
         foreach (var p in paths) Host.RegisterAsset(p, Host.CreateAudioClip(p, cSeLength));
         var se_table = Host.RegisterAsset("Table/SeTable", ScriptableObject.CreateInstance<SeTable>());
         Host.SetField(se_table, "mSeTable", paths);

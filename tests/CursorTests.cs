@@ -171,6 +171,7 @@ public class CursorTests : WorldTest
         Assert.True(toggle.IsOn);
         Assert.Equal(1, toggled);
         Assert.True(root.transform.Find("Panel/Toggle/CheckMark").gameObject.activeSelf);
+        Assert.DoesNotContain(Host.logs, l => l.type == LogType.Warning); // the default toggle sound "Non" is silent
 
         Press(Key.DownArrow);
         var slider = ((KuiSlider)Button(root, "Slider")).GetSlider();
