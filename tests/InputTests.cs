@@ -338,6 +338,7 @@ public class InputTests : WorldTest
         var input = Ready();
         var submit = input.GetBinding("Submit", "Keyboard").id;
         var cancel = input.GetBinding("Cancel", "Keyboard").id;
+        input.DisableAllActions(); // Unity rebinds disabled actions only
         var task = input.InteractiveRebindAsync(input.GetAction("Submit"), submit, replacableGroup: "Keyboard");
         Frames(2);
         Assert.False(task.IsCompleted);

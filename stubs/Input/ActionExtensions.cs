@@ -92,18 +92,19 @@ namespace UnityEngine.InputSystem
             return -1;
         }
 
-        public static RebindingOperation PerformInteractiveRebinding(this InputAction action) => new RebindingOperation();
+        public static RebindingOperation PerformInteractiveRebinding(this InputAction action) => new RebindingOperation { mAction = action };
 
         /// <summary>
         /// Waits, once started, for a button pressed on any device; the path of the first one that passes the path
         /// filters is handed to OnApplyBinding (the project always applies the binding there, so the mask only
-        /// names it). The canceling control cancels.
+        /// names it). The canceling control cancels. As in Unity, an enabled action cannot be rebound.
         /// </summary>
         public sealed partial class RebindingOperation
         {
             readonly List<InputControl> mCancelControls = new List<InputControl>();
             readonly List<string> mIncluding = new List<string>();
             Action<RebindingOperation, string> mOnApply;
+            internal InputAction mAction;
 
             public bool started { get; private set; }
             public bool completed { get; private set; }
@@ -117,6 +118,7 @@ namespace UnityEngine.InputSystem
             public RebindingOperation Start()
             {
                 if (started) return this;
+                if (mAction.enabled) throw new InvalidOperationException($"Cannot rebind action '{mAction.name}' while it is enabled");
                 InputState.EnsureHooked();
                 started = true;
                 completed = canceled = false;
