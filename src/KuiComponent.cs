@@ -243,6 +243,7 @@ public class KuiComponent : CacheBehaviour
       // time under about 0.0167 s snaps.
       if (mEaseTimeIn < 1f / Application.targetFrameRate)
       {
+        mTweenAlphaToken.Cancel();
         transform.localPosition = mTruePosition;
         transform.localScale = mTrueScale;
         mAlphaWidget.SetAlpha(mTrueAlpha);
@@ -287,6 +288,7 @@ public class KuiComponent : CacheBehaviour
     {
       if (mEaseTimeOut < 1f / Application.targetFrameRate)
       {
+        mTweenAlphaToken.Cancel();
         transform.localPosition = mHiddenPosition;
         transform.localScale = mHiddenScale;
         mAlphaWidget.SetAlpha(mHiddenAlpha);
@@ -503,6 +505,7 @@ public class KuiComponent : CacheBehaviour
 
   private IEnumerator WaitForEased_Ie()
   {
+    yield return null;
     while (IsEasing())
     {
       yield return new WaitForEndOfFrame();

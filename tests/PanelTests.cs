@@ -126,6 +126,13 @@ public class PanelTests : WorldTest
         Assert.Equal(2f, anim.speed);
         Host.Run(0.25f);
         Assert.True(hide.IsCompleted && kui.IsHideAndStable());
+
+        kui.Show();
+        Host.Run(0.6f);
+        var ie = kui.HideIe(); // waits a frame for the Hide state, as HideTs does
+        Assert.True(ie.MoveNext());
+        Host.Step();
+        Assert.True(ie.MoveNext());
     }
 
     [Fact]
@@ -142,6 +149,7 @@ public class PanelTests : WorldTest
         Frames(1);
         Assert.Equal((new Vector3(100, 0, 0), new Vector3(0.5f, 0.5f, 1)), (t.localPosition, t.localScale));
 
+        Application.targetFrameRate = 60; // as a game sets it: the zero hide snaps
         kui.Show();
         Host.Run(0.25f);
         Assert.InRange(t.localPosition.x, 10f, 90f);
@@ -154,6 +162,7 @@ public class PanelTests : WorldTest
         kui.Show();
         Host.Run(0.6f);
         Assert.Equal((Vector3.zero, Vector3.one), (t.localPosition, t.localScale));
+        Application.targetFrameRate = -1;
     }
 
     [Fact]
