@@ -105,7 +105,7 @@ public static class Kui {
 
 	static public Vector2 ScreenToViewPortPoint(Vector2 screen_point) {
 		// Origin at screen centre, scaled by screen height. On a 1920×1080 screen, (1920,540)
-		// becomes about (0.444, 0), which is about (120, 0) in UI units.
+		// becomes about (0.889, 0), which is about (240, 0) in UI units.
 		return ( ( screen_point - new Vector2( Screen.width, Screen.height ) * 0.5f ) / Screen.height );
 	}
 

@@ -162,7 +162,6 @@ public class PanelTests : WorldTest
         kui.Show();
         Host.Run(0.6f);
         Assert.Equal((Vector3.zero, Vector3.one), (t.localPosition, t.localScale));
-        Application.targetFrameRate = -1;
     }
 
     [Fact]
