@@ -178,7 +178,7 @@ public static class Ksc
         {
             if (command[i] == '%')
             {
-                for (int j = command.Length - 1; j > i + 1; j--)
+                for (int j = command.Length - 1; j > i; j--)
                 {
                     string key = command.Substring(i + 1, j - i);
                     if (macro_attr.ContainsKey(key))
@@ -350,8 +350,8 @@ public class KscParser
     public List<string> MakeCommandListOnlyMessage()
     {
         var commands = MakeCommandList();
-        // Keeps only raw text, so msg tags are removed along with the other tags.
-        commands.RemoveAll(x => !Ksc.IsCommandMessageRaw(x));
+        // Keeps raw text and label messages ([msg label=x]); every other tag is removed.
+        commands.RemoveAll(x => !Ksc.IsCommandMessage(x));
         return commands;
     }
     #endregion

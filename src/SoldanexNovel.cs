@@ -21,9 +21,7 @@ public static class SoldanexNovel
 		NovelEngine ne = NovelEngine.GetMainInstance();
 		if(SoldanexDebug.isDevelop)
 		{
-			// The already formatted text is passed as the format string, so braces that survive
-			// the first formatting would be read as placeholders again.
-			Debug.LogWarningFormat(ne, StrWithNovel(ne, format, args));
+			Debug.LogWarningFormat(ne, "{0}", StrWithNovel(ne, format, args));
 		}
 	}
 	public static void Warning(bool condition, string format, params System.Object [] args)
@@ -33,7 +31,7 @@ public static class SoldanexNovel
 		{
 			if(condition == false)
 			{
-				Debug.LogWarningFormat(ne, StrWithNovel(ne, format, args));
+				Debug.LogWarningFormat(ne, "{0}", StrWithNovel(ne, format, args));
 			}
 		}
 	}
@@ -42,7 +40,7 @@ public static class SoldanexNovel
 		NovelEngine ne = NovelEngine.GetMainInstance();
 		if(SoldanexDebug.isDevelop)
 		{
-			Debug.LogErrorFormat(ne, StrWithNovel(ne, format, args));
+			Debug.LogErrorFormat(ne, "{0}", StrWithNovel(ne, format, args));
 		}
 	}
 

@@ -67,7 +67,7 @@ public class NovelTests : WorldTest
         var nested = new KscParser(text, "s").MakeLineNestedCommandsList();
         Assert.Equal(new[] { new[] { "A\r" }, new[] { "\r" }, new[] { "B\r" }, new[] { "[l]", "\r" }, new string[0] }, nested.Select(l => l.ToArray()));
 
-        Assert.Equal(new[] { "Hi" }, new KscParser("[msg label=a]\nHi\n[l]", "s").MakeCommandListOnlyMessage());
+        Assert.Equal(new[] { "[msg label=a]", "Hi" }, new KscParser("[msg label=a]\nHi\n[l]", "s").MakeCommandListOnlyMessage());
         // an unclosed '[' stays text; an '@' line is one command even with tags in it
         Assert.Equal(new[] { "a[b", "@x [y]" }, new KscParser("a[b\n@x [y]", "s").MakeCommandList());
         Assert.False(new KscParser((TextAsset)null).IsValid());
@@ -105,6 +105,12 @@ public class NovelTests : WorldTest
     public void ExpandCommmandInMacro_StarKeepsPercentExpansionBeforeIt()
     {
         Assert.Equal("[chara text = Alice name = Alice]", Ksc.ExpandCommmandInMacro("[chara text=%name *]", new Dictionary<string, string> { { "name", "Alice" } }));
+    }
+
+    [Fact]
+    public void ExpandCommmandInMacro_ExpandsSingleLetterKey()
+    {
+        Assert.Equal("[t v=X]", Ksc.ExpandCommmandInMacro("[t v=%a]", new Dictionary<string, string> { { "a", "X" } }));
     }
 
     // ---- J2: playback ----
@@ -180,6 +186,19 @@ public class NovelTests : WorldTest
         Assert.True(eventer.mIsEnded);
         Assert.False(global.IsNovelPlaying());
         Assert.Contains(Host.logs, l => l.type == LogType.Error && l.message.Contains("Unknown command [nosuch]"));
+    }
+
+    [Fact]
+    public void Playback_UnknownReplaceTagLogsWithTheMessageAndGoesOn()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var eventer = new GameObject("Eventer").AddComponent<ExampleNovelEventer>();
+        eventer.LoadNovel(new TextAsset("Hi {who}\n[show name=Bob]\n"), NovelTestScene.NewPresenter(view));
+        Frames(40);
+        Press(Key.Z);
+        Assert.Equal(new[] { "Bob" }, eventer.mShown);
+        Assert.Contains(Host.logs, l => l.type == LogType.Error && l.message.Contains("[Hi {who}]"));
     }
 
     [Fact]
@@ -291,6 +310,18 @@ public class NovelTests : WorldTest
     }
 
     [Fact]
+    public void Presenter_UnregisteredCommandAndKeyLogWhenNoneIsRegistered()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var presenter = ShownPresenter(view);
+        presenter.AppendMessage("{x}|w|y");
+        ShowFrames(presenter, 20);
+        Assert.Equal("{x}y", NovelTestScene.Label(view).text);
+        Assert.Equal(2, Host.logs.Count(l => l.type == LogType.Error));
+    }
+
+    [Fact]
     public void Presenter_AutoLineBreakShiftsTagsToTheirLetters()
     {
         MakeGlobal();
@@ -305,6 +336,20 @@ public class NovelTests : WorldTest
         Assert.Equal("aaaa bbbb \nccd", label.text);
         for (int i = 0; i < label.text.Length; ++i)
             Assert.Equal(label.text[i] == 'c', label.GetCharOffset(i).magnitude > 0.01f);
+    }
+
+    [Fact]
+    public void Presenter_ShowAllOnWrappedTextShowsEveryLetter()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var label = NovelTestScene.Label(view);
+        label.rectTransform.sizeDelta = new Vector2(100f, 100f);
+        var presenter = ShownPresenter(view);
+        presenter.AppendMessage("aaaa bbbb cc");
+        presenter.ShowAll();
+        Assert.Equal("aaaa bbbb \ncc", label.text);
+        Assert.True(presenter.IsLogFullShown);
     }
 
     [Fact]
@@ -352,5 +397,20 @@ public class NovelTests : WorldTest
         Assert.Equal("Look at this!", label.text);
         for (int i = 0; i < label.text.Length; ++i)
             Assert.Equal(i >= 8 && i < 12, label.GetCharOffset(i).magnitude > 0.01f);
+    }
+
+    [Fact]
+    public void Presenter_TagEndingAtInMessageCommandStopsThere()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var label = NovelTestScene.Label(view);
+        var presenter = ShownPresenter(view);
+        presenter.RegisterInlineWaitCommand("w", 0.1f);
+        presenter.AppendMessage("<wave>ab|w|</wave>cd");
+        ShowFrames(presenter, 40);
+        Assert.Equal("abcd", label.text);
+        for (int i = 0; i < 4; ++i)
+            Assert.Equal(i < 2, label.GetCharOffset(i).magnitude > 0.01f);
     }
 }

@@ -31,8 +31,8 @@ namespace Soldanex.Core.NovelEngine
         private bool mIsNotifyAddMessage;
         private float mInMessageWait;
         private IReceiveNovelMessage mNovelMessageReceiver;
-        private Dictionary<string, float> mInMessageWaitCommand;
-        private Dictionary<string, string> mReplaceTagDictionary;
+        private Dictionary<string, float> mInMessageWaitCommand = new();
+        private Dictionary<string, string> mReplaceTagDictionary = new();
 
         void ISoldanexNovelMessagePresenter.SetViews(IEnumerable<ISoldanexNovelMessageView> views)
         {
@@ -260,13 +260,13 @@ namespace Soldanex.Core.NovelEngine
             SoldanexNovelMessageHelper.TryRemoveInMessageCommand(ref tmp);
             mViewModel.Text.BaseText = tmp;
             mViewModel.Text.Preprocess();
-            // Setting ShownLength after Preprocess makes IsProcessFinished true for the current
-            // text.
-            mViewModel.Text.ShownLength = mViewModel.Text.NoTagText.Length;
             CurrentView.PopulateMessage(mViewModel.Text.NoTagText, i =>
             {
                 mViewModel.Text.InsertLineBreakAt(i);
             });
+            // Setting ShownLength after Preprocess and the line breaks makes IsProcessFinished true
+            // for the current text.
+            mViewModel.Text.ShownLength = mViewModel.Text.NoTagText.Length;
             MessageCalm();
             ShowLog(true);
         }
@@ -403,8 +403,6 @@ namespace Soldanex.Core.NovelEngine
         /// <param name="command"></param>
         private void DoInMessageCommand(string command)
         {
-            // If no wait command was ever registered, mInMessageWaitCommand is null and this
-            // throws instead of logging.
             if (mInMessageWaitCommand.ContainsKey(command))
             {
                 mInMessageWait = mInMessageWaitCommand[command];

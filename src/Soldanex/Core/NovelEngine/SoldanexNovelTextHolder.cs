@@ -114,11 +114,11 @@ namespace Soldanex.Core.NovelEngine
                 int foundIndex = mNoTagText.IndexOf('|', ShownLength, newShownLength - ShownLength);
                 if (foundIndex >= 0)
                 {
-                    // Removes the command from NoTagText, and the tags after it move left by its
-                    // length, so the letters they cover stay the same.
+                    // Removes the command from NoTagText, and the tags after it (an end right after
+                    // it too) move left by its length, so the letters they cover stay the same.
                     string inMessageCommand = SoldanexNovelMessageHelper.PopInMessageCommand(ref mNoTagText, foundIndex);
                     int removedLength = totalCharCount - mNoTagText.Length;
-                    foreach (SoldanexNovelTextMarkUpTag tag in mMarkUpTags) tag.ShiftIndex(foundIndex + removedLength, -removedLength);
+                    foreach (SoldanexNovelTextMarkUpTag tag in mMarkUpTags) tag.ShiftIndex(foundIndex + removedLength - 1, -removedLength);
                     ShownLength = foundIndex;
                     parsedCommand = inMessageCommand;
                 }
