@@ -252,6 +252,7 @@ public class PoserCamera : CacheBehaviour {
     }
 
     public void ChangeCamera(CameraPoserBase camera, float ease_time = -1) {
+        var replaced = mCurrentCamera;
         // If an ease is interrupted, it restarts from a fixed pose made from the camera's current
         // transform, so nothing jumps when the blend source changes.
         if (mPrevCamera != null) {
@@ -264,8 +265,8 @@ public class PoserCamera : CacheBehaviour {
         this.mCurrentCamera = camera;
 
         // Both posers are 2D focus cameras, so the position bounds carry over to the new camera.
-        if (mCurrentCamera is CameraFocus2dBase && mPrevCamera != null && mPrevCamera is CameraFocus2dBase) {
-            (mCurrentCamera as CameraFocus2dBase).SetPosBounds((mPrevCamera as CameraFocus2dBase).GetPosBounds());
+        if (mCurrentCamera is CameraFocus2dBase && replaced is CameraFocus2dBase) {
+            (mCurrentCamera as CameraFocus2dBase).SetPosBounds((replaced as CameraFocus2dBase).GetPosBounds());
         }
 
         mEaseTime = 0;

@@ -57,6 +57,19 @@ public class CameraTests : WorldTest
     }
 
     [Fact]
+    public void PoserCamera_InterruptedEaseKeepsThePosBounds()
+    {
+        MakeGlobal();
+        var poser = MakePoser(Vector3.zero, 10f);
+        poser.SetPosBounds(new Bounds(Vector3.zero, new Vector3(4, 4, 100)));
+        poser.StartLookAt(new Vector3(1, 0, 0), 1f);
+        Host.Step(0.25f);
+        poser.StartLookAt(new Vector3(10, 0, 0), 1f);
+        Host.Run(2f, 0.25f);
+        Assert.Equal(2f, poser.transform.position.x, 3);
+    }
+
+    [Fact]
     public void PoserCamera_LerpQuakeAndPixelSnap()
     {
         MakeGlobal();
