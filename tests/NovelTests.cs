@@ -171,6 +171,21 @@ public class NovelTests : WorldTest
     }
 
     [Fact]
+    public void Playback_SubmitDuringAnInMessageWaitLeavesNoWaitForTheNextPage()
+    {
+        MakeGlobal();
+        var view = NovelTestScene.BuildView();
+        var eventer = new GameObject("Eventer").AddComponent<ExampleNovelEventer>();
+        eventer.LoadNovel(new TextAsset("[delay speed=60]\n[inmessagewait tag=w time=3]\nAb|w|cd\n[show name=A]\nNext page\n"), NovelTestScene.NewPresenter(view));
+        Frames(10);
+        Press(Key.Z);
+        Frames(5);
+        Press(Key.Z);
+        Frames(10);
+        Assert.StartsWith("Next", NovelTestScene.Label(view).text);
+    }
+
+    [Fact]
     public void Playback_CallbackGetsMainProcessIdUnknownCommandLogsAndWindowCommandsApply()
     {
         var global = MakeGlobal();

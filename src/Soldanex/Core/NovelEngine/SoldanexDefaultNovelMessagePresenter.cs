@@ -256,8 +256,9 @@ namespace Soldanex.Core.NovelEngine
             // NOTE タグのデータは捨てます
             string tmp = mViewModel.Text.BaseText;
             // Inline commands are removed from BaseText so that they are neither shown nor run
-            // once the full text is displayed at once.
+            // once the full text is displayed at once, and a wait already running ends.
             SoldanexNovelMessageHelper.TryRemoveInMessageCommand(ref tmp);
+            mInMessageWait = 0f;
             mViewModel.Text.BaseText = tmp;
             mViewModel.Text.Preprocess();
             CurrentView.PopulateMessage(mViewModel.Text.NoTagText, i =>
