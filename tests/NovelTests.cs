@@ -398,7 +398,7 @@ public class NovelTests : WorldTest
     }
 
     [Fact]
-    public void Presenter_TagAfterInMessageCommandTweensItsOwnLetters()
+    public void Presenter_TagsAroundAnInMessageCommandTweenTheirOwnLetters()
     {
         MakeGlobal();
         var view = NovelTestScene.BuildView();
@@ -406,26 +406,12 @@ public class NovelTests : WorldTest
         var presenter = ShownPresenter(view);
         presenter.RegisterInlineWaitCommand("w", 0.1f);
 
-        presenter.AppendMessage("Look|w| at <wave>this</wave>!");
+        // a tag ending right at the command, and one after it
+        presenter.AppendMessage("<wave>ab|w|</wave>cd <wave>ef</wave>!");
         ShowFrames(presenter, 40);
 
-        Assert.Equal("Look at this!", label.text);
+        Assert.Equal("abcd ef!", label.text);
         for (int i = 0; i < label.text.Length; ++i)
-            Assert.Equal(i >= 8 && i < 12, label.GetCharOffset(i).magnitude > 0.01f);
-    }
-
-    [Fact]
-    public void Presenter_TagEndingAtInMessageCommandStopsThere()
-    {
-        MakeGlobal();
-        var view = NovelTestScene.BuildView();
-        var label = NovelTestScene.Label(view);
-        var presenter = ShownPresenter(view);
-        presenter.RegisterInlineWaitCommand("w", 0.1f);
-        presenter.AppendMessage("<wave>ab|w|</wave>cd");
-        ShowFrames(presenter, 40);
-        Assert.Equal("abcd", label.text);
-        for (int i = 0; i < 4; ++i)
-            Assert.Equal(i < 2, label.GetCharOffset(i).magnitude > 0.01f);
+            Assert.Equal(i < 2 || i == 5 || i == 6, label.GetCharOffset(i).magnitude > 0.01f);
     }
 }
