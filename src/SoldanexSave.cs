@@ -1,7 +1,10 @@
 #region
 
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -14,6 +17,40 @@ public static class SoldanexSave
     static string cSaveDir;
     static string cSaveFile;
     const bool cIsLoggingSave = true;
+
+    // Admits only the save data's own type and the types its fields hold, so a replaced file
+    // cannot make the formatter build any other type.
+    sealed class SaveDataBinder : SerializationBinder
+    {
+        readonly HashSet<Type> mTypes = new HashSet<Type>();
+
+        public SaveDataBinder(Type save_type)
+        {
+            Add(save_type);
+        }
+
+        void Add(Type type)
+        {
+            while (type.IsArray)
+                type = type.GetElementType();
+            if (type.IsPrimitive || !mTypes.Add(type))
+                return;
+            foreach (var arg in type.GetGenericArguments())
+                Add(arg);
+            for (var t = type; t != null; t = t.BaseType)
+                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!field.IsNotSerialized)
+                        Add(field.FieldType);
+        }
+
+        public override Type BindToType(string assembly_name, string type_name)
+        {
+            foreach (var type in mTypes)
+                if (type.FullName == type_name)
+                    return type;
+            throw new SerializationException("save data cannot hold type " + type_name);
+        }
+    }
 
     public static void InitSavePath()
     {
@@ -63,7 +100,7 @@ public static class SoldanexSave
             {
                 var encrypt_stream = new EncryptionStream(file);
 
-                var bf = new BinaryFormatter();
+                var bf = new BinaryFormatter { Binder = new SaveDataBinder(typeof(SaveData)) };
                 save_data = (SaveData)bf.Deserialize(encrypt_stream);
 
                 if (SoldanexDebug.isDevelop)

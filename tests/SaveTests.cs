@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Text;
 using UnityEngine;
 
@@ -39,5 +41,23 @@ public class SaveTests : WorldTest
         SoldanexSave.BackupSaveData(save);
         Assert.False(File.Exists("save/save.dat.bak"));
         Assert.Contains(Host.logs, l => l.type == LogType.Error);
+    }
+
+    [Serializable]
+    public class OtherSaveData : SaveDataBase
+    {
+        public static bool sBuilt;
+        public override void UpgradeVersion() { }
+        [OnDeserialized] void Built(StreamingContext context) => sBuilt = true;
+    }
+
+    [Fact]
+    public void LoadSaveData_RefusesAFileNamingAnotherTypeBeforeBuildingIt()
+    {
+        MakeGlobal();
+        SoldanexSave.SaveSaveData(new OtherSaveData());
+        ExampleSaveData loaded = null;
+        Assert.Throws<SerializationException>(() => SoldanexSave.LoadSaveData(ref loaded));
+        Assert.False(OtherSaveData.sBuilt);
     }
 }
