@@ -171,6 +171,7 @@ public class SmKeeper {
 		mNextExe = exe;
 		mCoroutine = null;
 		mTask.Forget();
+		mTask = UniTask.CompletedTask;
 		mStep = -1;
 		mTime = 0f;
 		mPrevTime = 0f;
@@ -223,7 +224,7 @@ public class SmKeeper {
 	}
 
 	public string GetSummary() {
-		return string.Format( "[{0:#.##}]\n{1}\n{2}\n{3}", 
+		return string.Format( "[{0:#.##}]\n{1}\n{2}\n{3}\n{4}", 
 			mTime,
 			mExe != null ? mExe.Method.ToString() : "null",
 			mNextExe != null ? mNextExe.Method.ToString() : "null",
@@ -257,7 +258,9 @@ public class SmKeeper {
 	/// it with a fresh clock.
 	/// </summary>
 	async UniTaskVoid WaitTaskAndNextExe() {
-		await mTask;
+		var task = mTask;
+		await task;
+		if (!mTask.Equals( task )) return;
 		mCoroutine = null;
 		mTask.Forget();
 		mExe = null;
@@ -266,7 +269,9 @@ public class SmKeeper {
 		mPrevTime = 0f;
 	}
 	IEnumerator WaitCrAndNextExe() {
-		yield return mCoroutine;
+		var coroutine = mCoroutine;
+		yield return coroutine;
+		if (mCoroutine != coroutine) yield break;
 		mCoroutine = null;
 		mTask.Forget();
 		mExe = null;
@@ -276,7 +281,7 @@ public class SmKeeper {
 	}
 
 	public void Dump() {
-		Debug.LogFormat( "Exe:{0} Step:{1}", mExe.ToString(), mStep );
+		Debug.LogFormat( "Exe:{0} Step:{1}", mExe?.ToString(), mStep );
 	}
 
 	/// <summary>

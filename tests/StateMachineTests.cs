@@ -99,6 +99,29 @@ public class StateMachineTests : WorldTest
         Assert.Equal(1, mA);
     }
 
+    [Fact]
+    public void Set_DuringATaskOrCoroutineWait_TakesOverAndTheOldWaitLeavesItRunning()
+    {
+        MakeGlobal();
+        var u = MakeUser();
+        bool go = false;
+        Sm.SetTask(u, UniTask.WaitUntil(() => go), A);
+        Sm.Set(u, B);
+        Host.Step(0.25f);
+        Assert.Equal<SmExe>(B, Sm.GetCurrent(u));
+        go = true;
+        Host.Step(0.25f);
+        Host.Step(0.25f);
+        Assert.Equal((0, 3), (mA, mB));
+        Assert.Equal(2, u.GetSmKeeper().GetStep());
+
+        Sm.SetCr(u, u.StartCoroutine(TwoFrames()), A);
+        Sm.Set(u, B);
+        for (int i = 0; i < 4; ++i) Host.Step(0.25f);
+        Assert.Equal((0, 7), (mA, mB));
+        Assert.Equal(3, u.GetSmKeeper().GetStep());
+    }
+
     class KeeperUser : IUseSm
     {
         public SmKeeper mKeeper;
