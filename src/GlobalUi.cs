@@ -10,8 +10,8 @@ public class GlobalUi : MonoBehaviour
     private static GlobalUi instance;
     private RenderTexture mUiRenderTex;
     private RenderTexture mSceneRenderTex;
-    private MeshRenderer mUiRenderMesh;
-    private MeshRenderer mSceneRenderMesh;
+    [SerializeField] private MeshRenderer mUiRenderMesh;
+    [SerializeField] private MeshRenderer mSceneRenderMesh;
     private Transform mCanvasGlobal;
     private Transform mNovelUiPanel;
     private DialogPanel mDialogPanel;
@@ -49,8 +49,6 @@ public class GlobalUi : MonoBehaviour
         {
             Debug.LogFormat("Ui RenderTex[{0},{1}] was created", width, height);
         }
-        // Nothing here assigns the render meshes, so the caller must set them before these are
-        // used.
         mUiRenderTex = new RenderTexture(width, height, 1, RenderTextureFormat.ARGB32);
         mUiRenderTex.name = "RenderTexUi";
         mUiRenderTex.Create();
