@@ -93,9 +93,7 @@ public class AudioManager : CacheBehaviour
 
     public void Play2dSe(string se_name, float volume = cSeVolumeDefault, float pitch = 1.0f)
     {
-        // Placeholder value for the ref parse; a failed parse logs a warning and then plays this
-        // value.
-        SeList se = SeList.PLAYER_ATK1;
+        SeList se = SeList.DUMMY_2D;
         SoldanexDebug.Warning(SoldanexEnum.TryParse<SeList>(ref se,se_name),this,"2dSe[{0}] is not found.",se_name);
 
         if (se == SeList.DUMMY_2D) {
@@ -280,6 +278,9 @@ public class AudioManager : CacheBehaviour
     {
         // Game music replaces the looping BGM rather than mixing with it.
         StopBgm();
+        if (mGameMusic != null) {
+            StopGameMusic();
+        }
         var go = new GameObject("GameMusic");
         go.AddComponent<AudioSource>();
         go.transform.parent = transform;
@@ -298,8 +299,7 @@ public class AudioManager : CacheBehaviour
     public void StopGameMusic()
     {
         mGameMusic.Stop();
-        // Removes only the AudioSource component, not the GameMusic object.
-        Destroy(mGameMusic);
+        Destroy(mGameMusic.gameObject);
     }
 
     public bool IsMusicPlaying()

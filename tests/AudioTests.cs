@@ -97,7 +97,7 @@ public class AudioTests : WorldTest
     }
 
     [Fact]
-    public void PlaySeByName_UnknownNames_WarnAndPlayPlaceholderOrPlayNothing()
+    public void PlaySeByName_UnknownNames_WarnOrLogAndPlayNothing()
     {
         MakeGlobal();
         var am = AudioRig.Build();
@@ -110,10 +110,8 @@ public class AudioTests : WorldTest
 
         am.Play2dSe("NO_SUCH_SE");
         Assert.Contains(Host.logs, l => l.type == LogType.Warning && l.message.Contains("NO_SUCH_SE"));
-        Assert.Equal("Audio/Se/PLAYER_ATK1", AudioRig.Src(Assert.Single(AudioRig.Active<Se2d>(am))).clip.name);
-
         am.PlaySuccessSe(); // the dummy plays nothing
-        Assert.Single(AudioRig.All<Se2d>(am));
+        Assert.Empty(AudioRig.All<Se2d>(am));
     }
 
     [Fact]
@@ -260,6 +258,12 @@ public class AudioTests : WorldTest
         Assert.True(am.IsMusicPlaying());
         Assert.InRange(am.GetMusicTime(), 2.45f, 2.55f);
         Assert.False(am.TrySetMusicTime(10f));
+
+        var first = am.GetComponentsInChildren<AudioSource>().Single(s => s.name == "GameMusic");
+        am.PlayGameMusic("song", 0.0, 0.0, out _); // replaces the playing track
+        Host.Step();
+        Assert.False(first);
+        Assert.Single(am.GetComponentsInChildren<AudioSource>(), s => s.name == "GameMusic" && s.isPlaying);
     }
 
     [Fact]
