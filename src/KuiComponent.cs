@@ -392,7 +392,10 @@ public class KuiComponent : CacheBehaviour
         {
           Debug.LogErrorFormat(this, "mHiddenAlpha が1未満なのにAlphaWidgetがない");
         }
-        mAlphaWidget.SetAlpha(this.mHiddenAlpha);
+        else
+        {
+          mAlphaWidget.SetAlpha(this.mHiddenAlpha);
+        }
       }
     }
     mIsVisible = false;
