@@ -42,7 +42,7 @@ public abstract class CameraPoserBase
 	}
 
 
-	public CameraPoserBase Clone() { return MemberwiseClone() as CameraPoserBase; }
+	public virtual CameraPoserBase Clone() { return MemberwiseClone() as CameraPoserBase; }
 	public virtual void OnDrawGizmos( Transform transform ) { }
 }
 
@@ -75,6 +75,7 @@ public class EulerDirCtrl
 	public void SetYaw( float yaw ) { mYaw = yaw; }
 	public float GetPitch() { return mPitch; }
 	public void SetPitch( float pitch ) { mPitch = Mathf.Clamp( pitch, mPitchMin, mPitchMax ); }
+	public EulerDirCtrl Clone() { return MemberwiseClone() as EulerDirCtrl; }
 }
 public class CameraFirstPerson : CameraPoserBase
 {
@@ -105,6 +106,7 @@ public class CameraFirstPerson : CameraPoserBase
 
 	}
 	public EulerDirCtrl GetDirCtrl() { return mDirCtrl; }
+	public override CameraPoserBase Clone() { var ret = base.Clone() as CameraFirstPerson; ret.mDirCtrl = mDirCtrl.Clone(); return ret; }
 
 }
 //かつてのカメラフォーカス用
@@ -273,6 +275,7 @@ public class CameraLookPoint3d : CameraPoserBase
 		position = look_at + -mDirCtrl.GetForward() * mAimDistance;
 	}
 	public EulerDirCtrl GetDirCtrl() { return mDirCtrl; }
+	public override CameraPoserBase Clone() { var ret = base.Clone() as CameraLookPoint3d; ret.mDirCtrl = mDirCtrl.Clone(); return ret; }
 
 }
 //追従する対象を軸に回転できるカメラ
@@ -295,6 +298,7 @@ public class CameraOrbitFollow3d : CameraPoserBase
 		position = look_at + -mDirCtrl.GetForward() * mAimDistance;
 	}
 	public EulerDirCtrl GetDirCtrl() { return mDirCtrl; }
+	public override CameraPoserBase Clone() { var ret = base.Clone() as CameraOrbitFollow3d; ret.mDirCtrl = mDirCtrl.Clone(); return ret; }
 	public void SetAimDistance( float distance ) { mAimDistance = distance; }
 	public void SetTarget( ICameraTarget target ) { mTarget = target; }
 }
@@ -345,7 +349,7 @@ public class CameraFollow2dMainSub : CameraPoserBase
 		//tan計算
 		var pos_new_safe = mCameraCache.transform.TransformPoint( near_center );
 		var theta_v_rad = Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f;
-		var theta_h_rad = Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f * mCameraCache.aspect;
+		var theta_h_rad = Mathf.Atan( Mathf.Tan( theta_v_rad ) * mCameraCache.aspect );
 		var tantan_v = Mathf.Tan( theta_v_rad );
 		var tantan_h = Mathf.Tan( theta_h_rad );
 		//画面安全枠考慮
@@ -368,7 +372,7 @@ public class CameraFollow2dMainSub : CameraPoserBase
 			//収まる割合でmain側から中心へ寄せる
 			var lerpPos = Vector3.Lerp( new Vector3( main_pose.x, main_pose.y, bounds.min.z ), near_center, offset_ratio );
 			look_at = mCameraCache.transform.TransformPoint( lerpPos );
-			position = pos_new_safe + mSubTargetMaxDis * -unit_z;
+			position = look_at + mSubTargetMaxDis * -unit_z;
 		}
 
 	}

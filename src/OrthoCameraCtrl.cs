@@ -114,6 +114,7 @@ public class OrthoCameraCtrl : CacheBehaviour
     }
 	public void SkipLerp()
 	{
+		StopLerp();
 		mCamera.orthographicSize = mAimSize;
 		mIsStable = true;
 	}

@@ -483,7 +483,7 @@ public class PoserCamera : CacheBehaviour {
         float view_ratio = 0.7f; //範囲をなるべくすくなく
 
         float range_full_v = mCameraCache.fieldOfView * 0.5f * view_ratio;
-        float range_full_h = mCameraCache.fieldOfView * mCameraCache.aspect * 0.5f * view_ratio;
+        float range_full_h = Mathf.Atan(Mathf.Tan(mCameraCache.fieldOfView * 0.5f * Mathf.Deg2Rad) * mCameraCache.aspect) * Mathf.Rad2Deg * view_ratio;
         Vector3 dir_full_l  = Quaternion.AngleAxis(-range_full_h, up) * front;
         Vector3 dir_full_r = Quaternion.AngleAxis(range_full_h, up) * front;
         Vector3 dir_full_u = Quaternion.AngleAxis(range_full_v, right) * front;

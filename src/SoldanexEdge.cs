@@ -210,10 +210,22 @@ public class SoldanexEdge : MonoBehaviour
 
     public Vector3 CalcNearPos(Vector3 pos, out float sqrMag)
     {
-        var from = transform.TransformPoint(mCp[0]);
-        // Uses only the end points, so curved edges are treated as straight here.
-        var to = transform.TransformPoint(mCp[mCp.Count - 1]);
-
-        return SoldanexVec.ProjectPointToSegment(pos, from, to, out sqrMag);
+        // Checks each straight piece of the smoothed path that GetNextPos travels.
+        var path = SoldanexVec.CalcSmoothPath(mCp.ToArray());
+        var ret = pos;
+        sqrMag = float.MaxValue;
+        for (var i = 0; i < path.Length - 1; i++)
+        {
+            var from = transform.TransformPoint(path[i]);
+            var to = transform.TransformPoint(path[i + 1]);
+            float sqr_mag;
+            var near = SoldanexVec.ProjectPointToSegment(pos, from, to, out sqr_mag);
+            if (sqr_mag < sqrMag)
+            {
+                sqrMag = sqr_mag;
+                ret = near;
+            }
+        }
+        return ret;
     }
 }

@@ -11,6 +11,7 @@ public class SoldanexGraph : MonoBehaviour
     public List<SoldanexEdge> mEdgeList = new List<SoldanexEdge>();
     private Dictionary<string, SoldanexNode> mNodeMap = new Dictionary<string, SoldanexNode>();
     public SoldanexGraphConfig mConfig;
+    private SoldanexGraphConfig mDefaultConfig;
 
     private void Awake()
     {
@@ -214,14 +215,15 @@ public class SoldanexGraph : MonoBehaviour
     public SoldanexGraphConfig GetConfig()
     {
         if (mConfig != null) return mConfig;
-        // Without a config a fresh default instance is made on every call.
-        return SoldanexGraphConfig.CreateDefault();
+        // Without a config one default instance is made and kept.
+        if (mDefaultConfig == null) mDefaultConfig = SoldanexGraphConfig.CreateDefault();
+        return mDefaultConfig;
     }
 
     public bool IsGrid()
     {
         if (mConfig) return mConfig.mIsGrid;
-        return SoldanexGraphConfig.CreateDefault().mIsGrid;
+        return GetConfig().mIsGrid;
     }
 
     public float GetGridLengthWorld()

@@ -129,7 +129,7 @@ public class SoldanexGraphRider
     }
 
     /// <summary>
-    /// Checks each consecutive edge as a straight segment; with fewer than two nodes returns pos
+    /// Checks each consecutive edge along its smoothed path; with fewer than two nodes returns pos
     /// unchanged.
     /// </summary>
     public Vector3 CalcNearestRailPosition(Vector3 pos)

@@ -96,6 +96,7 @@ public class TargetArrow : MonoBehaviour {
 
     public void SetDotLinker(GameObject dotOrigin) {
         const int divine = DIVISION;
+        foreach (var d in mDots) Destroy(d);
         mDots.Clear();
         for (int i = 0; i < divine; i++) {
             var childObj = Instantiate(dotOrigin);

@@ -146,6 +146,64 @@ public class CameraTests : WorldTest
         Assert.True(ortho.SetSizeByX(16f));
         ortho.SkipLerp();
         Assert.Equal(9f, cam.orthographicSize, 4); // 16 / (16/9)
+
+        ortho.SetSizeLerp(5f, 1f);
+        ortho.ResetSize(3f); // skips the timed lerp: none is left for the next size
+        ortho.SetSize(4f);
+        Host.Step(0.25f);
+        Assert.Equal(3.2f, cam.orthographicSize, 4);
+    }
+
+    class Target : ICameraTarget
+    {
+        public Vector3 pos;
+        public Vector3 GetFocusPosition() => pos;
+    }
+
+    [Fact]
+    public void Follow2dMainSub_FramesBothTargetsOnAWideScreen_AndShiftsWithTheLookAtPastMaxDistance()
+    {
+        var cam = new GameObject("camera").AddComponent<Camera>(); // 60 degrees, 16:9, at the origin facing +z
+        var main = new Target { pos = new Vector3(-10, 0, 20) };
+        var sub = new Target { pos = new Vector3(10, 0, 20) };
+        var poser = new CameraFollow2dMainSub(cam, main, sub, Quaternion.identity, 0f, 100f, 0f, Vector2.one);
+        poser.GetPositionAndLookAt(out var pos, out var lookAt);
+        AssertNear(new Vector3(0, 0, 20), lookAt);
+        cam.transform.position = pos;
+        AssertNear(main.pos, cam.ViewportToWorldPoint(new Vector3(0, 0.5f, 20 - pos.z))); // on the left edge
+        cam.transform.position = Vector3.zero;
+
+        poser = new CameraFollow2dMainSub(cam, main, sub, Quaternion.identity, 0f, 5f, 0f, Vector2.one);
+        poser.GetPositionAndLookAt(out pos, out lookAt);
+        Assert.True(lookAt.x < -1f); // toward the main target
+        AssertNear(lookAt + new Vector3(0, 0, -5), pos);
+    }
+
+    [Fact]
+    public void Clone_SnapshotKeepsItsDirectionWhenTheOriginalTurns()
+    {
+        var pose = new CameraFirstPerson(null, Vector3.zero, Vector3.forward, -89, 89);
+        var snap = pose.Clone();
+        pose.GetDirCtrl().RotateRight(90);
+        AssertNear(Vector3.forward, snap.GetOnlyLookAt());
+        AssertNear(Vector3.right, pose.GetOnlyLookAt());
+    }
+
+    [Fact]
+    public void PoserCamera_FocusInViewportAndLimitOnHorizonUseTheViewsAxes()
+    {
+        MakeGlobal();
+        var poser = MakePoser(Vector3.zero, 10f);
+        poser.SetFocusInViewport(new Vector2(0.75f, 0.5f));
+        Host.Step(0.25f);
+        AssertNear(new Vector3(-5f * Mathf.Tan(30f * Mathf.Deg2Rad) * 16f / 9f, 0, -10), poser.transform.position);
+
+        poser.SetRotation(Quaternion.Euler(45, 0, 0)); // looks down at the ground from (0, 7.07, -7.07)
+        poser.LimitOnHorizon(new Bounds(new Vector3(20, 0, 0), Vector3.one * 2));
+        // The seen ground reaches 10·tan(0.7 of the horizontal half-angle) to the right.
+        float half_h = Mathf.Atan(Mathf.Tan(30f * Mathf.Deg2Rad) * 16f / 9f) * 0.7f;
+        Assert.Equal(19f - 10f * Mathf.Tan(half_h), poser.GetLookAt().x, 3);
+        Assert.Equal(0f, poser.GetLookAt().z, 3);
     }
 
     static System.Collections.IEnumerator After(Coroutine c, System.Action then)

@@ -127,6 +127,7 @@ public class GraphTests : WorldTest
         Wake();
         var rider = SoldanexGraphRider.GenRailRider(mGraph, 0);
         Assert.Equal(c.transform.position, rider.CalcNearestRailPosition(c.transform.position), Near);
+        Assert.Equal(new Vector3(5, 0, 5), rider.CalcNearestRailPosition(new Vector3(5, 0, 6)), Near); // on the bend
     }
 
     [Fact]
