@@ -178,8 +178,7 @@ public class NovelMessage : MonoBehaviour, IUseSm
                 Sm.SetTask(this, task, ExeHide);
             }
         }
-
-        if (next_show)
+        else if (next_show)
         {
             Sm.Set(this, ExeShow);
         }
@@ -199,8 +198,7 @@ public class NovelMessage : MonoBehaviour, IUseSm
                 Sm.SetTask(this, task, ExeShow);
             }
         }
-
-        if (next_hide)
+        else if (next_hide)
         {
             Sm.Set(this, ExeHide);
         }

@@ -368,6 +368,13 @@ public class NovelTests : WorldTest
     }
 
     [Fact]
+    public void InsertReturn_CountsAGivenLineBreakAndKeepsEmptyText()
+    {
+        Assert.Equal("ab\ncde\nfgh\n", SoldanexNovelMessageHelper.InsertReturn("ab\ncdefgh", 3));
+        Assert.Equal("", SoldanexNovelMessageHelper.InsertReturn("", 3));
+    }
+
+    [Fact]
     public void ParseText_NestsSelfClosesReadsQuotedAttrsAndRejectsUnmatchedTags()
     {
         var (text, tags) = SoldanexNovelTextMarkUpTag.ParseText("a<b x=\"1 2\" y=3><c/>d</b>e<f>g");

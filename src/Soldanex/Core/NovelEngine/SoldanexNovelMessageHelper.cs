@@ -121,7 +121,7 @@ namespace Soldanex.Core.NovelEngine
 
 
             // A trailing '\n' is added so that IndexOf always finds an end to the last line.
-            if (str[str.Length - 1] != '\n')
+            if (str.Length > 0 && str[str.Length - 1] != '\n')
             {
                 str = str + '\n';
             }
@@ -139,7 +139,7 @@ namespace Soldanex.Core.NovelEngine
                 }
                 else
                 {
-                    prevAddIndex += nextIndex - prevIndex;
+                    prevAddIndex = nextIndex + 1;
                     prevIndex = nextIndex + 1;
                 }
             }
