@@ -55,8 +55,8 @@ public class MyLocalize
     static void LoadMessageFile(string message_path, bool is_reload = false)
     {
         Dictionary<string, string[]> dic = LoadMessageDic(message_path);
-        // Replaces any table already loaded under the same path.
-        mDictionary[message_path] = dic;
+        // Replaces any table already loaded under the same path; a file that fails to parse stores nothing.
+        if (dic != null) mDictionary[message_path] = dic;
     }
 
     //Localization Dictionary Load Code 3.0

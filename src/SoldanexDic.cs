@@ -5,8 +5,9 @@ public static class SoldanexDic {
 
     public static void GetValue(out string val, Dictionary<string, string> attr, string key) {
         val = "";
-        // A missing key logs a warning, and TryGetValue then leaves val null rather than "".
-        SoldanexDebug.Warning(attr.TryGetValue(key, out val), "cannot find arg {0}", key);
+        // A missing key logs a warning and leaves val "".
+        SoldanexDebug.Warning(attr.TryGetValue(key, out var found), "cannot find arg {0}", key);
+        if (found != null) val = found;
     }
 
     public static void GetValue(out float val, Dictionary<string, string> attr, string key) {

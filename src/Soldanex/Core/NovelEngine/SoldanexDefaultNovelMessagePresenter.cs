@@ -298,8 +298,8 @@ namespace Soldanex.Core.NovelEngine
             {
                 mReplaceTagDictionary = new Dictionary<string, string>();
             }
-            // Dictionary.Add throws if the same key is registered twice.
-            mReplaceTagDictionary.Add(key, value);
+            // A key registered again takes the new value.
+            mReplaceTagDictionary[key] = value;
         }
 
         void ISoldanexNovelMessagePresenter.RegisterMessageSe(AudioClip clip)

@@ -20,8 +20,8 @@ namespace Soldanex.Core.NovelEngine
             get => mBaseText;
             set
             {
-                // Assigning the same text does not mark it dirty, so Process skips Preprocess.
-                mIsDirty = mBaseText != value;
+                // Assigning the same text does not mark it dirty, nor clears a pending mark.
+                mIsDirty |= mBaseText != value;
                 mBaseText = value;
             }
         }
