@@ -266,6 +266,8 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
 
         is_two_touch = CalcIsTwoTouch();
 
+        mPanMoveNormalized = Vector2.zero;
+
         if (is_two_touch)
         {
             {
@@ -283,7 +285,6 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
                     pitch_rate = 1.0f + vec.y * 0.07f;
                 }
 
-                mPanMoveNormalized = Vector2.zero;
                 if (mIsTwoTouch)
                 {
                     var touch_center_position = GetTouchCenterPosition();
@@ -302,7 +303,8 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
                     }
 
                     // The pan is divided by screen height, so a vertical swipe across the full
-                    // screen gives 1. The first two-finger frame reads zero.
+                    // screen gives 1. It reads zero on the first two-finger frame and without two
+                    // touches.
                     mPanMoveNormalized = move / Screen.height;
                 }
                 mPinchRate = pitch_rate;
@@ -703,9 +705,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
             {
                 pressureTotalAveragedPosition += elem.screenPosition;
             }
-            // The sum over active touches is divided by the legacy Input.touchCount. The two
-            // counts are assumed to agree.
-            pressureTotalAveragedPosition /= Input.touchCount;
+            pressureTotalAveragedPosition /= UnityEngine.InputSystem.EnhancedTouch.Touch.activeTouches.Count;
 
             return pressureTotalAveragedPosition;
         }

@@ -286,6 +286,10 @@ public class PanelCursor : CacheBehaviour
 
     private bool TryMove(Veci2 mv)
     {
+        if(mButtons[mCursorIdx].mpReceiver == null)
+        {
+            return TryMoveDefault(mv);
+        }
         return mButtons[mCursorIdx].mpReceiver.OnCursorTryMove(mButtons[mCursorIdx], mv);
     }
 

@@ -46,6 +46,7 @@ public class VirtualButton : CacheBehaviour, IPointerDownHandler, IPointerUpHand
 	/// </summary>
 	public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
 	{
+		if(mSp == null)return true;
 		var rt = (RectTransform)transform;
 		Vector2 local;
 		RectTransformUtility.ScreenPointToLocalPointInRectangle((RectTransform)transform, sp, eventCamera, out local);
@@ -66,8 +67,8 @@ public class VirtualButton : CacheBehaviour, IPointerDownHandler, IPointerUpHand
 			return mSp.texture.GetPixel(tex_x, tex_y).a > 0;
 		}catch(UnityException){
 			Debug.LogError("Mask texture not readable, set your sprite to Texture Type 'Advanced' and check 'Read/Write Enabled'");
-			// After one failure the filter is removed, so later raycasts use the plain rect.
-			Destroy(this);
+			// After one failure the filter is dropped, so later raycasts use the plain rect.
+			mSp = null;
 			return false;
 		}
 	}

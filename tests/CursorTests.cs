@@ -90,6 +90,17 @@ public class CursorTests : WorldTest
     }
 
     [Fact]
+    public void PanelCursor_ButtonWithoutReceiverMovesByTheDefaultSearch()
+    {
+        var (_, panel, root) = MakeMenu(
+            ("Top", new Vector3(0, 100), typeof(OnPressCaller)),
+            ("Bottom", new Vector3(0, 0), typeof(OnPressCaller)));
+        Button(root, "Top").mpReceiver = null;
+        Press(Key.DownArrow);
+        Assert.Equal("Bottom", panel.mFocus);
+    }
+
+    [Fact]
     public void PanelCursor_HeldDirectionMovesAtOnceThenRepeatsOnlyAfterDelay()
     {
         var (_, panel, _) = MakeMenu(
@@ -216,5 +227,21 @@ public class CursorTests : WorldTest
         Assert.Equal(0f, padGo.GetComponent<CanvasGroup>().alpha);
         Press(Key.Z);
         Assert.Equal(new[] { "Bottom+", "Bottom-" }, panel.mPresses);
+    }
+
+    [Fact]
+    public void VirtualButton_UnreadableSpriteDropsOnlyTheShapeFilter()
+    {
+        var tex = new Texture2D(4, 4);
+        tex.Apply(false, true);
+        var padGo = new GameObject("Pad", typeof(RectTransform));
+        padGo.SetActive(false);
+        Child(padGo, "Back", Vector3.zero, typeof(Image)).GetComponent<Image>().sprite = Sprite.Create(tex, new Rect(0, 0, 4, 4), Vector2.zero);
+        padGo.AddComponent<CanvasGroup>();
+        var pad = padGo.AddComponent<VirtualButton>();
+        Bake(padGo);
+        Assert.False(pad.IsRaycastLocationValid(Vector2.zero, null));
+        Frames(1);
+        Assert.True(pad != null && pad.IsRaycastLocationValid(Vector2.zero, null));
     }
 }

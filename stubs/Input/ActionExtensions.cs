@@ -99,7 +99,7 @@ namespace UnityEngine.InputSystem
         /// filters is handed to OnApplyBinding (the project always applies the binding there, so the mask only
         /// names it). The canceling control cancels. As in Unity, an enabled action cannot be rebound.
         /// </summary>
-        public sealed partial class RebindingOperation
+        public sealed partial class RebindingOperation : IDisposable
         {
             readonly List<InputControl> mCancelControls = new List<InputControl>();
             readonly List<string> mIncluding = new List<string>();
@@ -125,6 +125,8 @@ namespace UnityEngine.InputSystem
                 InputState.sRebinds.Add(this);
                 return this;
             }
+
+            public void Dispose() => Stop();
 
             void Cancel()
             {

@@ -34,10 +34,11 @@ namespace UnityEngine
         public int height { get; set; }
     }
 
-    /// <summary>Pixels kept in memory (readable); GetPixel repeats coordinates outside the texture.</summary>
+    /// <summary>Pixels kept in memory (readable until Apply makes it no longer readable); GetPixel repeats coordinates outside the texture.</summary>
     public partial class Texture2D : Texture
     {
         Color[] m_Pixels;
+        public bool isReadable { get; private set; } = true;
 
         public Texture2D(int width, int height)
         {
@@ -53,17 +54,19 @@ namespace UnityEngine
             return y * width + x;
         }
 
-        public Color GetPixel(int x, int y) => m_Pixels[Index(x, y)];
+        public Color GetPixel(int x, int y) => isReadable ? m_Pixels[Index(x, y)] : throw new UnityException();
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
     }
 
-    /// <summary>Nothing makes one here (an Image's sprite stays null).</summary>
+    /// <summary>A whole-texture sprite from Create; textureRect is its rect.</summary>
     public partial class Sprite : Object
     {
-        public Texture2D texture { get; }
-        public Rect rect { get; }
-        public Rect textureRect { get; }
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect => rect;
 
         Sprite() { }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
     }
 
     public enum RenderTextureFormat { ARGB32 = 0 }

@@ -515,6 +515,7 @@ namespace Soldanex.Controller.InputSystem
 
 			// Polls every frame; true means a binding was applied, false means it was canceled.
 			await UniTask.WaitUntil(() => op.completed || op.canceled);
+			op.Dispose();
 			return op.completed;
 		}
 
