@@ -45,9 +45,9 @@ public static class SoldanexSave
 
         public override Type BindToType(string assembly_name, string type_name)
         {
-            foreach (var type in mTypes)
-                if (type.FullName == type_name)
-                    return type;
+            var type = Type.GetType(type_name + ", " + assembly_name);
+            if (type != null && mTypes.Contains(type))
+                return type;
             throw new SerializationException("save data cannot hold type " + type_name);
         }
     }
