@@ -42,10 +42,15 @@ public static class SoldanexResource
             typeof(T));
 
         if (tbl_resource_opt.Status == AsyncOperationStatus.Failed)
+        {
+            Addressables.Release(tbl_resource_opt);
             return false;
+        }
 
         tbl_resource_opt.WaitForCompletion();
-        return tbl_resource_opt.Result.Count > 0;
+        var is_exist = tbl_resource_opt.Result.Count > 0;
+        Addressables.Release(tbl_resource_opt);
+        return is_exist;
     }
 
     static object TryLoadSerializeResource(string path)

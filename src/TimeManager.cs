@@ -170,7 +170,7 @@ public class TimeManager : MonoBehaviour {
 				if (audioSource.loop) {
 					if (audioSource.gameObject.name != "model") {
 						if (pauseState == ePauseState.eAllActive) {
-							audioSource.Play();
+							audioSource.UnPause();
 						}
 						else {
 							audioSource.Pause();

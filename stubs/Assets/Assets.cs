@@ -124,6 +124,9 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<IList<IResourceLocation>>(list, AsyncOperationStatus.Succeeded);
         }
 
+        /// <summary>Nothing is held by a handle here, so releasing one frees nothing.</summary>
+        public static void Release<T>(AsyncOperationHandle<T> handle) { }
+
         public static AsyncOperationHandle<T> LoadAssetAsync<T>(object key)
         {
             if (Host.FindAsset(key as string, typeof(T)) is T asset)

@@ -76,6 +76,11 @@ namespace UnityEngine
             if (m_State == State.Playing) m_State = State.Paused;
         }
 
+        public void UnPause()
+        {
+            if (m_State == State.Paused) m_State = State.Playing;
+        }
+
         public void Stop()
         {
             m_State = State.Stopped;
