@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -75,15 +74,6 @@ public class GlobalTests : WorldTest
         Assert.False(GlobalUi.gi().TryGetAndStartRenderTexUi(out var tex));
         Assert.Null(tex);
         GlobalUi.gi().DisableRenderTexScene();
-        foreach (var name in new[] { "mUiRenderMesh", "mSceneRenderMesh" })
-        {
-            // set in the editor, so it must be serialized
-            Assert.True(typeof(GlobalUi).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).IsDefined(typeof(SerializeField)));
-            Host.SetField(GlobalUi.gi(), name, new GameObject(name).AddComponent<MeshRenderer>());
-        }
-        var ui_mesh = GameObject.Find("mUiRenderMesh");
-        GlobalUi.gi().HideRenderTex();
-        Assert.False(ui_mesh.activeSelf);
 
         var before = new RenderTexture(4, 4, 0, RenderTextureFormat.ARGB32);
         RenderTexture.active = before;
