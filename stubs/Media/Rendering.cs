@@ -38,7 +38,7 @@ namespace UnityEngine
     public partial class Texture2D : Texture
     {
         Color[] m_Pixels;
-        public bool isReadable { get; private set; } = true;
+        bool m_Readable = true;
 
         public Texture2D(int width, int height)
         {
@@ -54,8 +54,8 @@ namespace UnityEngine
             return y * width + x;
         }
 
-        public Color GetPixel(int x, int y) => isReadable ? m_Pixels[Index(x, y)] : throw new UnityException();
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
+        public Color GetPixel(int x, int y) => m_Readable ? m_Pixels[Index(x, y)] : throw new UnityException();
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) m_Readable = false; }
     }
 
     /// <summary>A whole-texture sprite from Create; textureRect is its rect.</summary>
