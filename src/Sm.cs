@@ -12,8 +12,7 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Sm {
 	static private SmKeeper Get(IUseSm user) {
-		var sm = user.GetSmKeeper();
-		return sm;
+		return user.GetSmKeeper();
 	}
 	static public void Update(IUseSm user) {
 		var sm = Get( user );
