@@ -272,8 +272,8 @@ public abstract class GlobalBase : MonoBehaviour
     {
         // Finds the window by its current title, so it matches only while the title still equals
         // the product name.
-        var ptr = FindWindow(null, Application.productName);
-        SetWindowText(ptr, new_title);
+        var hwnd = FindWindow(null, Application.productName);
+        SetWindowText(hwnd, new_title);
     }
 
     public abstract SaveDataBase SaveDataBase { get; }

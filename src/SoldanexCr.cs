@@ -68,8 +68,8 @@ public static class SoldanexCr {
     /// Waits in order; any coroutine that already finished returns right away.
     /// </summary>
     public static IEnumerator WaitAll(params Coroutine[] coroutines) {
-        foreach (var itr in coroutines) {
-            yield return itr;
+        foreach (var coroutine in coroutines) {
+            yield return coroutine;
         }
     }
 
@@ -91,8 +91,8 @@ public static class SoldanexCr {
     /// </summary>
     static public MonoBehaviour GetExecutor() {
         if(mCoroutineExecutor == null) {
-            var we = new GameObject("CoroutineExecutor");
-            mCoroutineExecutor = we.AddComponent<CoroutineExecutor>();
+            var executor_go = new GameObject("CoroutineExecutor");
+            mCoroutineExecutor = executor_go.AddComponent<CoroutineExecutor>();
         }
         return mCoroutineExecutor;
     }

@@ -38,18 +38,18 @@ public static class SoldanexResource
 
     public static bool CalcIsExist<T>(string resource_path) where T : UnityEngine.Object
     {
-        var tbl_resource_opt = Addressables.LoadResourceLocationsAsync(resource_path,
+        var location_handle = Addressables.LoadResourceLocationsAsync(resource_path,
             typeof(T));
 
-        if (tbl_resource_opt.Status == AsyncOperationStatus.Failed)
+        if (location_handle.Status == AsyncOperationStatus.Failed)
         {
-            Addressables.Release(tbl_resource_opt);
+            Addressables.Release(location_handle);
             return false;
         }
 
-        tbl_resource_opt.WaitForCompletion();
-        var is_exist = tbl_resource_opt.Result.Count > 0;
-        Addressables.Release(tbl_resource_opt);
+        location_handle.WaitForCompletion();
+        var is_exist = location_handle.Result.Count > 0;
+        Addressables.Release(location_handle);
         return is_exist;
     }
 
