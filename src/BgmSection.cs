@@ -93,10 +93,10 @@ public class BgmSection : PoolObj<BgmSection>
     {
         // The remaining samples are converted to seconds, e.g. 88200 samples left at 44100 Hz
         // gives 2.0 s, truncated to whole 44.1 kHz ticks.
-        double sample_rate = (ulong)((mAus.clip.samples - mAus.timeSamples) * 44100.0f / mAus.clip.frequency) / 44100.0;
+        double remaining_time = (ulong)((mAus.clip.samples - mAus.timeSamples) * 44100.0f / mAus.clip.frequency) / 44100.0;
         double dsp_time = UnityEngine.AudioSettings.dspTime;
 
-        scheduled_end_time = dsp_time + sample_rate;
+        scheduled_end_time = dsp_time + remaining_time;
         mAus.SetScheduledEndTime( scheduled_end_time );
     }
 
