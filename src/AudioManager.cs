@@ -149,13 +149,13 @@ public class AudioManager : CacheBehaviour
 
     public Se3d Play3dSe(AudioClip clip, Vector3 position, float volume = cSeVolumeDefault, float pitch = 1.0f )
     {
-        var se_prefab = Se3d.Pop(position);
-        var audio_source = se_prefab.GetAudioSource();
+        var se_3d = Se3d.Pop(position);
+        var audio_source = se_3d.GetAudioSource();
         audio_source.clip = clip;
         audio_source.volume = volume;
         audio_source.pitch = pitch;
         audio_source.Play();
-        return se_prefab;
+        return se_3d;
     }
 
     public void DelayPlay3dSe( SeList se, Vector3 position, float delay, float volume = cSeVolumeDefault, float pitch = 1.0f )
