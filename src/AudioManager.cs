@@ -232,12 +232,8 @@ public class AudioManager : CacheBehaviour
     /// </summary>
     public AudioSource TryPlay3dSeLoop(SeList se, Transform parent, string se_user, string key, float volume = cSeVolumeDefault, float pitch = 1.0f)
     {
-        {
-            var u = mUserLoopSe;
-
-            if (u.ContainsKey(se_user) && u[ se_user ].ContainsKey(key)) {
-                return null;
-            }
+        if (mUserLoopSe.ContainsKey(se_user) && mUserLoopSe[ se_user ].ContainsKey(key)) {
+            return null;
         }
         var se_3d = Se3d.Pop(parent.position);
         var audio_source = se_3d.GetAudioSource();
