@@ -575,20 +575,20 @@ public class AudioManager : CacheBehaviour
 
         // Settings are stored as 0 to 100 and are converted to a rate before conversion to
         // decibels.
-        mMixer.SetFloat("BgmVolume", SoldanexMath.RateToDecibel(st.mBgmVolume / 100.0f));
-        mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(st.mSeVolume / 100.0f));
+        mMixer.SetFloat("BgmVolume", SoldanexMath.RateToDecibel(st.mBgmVolume / AudioSettings.cVolumeMax));
+        mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(st.mSeVolume / AudioSettings.cVolumeMax));
         // Muting uses -80 dB, the mixer's floor, while 0 dB leaves the level unchanged.
         mMixer.SetFloat("MasterVolume", st.mPlayAudio ? 0.0f : -80.0f);
     }
 
     public void ChangeMixerVolumeBgm( int volume_setting )
     {
-        mMixer.SetFloat( "BgmVolume", SoldanexMath.RateToDecibel(volume_setting / 100.0f));
+        mMixer.SetFloat( "BgmVolume", SoldanexMath.RateToDecibel(volume_setting / AudioSettings.cVolumeMax));
     }
 
     public void ChangeMixerVolumeSe(int volume_setting)
     {
-        mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(volume_setting / 100.0f));
+        mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(volume_setting / AudioSettings.cVolumeMax));
     }
 
 	public void StopAll2dSeLoop()
