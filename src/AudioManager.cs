@@ -578,7 +578,7 @@ public class AudioManager : CacheBehaviour
         mMixer.SetFloat("BgmVolume", SoldanexMath.RateToDecibel(st.mBgmVolume / AudioSettings.cVolumeMax));
         mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(st.mSeVolume / AudioSettings.cVolumeMax));
         // Muting uses -80 dB, the mixer's floor, while 0 dB leaves the level unchanged.
-        mMixer.SetFloat("MasterVolume", st.mPlayAudio ? 0.0f : -80.0f);
+        mMixer.SetFloat("MasterVolume", st.mPlayAudio ? 0.0f : SoldanexMath.cMinDecibel);
     }
 
     public void ChangeMixerVolumeBgm( int volume_setting )
