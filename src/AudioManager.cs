@@ -382,7 +382,7 @@ public class AudioManager : CacheBehaviour
         bs.PlayNow();
 
         // A negative firstVolume means full volume, 1.
-        ChangeBgmVolume(firstVolume < 0f ? 1f : firstVolume);
+        ChangeBgmVolume(firstVolume < 0f ? cBgmVolumeDefault : firstVolume);
 
         return true;
     }
