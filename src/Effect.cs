@@ -16,19 +16,19 @@ public class Effect : CacheBehaviour {
     public static Effect Create(GameObject prefab, Vector3 pos, Quaternion rot, Vector3 local_scale, Transform parent = null) {
         if (!mObjPool.ContainsKey(prefab)) { mObjPool.Add(prefab, new Stack<Effect>()); }
         var stack = mObjPool[prefab];
-        Effect prim;
+        Effect effect;
         if (stack.Count > 0) {
-            prim = stack.Pop();
-            if (prim.transform.parent != parent) {
-                prim.transform.parent = parent;
+            effect = stack.Pop();
+            if (effect.transform.parent != parent) {
+                effect.transform.parent = parent;
             }
         } else{
             var obj = Object.Instantiate(prefab, parent);
-            prim = obj.GetComponent<Effect>();
-            prim.SetSelfPool(stack);
+            effect = obj.GetComponent<Effect>();
+            effect.SetSelfPool(stack);
         }
-        prim.Init(pos, rot, local_scale);
-        return prim;
+        effect.Init(pos, rot, local_scale);
+        return effect;
     }
     public static void ClearPool() {
         mObjPool.Clear();
