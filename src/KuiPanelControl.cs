@@ -52,16 +52,16 @@ public class KuiAlphaWidget {
 
 public static class Kui {
 	static public void FitImageToSquare(Image image_obj, int square_width) {
-		var text_sprite = image_obj.sprite;
+		var sprite = image_obj.sprite;
 		// A 200×100 sprite in a 100 square gives aspect 2, so the size is 100×50. The longer side
 		// always equals square_width.
-		var aspect_kao = (float)text_sprite.rect.width / (float)text_sprite.rect.height;
+		var aspect = (float)sprite.rect.width / (float)sprite.rect.height;
 		var obj_size = square_width;
-		if (aspect_kao >= 1) {
-			image_obj.rectTransform.sizeDelta = new Vector2( obj_size, obj_size / aspect_kao );
+		if (aspect >= 1) {
+			image_obj.rectTransform.sizeDelta = new Vector2( obj_size, obj_size / aspect );
 		}
 		else {
-			image_obj.rectTransform.sizeDelta = new Vector2( obj_size * aspect_kao, obj_size );
+			image_obj.rectTransform.sizeDelta = new Vector2( obj_size * aspect, obj_size );
 		}
 	}
 	public const string cCloseButton = "CloseButton";
