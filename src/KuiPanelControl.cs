@@ -55,7 +55,7 @@ public static class Kui {
 		var sprite = image_obj.sprite;
 		// A 200×100 sprite in a 100 square gives aspect 2, so the size is 100×50. The longer side
 		// always equals square_width.
-		var aspect = (float)sprite.rect.width / (float)sprite.rect.height;
+		var aspect = sprite.rect.width / sprite.rect.height;
 		var obj_size = square_width;
 		if (aspect >= 1) {
 			image_obj.rectTransform.sizeDelta = new Vector2( obj_size, obj_size / aspect );
