@@ -401,15 +401,15 @@ public class KuiComponent : CacheBehaviour
     mIsVisible = false;
   }
 
-  private void TweenAlpha(GameObject go, float duration, float to_a, Vector3 to_p, Vector3 to_s)
+  private void TweenAlpha(GameObject go, float duration, float to_alpha, Vector3 to_position, Vector3 to_scale)
   {
-    float from_a = this.mAlphaWidget.GetAlpha();
-    Vector3 from_p = transform.localPosition;
-    Vector3 from_s = transform.localScale;
+    float from_alpha = this.mAlphaWidget.GetAlpha();
+    Vector3 from_position = transform.localPosition;
+    Vector3 from_scale = transform.localScale;
     // Nothing to tween, so any tween already running stops where it is.
-    if (to_a == from_a &&
-        to_p == from_p &&
-        to_s == from_s)
+    if (to_alpha == from_alpha &&
+        to_position == from_position &&
+        to_scale == from_scale)
     {
       mTweenAlphaToken.Cancel();
       return;
@@ -428,15 +428,15 @@ public class KuiComponent : CacheBehaviour
       // so unused channels stay free for other code.
       if (mIsEaseAlpha)
       {
-        this.mAlphaWidget.SetAlpha(Mathf.Lerp(from_a, to_a, rate));
+        this.mAlphaWidget.SetAlpha(Mathf.Lerp(from_alpha, to_alpha, rate));
       }
       if (mIsEasePosition)
       {
-        transform.localPosition = Vector3.Lerp(from_p, to_p, rate);
+        transform.localPosition = Vector3.Lerp(from_position, to_position, rate);
       }
       if (mIsEaseScale)
       {
-        transform.localScale = Vector3.Lerp(from_s, to_s, rate);
+        transform.localScale = Vector3.Lerp(from_scale, to_scale, rate);
       }
     }, mTweenAlphaToken.Token).Forget();
   }
