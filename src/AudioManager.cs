@@ -149,13 +149,13 @@ public class AudioManager : CacheBehaviour
 
     public Se3d Play3dSe(AudioClip clip, Vector3 position, float volume = cSeVolumeDefault, float pitch = 1.0f )
     {
-        var se_prefab = Se3d.Pop(position);
-        var audio_source = se_prefab.GetAudioSource();
+        var se_3d = Se3d.Pop(position);
+        var audio_source = se_3d.GetAudioSource();
         audio_source.clip = clip;
         audio_source.volume = volume;
         audio_source.pitch = pitch;
         audio_source.Play();
-        return se_prefab;
+        return se_3d;
     }
 
     public void DelayPlay3dSe( SeList se, Vector3 position, float delay, float volume = cSeVolumeDefault, float pitch = 1.0f )
@@ -232,12 +232,8 @@ public class AudioManager : CacheBehaviour
     /// </summary>
     public AudioSource TryPlay3dSeLoop(SeList se, Transform parent, string se_user, string key, float volume = cSeVolumeDefault, float pitch = 1.0f)
     {
-        {
-            var u = mUserLoopSe;
-
-            if (u.ContainsKey(se_user) && u[ se_user ].ContainsKey(key)) {
-                return null;
-            }
+        if (mUserLoopSe.ContainsKey(se_user) && mUserLoopSe[ se_user ].ContainsKey(key)) {
+            return null;
         }
         var se_3d = Se3d.Pop(parent.position);
         var audio_source = se_3d.GetAudioSource();
@@ -386,7 +382,7 @@ public class AudioManager : CacheBehaviour
         bs.PlayNow();
 
         // A negative firstVolume means full volume, 1.
-        ChangeBgmVolume(firstVolume < 0f ? 1f : firstVolume);
+        ChangeBgmVolume(firstVolume < 0f ? cBgmVolumeDefault : firstVolume);
 
         return true;
     }
@@ -579,20 +575,20 @@ public class AudioManager : CacheBehaviour
 
         // Settings are stored as 0 to 100 and are converted to a rate before conversion to
         // decibels.
-        mMixer.SetFloat("BgmVolume", SoldanexMath.RateToDecibel(st.mBgmVolume / 100.0f));
-        mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(st.mSeVolume / 100.0f));
+        mMixer.SetFloat("BgmVolume", SoldanexMath.RateToDecibel(st.mBgmVolume / AudioSettings.cVolumeMax));
+        mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(st.mSeVolume / AudioSettings.cVolumeMax));
         // Muting uses -80 dB, the mixer's floor, while 0 dB leaves the level unchanged.
-        mMixer.SetFloat("MasterVolume", st.mPlayAudio ? 0.0f : -80.0f);
+        mMixer.SetFloat("MasterVolume", st.mPlayAudio ? 0.0f : SoldanexMath.cMinDecibel);
     }
 
     public void ChangeMixerVolumeBgm( int volume_setting )
     {
-        mMixer.SetFloat( "BgmVolume", SoldanexMath.RateToDecibel(volume_setting / 100.0f));
+        mMixer.SetFloat( "BgmVolume", SoldanexMath.RateToDecibel(volume_setting / AudioSettings.cVolumeMax));
     }
 
     public void ChangeMixerVolumeSe(int volume_setting)
     {
-        mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(volume_setting / 100.0f));
+        mMixer.SetFloat("SeVolume", SoldanexMath.RateToDecibel(volume_setting / AudioSettings.cVolumeMax));
     }
 
 	public void StopAll2dSeLoop()
