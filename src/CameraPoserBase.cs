@@ -265,7 +265,6 @@ public class CameraLookPoint3d : CameraPoserBase
 	{
 		mDirCtrl = new EulerDirCtrl( rot * Vector3.forward, -89, 89 );
 		mAimDistance = aim_distance;
-		var euler_angle = rot.eulerAngles;
 		mFocusPoint = focus_point;
 	}
 	public override eCameraType GetCameraType() { return eCameraType.Other; }
@@ -288,7 +287,6 @@ public class CameraOrbitFollow3d : CameraPoserBase
 	{
 		mDirCtrl = new EulerDirCtrl( rot * Vector3.forward, -89, 89 );
 		mAimDistance = aim_distance;
-		var euler_angle = rot.eulerAngles;
 		mTarget = target;
 	}
 	public override eCameraType GetCameraType() { return eCameraType.Other; }

@@ -41,8 +41,6 @@ public class PoserCamera : CacheBehaviour {
     float mLengthPerPixel = 0.03125f;
 
     void InitCore() {
-        bool is_playing = Application.isPlaying;
-
         mIsStable = false;
         mCameraTruePos = transform.position;
         mCameraTrueRot = transform.rotation;
@@ -131,8 +129,7 @@ public class PoserCamera : CacheBehaviour {
         } else {
 			// Covers 90% of the remaining gap every lerp_time seconds whatever the frame rate,
 			// e.g. Dt equal to lerp_time gives rate 0.9 and Dt of half gives about 0.68.
-			float inv_time = 1.0f - Mathf.Pow(0.1f, SoldanexTime.Dt / lerp_time);
-			rate = inv_time;
+			rate = 1.0f - Mathf.Pow(0.1f, SoldanexTime.Dt / lerp_time);
         }
 
         true_pos = Vector3.Lerp(mCameraTruePos, aim_pos, rate);
@@ -234,8 +231,7 @@ public class PoserCamera : CacheBehaviour {
     }
 
     void StartOverlook(Bounds bounds) {
-        Bounds bpb = bounds;
-        var floor_ex = bpb.size;
+        var floor_ex = bounds.size;
         floor_ex = new Vector3(floor_ex.x, 0, floor_ex.z);
         float space;
         if (mCameraCache.aspect < 1) {
