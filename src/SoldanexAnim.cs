@@ -87,14 +87,12 @@ public static class SoldanexAnim
         //Timeの差
         var time_dif = keyframe.time - preKey.time;
 
-        //各パラメータ
-        var paramter = ipParameter;
         if (ipType == eIpType.Manual)
         {
             // Manual: the parameter blends between a linear slope (0) and a flat out-tangent (1);
             // with val_dif 2, time_dif 1 and parameter 0.5 this gives an out-tangent of 1.
             preKey.outTangent = val_dif * (1 - ipParameter) / time_dif;
-            keyframe.inTangent = val_dif * (2 * paramter / time_dif + (1 - paramter) / time_dif);
+            keyframe.inTangent = val_dif * (2 * ipParameter / time_dif + (1 - ipParameter) / time_dif);
             curve.MoveKey(index - 1, preKey);
             curve.MoveKey(index, keyframe);
             return;

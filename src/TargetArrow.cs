@@ -95,10 +95,9 @@ public class TargetArrow : MonoBehaviour {
     }
 
     public void SetDotLinker(GameObject dotOrigin) {
-        const int divine = DIVISION;
         foreach (var d in mDots) Destroy(d);
         mDots.Clear();
-        for (int i = 0; i < divine; i++) {
+        for (int i = 0; i < DIVISION; i++) {
             var childObj = Instantiate(dotOrigin);
             var trans = childObj.transform;
             trans.parent = transform;
@@ -130,10 +129,9 @@ public class TargetArrow : MonoBehaviour {
 
 
         mLinePoints.Clear();
-        const int divine = DIVISION;
-        for (int i = 0; i <= divine; i++) {
+        for (int i = 0; i <= DIVISION; i++) {
             // The line covers t from 0 to 1 - d.
-            var time = ((float)i / divine) * (1.0f - d);
+            var time = ((float)i / DIVISION) * (1.0f - d);
             var pos = mLinePath.GetPointAtTime(time);
             mLine.SetPosition(i, pos);
             mLinePoints.Add(pos);
