@@ -216,11 +216,10 @@ public class PoserCamera : CacheBehaviour {
 
         Vector3 out_pos = pos1;
         // The visible height at the look-at distance is 2·d·tan(fov/2); moving by (focus−0.5) of
-        // that height shifts the target on screen, e.g. focus y 0.5 makes no shift. The constant
-        // is π/180.
-        out_pos += -up * disance * (mFocusInViewport.y - 0.5f) * Mathf.Tan(0.017453292f * mCameraCache.fieldOfView * 0.5f) * 2.0f;
+        // that height shifts the target on screen, e.g. focus y 0.5 makes no shift.
+        out_pos += -up * disance * (mFocusInViewport.y - 0.5f) * Mathf.Tan(Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f) * 2.0f;
         // The visible width is the height times the aspect ratio.
-        out_pos += -right * disance * (mFocusInViewport.x - 0.5f) * Mathf.Tan(0.017453292f * mCameraCache.fieldOfView * 0.5f) * 2.0f * mCameraCache.aspect ;
+        out_pos += -right * disance * (mFocusInViewport.x - 0.5f) * Mathf.Tan(Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f) * 2.0f * mCameraCache.aspect ;
 
         pos = out_pos;
         rot = out_rot;
@@ -235,9 +234,9 @@ public class PoserCamera : CacheBehaviour {
         floor_ex = new Vector3(floor_ex.x, 0, floor_ex.z);
         float space;
         if (mCameraCache.aspect < 1) {
-            space = floor_ex.magnitude / Mathf.Tan((mCameraCache.fieldOfView * mCameraCache.aspect) * 0.9f * 3.1415927f / 180);
+            space = floor_ex.magnitude / Mathf.Tan((mCameraCache.fieldOfView * mCameraCache.aspect) * 0.9f * Mathf.PI / 180);
         } else {
-            space = floor_ex.magnitude / Mathf.Tan((mCameraCache.fieldOfView) * 0.9f * 3.1415927f / 180);
+            space = floor_ex.magnitude / Mathf.Tan((mCameraCache.fieldOfView) * 0.9f * Mathf.PI / 180);
         }
     }
 
