@@ -63,7 +63,7 @@ public class TransformLinker : MonoBehaviour {
         ++mCount;
 
         // The width pulses by ±20% around mWidthCenter, once every mLap frames.
-        float amp = AMP_RATE * Mathf.Sin((float)((mCount % mLap) / (float)mLap * 2.0f * Mathf.PI));
+        float amp = AMP_RATE * Mathf.Sin((mCount % mLap) / (float)mLap * 2.0f * Mathf.PI);
         float width = mWidthCenter * (1 + amp);
 
         mArrow.SetLineWidth(width);
