@@ -246,9 +246,9 @@ public class CameraLookPoint2d : CameraFocus2dBase
 		float theta = Vector3.Angle( unit_y, ortho_side );
 		var v_diff = mFocusPoint - pre_focus_point; //単位回転の伴わないズレの方向
 		v_diff = SoldanexVec.GetVFoot( v_diff, unit_z ); //単位回転の伴わないズレのうちzに射影した部分
-		float to_move_hizuke = Mathf.Tan( theta * Mathf.Deg2Rad ) * v_diff.magnitude;
-		float dot = Vector3.Dot( v_diff, GetUp() ) >= 0 ? 1 : -1;
-		mFocusPoint += ortho_side * to_move_hizuke * dot;
+		float to_move_length = Mathf.Tan( theta * Mathf.Deg2Rad ) * v_diff.magnitude;
+		float dot_sign = Vector3.Dot( v_diff, GetUp() ) >= 0 ? 1 : -1;
+		mFocusPoint += ortho_side * to_move_length * dot_sign;
 		mFocusPoint.y = pre_focus_point.y;
 
 	}

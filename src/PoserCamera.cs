@@ -208,18 +208,18 @@ public class PoserCamera : CacheBehaviour {
             }
         }
 
-        float disance = (pos1 - pos2).magnitude;
+        float distance = (pos1 - pos2).magnitude;
 
         Quaternion out_rot = Quaternion.LookRotation(pos2 - pos1, Vector3.up);
-        Vector3 right, up, forwad;
-        SoldanexVec.GetUnitXyz(out forwad, out up, out right, out_rot);
+        Vector3 right, up, forward;
+        SoldanexVec.GetUnitXyz(out forward, out up, out right, out_rot);
 
         Vector3 out_pos = pos1;
         // The visible height at the look-at distance is 2·d·tan(fov/2); moving by (focus−0.5) of
         // that height shifts the target on screen, e.g. focus y 0.5 makes no shift.
-        out_pos += -up * disance * (mFocusInViewport.y - 0.5f) * Mathf.Tan(Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f) * 2.0f;
+        out_pos += -up * distance * (mFocusInViewport.y - 0.5f) * Mathf.Tan(Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f) * 2.0f;
         // The visible width is the height times the aspect ratio.
-        out_pos += -right * disance * (mFocusInViewport.x - 0.5f) * Mathf.Tan(Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f) * 2.0f * mCameraCache.aspect ;
+        out_pos += -right * distance * (mFocusInViewport.x - 0.5f) * Mathf.Tan(Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f) * 2.0f * mCameraCache.aspect ;
 
         pos = out_pos;
         rot = out_rot;
@@ -308,8 +308,8 @@ public class PoserCamera : CacheBehaviour {
     }
 
 	public void InitLookAtHere(float distance){
-        var poistion = transform.position + (transform.forward * distance);
-        InitLookAt(poistion, distance);
+        var position = transform.position + (transform.forward * distance);
+        InitLookAt(position, distance);
     }
 
     public void StartFollow2d(ICameraTarget target, float distance = -1, float ease_time = -1) {
@@ -472,8 +472,8 @@ public class PoserCamera : CacheBehaviour {
         SoldanexVec.GetUnitXyz(out front, out up, out right, poser.GetRotation());
         Vector3 pos, look_at;
         poser.GetPositionAndLookAt(out pos, out look_at);
-        Vector3 pos_2d_look_at = pos;
-        pos_2d_look_at.y = 0;
+        Vector3 pos_on_ground = pos;
+        pos_on_ground.y = 0;
 
         float view_ratio = 0.7f; //範囲をなるべくすくなく
 
@@ -486,10 +486,10 @@ public class PoserCamera : CacheBehaviour {
 
         // Projects the four reduced frustum edge directions onto the horizontal plane through the
         // camera's x and z to get the area seen on the ground.
-        Vector3 light_l = SoldanexVec.CalcIntersectPlaneLine(pos_2d_look_at, Vector3.up, pos, dir_full_l);
-        Vector3 light_r = SoldanexVec.CalcIntersectPlaneLine(pos_2d_look_at, Vector3.up, pos, dir_full_r);
-        Vector3 light_u = SoldanexVec.CalcIntersectPlaneLine(pos_2d_look_at, Vector3.up, pos, dir_full_u);
-        Vector3 light_d = SoldanexVec.CalcIntersectPlaneLine(pos_2d_look_at, Vector3.up, pos, dir_full_d);
+        Vector3 light_l = SoldanexVec.CalcIntersectPlaneLine(pos_on_ground, Vector3.up, pos, dir_full_l);
+        Vector3 light_r = SoldanexVec.CalcIntersectPlaneLine(pos_on_ground, Vector3.up, pos, dir_full_r);
+        Vector3 light_u = SoldanexVec.CalcIntersectPlaneLine(pos_on_ground, Vector3.up, pos, dir_full_u);
+        Vector3 light_d = SoldanexVec.CalcIntersectPlaneLine(pos_on_ground, Vector3.up, pos, dir_full_d);
 
         Bounds screen_bounds = SoldanexBounds.CreateFrom2Poses(new Vector3(light_l.x, 0, light_d.z), new Vector3(light_r.x, 0, light_u.z));
         Vector3 to_inner = Vector3.zero;
