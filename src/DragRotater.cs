@@ -25,9 +25,9 @@ public class DragRotater : CacheBehaviour, IUseTouch, IPointerDownHandler, IPoin
 	void Awake()
 	{
 		mHost = mHostCache as IUseRotateBlock;
-		var t = SoldanexComp.Get<DragBlock>(this, this);
-		if(t){
-			mTarget = t;
+		var block = SoldanexComp.Get<DragBlock>(this, this);
+		if(block){
+			mTarget = block;
 			// The block carrying a rotater does not drag itself.
 			mTarget.enabled = false;
 		}else{

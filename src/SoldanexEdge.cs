@@ -107,11 +107,11 @@ public class SoldanexEdge : MonoBehaviour
     public Vector3 GetNextPos(SoldanexNode to, float normalTime, float speed,
         out float nextNormalTime, out bool isEnd)
     {
-        bool is_from_to_flag = false;
+        bool is_toward_from = false;
 
         if (to == mFrom)
         {
-            is_from_to_flag = true;
+            is_toward_from = true;
         }
         var length = SoldanexVec.GetPathLength(SoldanexVec.CalcSmoothPath(mCp.ToArray()));
         // Progress is normalized by smoothed path length, so speed is world distance per call,
@@ -132,7 +132,7 @@ public class SoldanexEdge : MonoBehaviour
 
         var calc_time = nextNormalTime;
         // Moving toward mFrom walks the curve from 1 toward 0.
-        if (is_from_to_flag)
+        if (is_toward_from)
         {
             calc_time = 1.0f - calc_time;
         }

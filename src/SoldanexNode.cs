@@ -39,16 +39,16 @@ public class SoldanexNode : MonoBehaviour
         mNodeIndex = index;
     }
 
-    public void AddEdge(SoldanexEdge key)
+    public void AddEdge(SoldanexEdge edge)
     {
         // Duplicate edges are logged and ignored.
-        if (mEdges.Contains(key))
+        if (mEdges.Contains(edge))
         {
-            Debug.LogError("Node[" + gameObject + "] already has a edge key to Node[" + key.GetOpponent(this).gameObject + "]");
-            Debug.LogError("Node[" + mGraphNodePath + "] already has a edge key to Node[" + key.GetOpponent(this).GetGraphNodePath() + "]");
+            Debug.LogError("Node[" + gameObject + "] already has a edge key to Node[" + edge.GetOpponent(this).gameObject + "]");
+            Debug.LogError("Node[" + mGraphNodePath + "] already has a edge key to Node[" + edge.GetOpponent(this).GetGraphNodePath() + "]");
             return;
         }
-        mEdges.Add(key);
+        mEdges.Add(edge);
     }
 
     public SoldanexEdge CalcEdge(SoldanexNode opponent)
