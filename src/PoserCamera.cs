@@ -41,8 +41,6 @@ public class PoserCamera : CacheBehaviour {
     float mLengthPerPixel = 0.03125f;
 
     void InitCore() {
-        bool is_playing = Application.isPlaying;
-
         mIsStable = false;
         mCameraTruePos = transform.position;
         mCameraTrueRot = transform.rotation;
@@ -131,8 +129,7 @@ public class PoserCamera : CacheBehaviour {
         } else {
 			// Covers 90% of the remaining gap every lerp_time seconds whatever the frame rate,
 			// e.g. Dt equal to lerp_time gives rate 0.9 and Dt of half gives about 0.68.
-			float inv_time = 1.0f - Mathf.Pow(0.1f, SoldanexTime.Dt / lerp_time);
-			rate = inv_time;
+			rate = 1.0f - Mathf.Pow(0.1f, SoldanexTime.Dt / lerp_time);
         }
 
         true_pos = Vector3.Lerp(mCameraTruePos, aim_pos, rate);
@@ -211,19 +208,18 @@ public class PoserCamera : CacheBehaviour {
             }
         }
 
-        float disance = (pos1 - pos2).magnitude;
+        float distance = (pos1 - pos2).magnitude;
 
         Quaternion out_rot = Quaternion.LookRotation(pos2 - pos1, Vector3.up);
-        Vector3 right, up, forwad;
-        SoldanexVec.GetUnitXyz(out forwad, out up, out right, out_rot);
+        Vector3 right, up, forward;
+        SoldanexVec.GetUnitXyz(out forward, out up, out right, out_rot);
 
         Vector3 out_pos = pos1;
         // The visible height at the look-at distance is 2·d·tan(fov/2); moving by (focus−0.5) of
-        // that height shifts the target on screen, e.g. focus y 0.5 makes no shift. The constant
-        // is π/180.
-        out_pos += -up * disance * (mFocusInViewport.y - 0.5f) * Mathf.Tan(0.017453292f * mCameraCache.fieldOfView * 0.5f) * 2.0f;
+        // that height shifts the target on screen, e.g. focus y 0.5 makes no shift.
+        out_pos += -up * distance * (mFocusInViewport.y - 0.5f) * Mathf.Tan(Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f) * 2.0f;
         // The visible width is the height times the aspect ratio.
-        out_pos += -right * disance * (mFocusInViewport.x - 0.5f) * Mathf.Tan(0.017453292f * mCameraCache.fieldOfView * 0.5f) * 2.0f * mCameraCache.aspect ;
+        out_pos += -right * distance * (mFocusInViewport.x - 0.5f) * Mathf.Tan(Mathf.Deg2Rad * mCameraCache.fieldOfView * 0.5f) * 2.0f * mCameraCache.aspect ;
 
         pos = out_pos;
         rot = out_rot;
@@ -234,14 +230,13 @@ public class PoserCamera : CacheBehaviour {
     }
 
     void StartOverlook(Bounds bounds) {
-        Bounds bpb = bounds;
-        var floor_ex = bpb.size;
+        var floor_ex = bounds.size;
         floor_ex = new Vector3(floor_ex.x, 0, floor_ex.z);
         float space;
         if (mCameraCache.aspect < 1) {
-            space = floor_ex.magnitude / Mathf.Tan((mCameraCache.fieldOfView * mCameraCache.aspect) * 0.9f * 3.1415927f / 180);
+            space = floor_ex.magnitude / Mathf.Tan((mCameraCache.fieldOfView * mCameraCache.aspect) * 0.9f * Mathf.PI / 180);
         } else {
-            space = floor_ex.magnitude / Mathf.Tan((mCameraCache.fieldOfView) * 0.9f * 3.1415927f / 180);
+            space = floor_ex.magnitude / Mathf.Tan((mCameraCache.fieldOfView) * 0.9f * Mathf.PI / 180);
         }
     }
 
@@ -313,8 +308,8 @@ public class PoserCamera : CacheBehaviour {
     }
 
 	public void InitLookAtHere(float distance){
-        var poistion = transform.position + (transform.forward * distance);
-        InitLookAt(poistion, distance);
+        var position = transform.position + (transform.forward * distance);
+        InitLookAt(position, distance);
     }
 
     public void StartFollow2d(ICameraTarget target, float distance = -1, float ease_time = -1) {
@@ -477,8 +472,8 @@ public class PoserCamera : CacheBehaviour {
         SoldanexVec.GetUnitXyz(out front, out up, out right, poser.GetRotation());
         Vector3 pos, look_at;
         poser.GetPositionAndLookAt(out pos, out look_at);
-        Vector3 pos_2d_look_at = pos;
-        pos_2d_look_at.y = 0;
+        Vector3 pos_on_ground = pos;
+        pos_on_ground.y = 0;
 
         float view_ratio = 0.7f; //範囲をなるべくすくなく
 
@@ -491,10 +486,10 @@ public class PoserCamera : CacheBehaviour {
 
         // Projects the four reduced frustum edge directions onto the horizontal plane through the
         // camera's x and z to get the area seen on the ground.
-        Vector3 light_l = SoldanexVec.CalcIntersectPlaneLine(pos_2d_look_at, Vector3.up, pos, dir_full_l);
-        Vector3 light_r = SoldanexVec.CalcIntersectPlaneLine(pos_2d_look_at, Vector3.up, pos, dir_full_r);
-        Vector3 light_u = SoldanexVec.CalcIntersectPlaneLine(pos_2d_look_at, Vector3.up, pos, dir_full_u);
-        Vector3 light_d = SoldanexVec.CalcIntersectPlaneLine(pos_2d_look_at, Vector3.up, pos, dir_full_d);
+        Vector3 light_l = SoldanexVec.CalcIntersectPlaneLine(pos_on_ground, Vector3.up, pos, dir_full_l);
+        Vector3 light_r = SoldanexVec.CalcIntersectPlaneLine(pos_on_ground, Vector3.up, pos, dir_full_r);
+        Vector3 light_u = SoldanexVec.CalcIntersectPlaneLine(pos_on_ground, Vector3.up, pos, dir_full_u);
+        Vector3 light_d = SoldanexVec.CalcIntersectPlaneLine(pos_on_ground, Vector3.up, pos, dir_full_d);
 
         Bounds screen_bounds = SoldanexBounds.CreateFrom2Poses(new Vector3(light_l.x, 0, light_d.z), new Vector3(light_r.x, 0, light_u.z));
         Vector3 to_inner = Vector3.zero;
