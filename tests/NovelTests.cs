@@ -39,7 +39,7 @@ public class NovelTests : WorldTest
         return attr;
     }
 
-    // ---- J1: script parsing ----
+    // ---- script parsing ----
 
     [Fact]
     public void KscParser_SplitsScriptIntoMessagesAndCommandsWithNamesAttributesAndMacros()
@@ -113,7 +113,7 @@ public class NovelTests : WorldTest
         Assert.Equal("[t v=X]", Ksc.ExpandCommmandInMacro("[t v=%a]", new Dictionary<string, string> { { "a", "X" } }));
     }
 
-    // ---- J2: playback ----
+    // ---- playback ----
 
     [Fact]
     public void LoadNovel_RevealsPagesWaitsForSubmitRunsCallbackAndEnds()
@@ -264,7 +264,7 @@ public class NovelTests : WorldTest
         Assert.True(eventer.mIsEnded && old == null);
     }
 
-    // ---- J3: markup and letter tweens ----
+    // ---- markup and letter tweens ----
 
     /// <summary>What NovelMessage does each frame while shown: the presenter's show update, then the frame.</summary>
     static void ShowFrames(ISoldanexNovelMessagePresenter presenter, int count)
