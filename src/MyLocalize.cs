@@ -8,7 +8,7 @@ public class MyLocalize
     public static eLanguage language { get; set; } // UnityLocalizeの方の設定を使うのでここでの設定は無意味。デフォルトでEnglishであれば問題ない。
 
     static Dictionary<string, Dictionary<string, string[]>> mDictionary = new Dictionary<string, Dictionary<string, string[]>>(); //メッセージの格納
-    static HashSet<ILanguageChangedListener> mLanguipageChangedListeners = new HashSet<ILanguageChangedListener>();
+    static HashSet<ILanguageChangedListener> mLanguageChangedListeners = new HashSet<ILanguageChangedListener>();
 
     public static eLanguage GetLangFromIdx(int idx) { return (eLanguage)idx; }
     public static string GetLangStr(eLanguage lang)
@@ -259,8 +259,8 @@ public class MyLocalize
         await LocalizationSettings.InitializationOperation.Task;
 
         // Drops null entries before notifying.
-        mLanguipageChangedListeners.RemoveWhere(x => x == null);
-        foreach (var listener in mLanguipageChangedListeners)
+        mLanguageChangedListeners.RemoveWhere(x => x == null);
+        foreach (var listener in mLanguageChangedListeners)
         {
             listener.OnLanguageChanged();
         }
@@ -277,11 +277,11 @@ public class MyLocalize
 
     public static void RegisterLanguageChangedListener(ILanguageChangedListener listener)
     {
-        mLanguipageChangedListeners.Add(listener);
+        mLanguageChangedListeners.Add(listener);
     }
 
     public static void UnregisterLanguageChangedListener(ILanguageChangedListener listener)
     {
-        mLanguipageChangedListeners.Remove(listener);
+        mLanguageChangedListeners.Remove(listener);
     }
 }
