@@ -86,13 +86,13 @@ public class MyLocalize
         }
 
         // Drops the stale tail left by the shifts, one byte per removed CR.
-        byte[] lineEndings = new byte[bytes.Length - DeletedCRByte];
-        for (int i = 0; i < lineEndings.Length; i++)
+        byte[] lfBytes = new byte[bytes.Length - DeletedCRByte];
+        for (int i = 0; i < lfBytes.Length; i++)
         {
-            lineEndings[i] = bytes[i];
+            lfBytes[i] = bytes[i];
         }
 
-        ByteReader reader = new ByteReader(lineEndings);
+        ByteReader reader = new ByteReader(lfBytes);
         BetterList<string> columns = reader.ReadCSV(); //カラムの一行目を読み込む
 
         // A table needs the key column plus at least one more, otherwise null is returned.
