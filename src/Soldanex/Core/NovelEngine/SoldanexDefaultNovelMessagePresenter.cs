@@ -254,12 +254,12 @@ namespace Soldanex.Core.NovelEngine
         void ISoldanexNovelMessagePresenter.ShowAll()
         {
             // NOTE タグのデータは捨てます
-            string tmp = mViewModel.Text.BaseText;
+            string baseText = mViewModel.Text.BaseText;
             // Inline commands are removed from BaseText so that they are neither shown nor run
             // once the full text is displayed at once, and a wait already running ends.
-            SoldanexNovelMessageHelper.TryRemoveInMessageCommand(ref tmp);
+            SoldanexNovelMessageHelper.TryRemoveInMessageCommand(ref baseText);
             mInMessageWait = 0f;
-            mViewModel.Text.BaseText = tmp;
+            mViewModel.Text.BaseText = baseText;
             mViewModel.Text.Preprocess();
             CurrentView.PopulateMessage(mViewModel.Text.NoTagText, i =>
             {
