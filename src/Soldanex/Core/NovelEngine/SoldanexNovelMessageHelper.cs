@@ -17,10 +17,10 @@ namespace Soldanex.Core.NovelEngine
             {
                 if (message[i] == '|')
                 {
-                    string mBefore = message.Substring(0, pos);
-                    string mAfter = message.Substring(i + 1);
+                    string before = message.Substring(0, pos);
+                    string after = message.Substring(i + 1);
                     string replace = message.Substring(pos + 1, (i - (pos + 1))).Replace(" ", "");
-                    message = mBefore + mAfter;
+                    message = before + after;
                     return replace;
                 }
 
@@ -51,8 +51,8 @@ namespace Soldanex.Core.NovelEngine
                         // 置き換えタグでの置き換え処理
                         if (message[j] == '}')
                         {
-                            string mBefore = message.Substring(0, i);
-                            string mAfter = message.Substring(j + 1);
+                            string before = message.Substring(0, i);
+                            string after = message.Substring(j + 1);
                             string replace = message.Substring(i + 1, (j - (i + 1)));
                             replace = replace.Replace(" ", "");
                             if (!replace_tags.ContainsKey(replace))
@@ -62,7 +62,7 @@ namespace Soldanex.Core.NovelEngine
                                 // after its '{'.
                                 break;
                             }
-                            message = mBefore + replace_tags[replace] + mAfter;
+                            message = before + replace_tags[replace] + after;
                             // Stepping i back makes the outer loop check the same position again,
                             // so a value that itself holds "{...}" is also replaced.
                             --i;// NOTE 再帰置き換えできるように
