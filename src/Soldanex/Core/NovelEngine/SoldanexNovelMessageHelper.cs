@@ -15,7 +15,7 @@ namespace Soldanex.Core.NovelEngine
             int pos = start_index;
             for (int i = pos + 1; i < message.Length; ++i)
             {
-                if (message[i] == '|')
+                if (message[i] == SoldanexNovelMessageDef.cSepInMsg)
                 {
                     string before = message.Substring(0, pos);
                     string after = message.Substring(i + 1);
@@ -91,7 +91,7 @@ namespace Soldanex.Core.NovelEngine
             // MAX_LOOPはタグの数
             for (int i = 0; i < MAX_LOOP; ++i)
             {
-                int indexShowWait = message.IndexOf('|');
+                int indexShowWait = message.IndexOf(SoldanexNovelMessageDef.cSepInMsg);
                 if (indexShowWait < 0)
                 {
                     break;

@@ -111,7 +111,7 @@ namespace Soldanex.Core.NovelEngine
 
                 // Only the span just revealed is searched for '|'. The reveal stops at the
                 // command, so no text after it shows during the wait.
-                int foundIndex = mNoTagText.IndexOf('|', ShownLength, newShownLength - ShownLength);
+                int foundIndex = mNoTagText.IndexOf(SoldanexNovelMessageDef.cSepInMsg, ShownLength, newShownLength - ShownLength);
                 if (foundIndex >= 0)
                 {
                     // Removes the command from NoTagText, and the tags after it (an end right after
