@@ -212,27 +212,27 @@ public static class Ksc
                         work_command = work_command + command.Substring(f_ptr, command.Length - f_ptr);
                     }
 
-                    string addition = "";
-                    string plus = "";
+                    string prefix = "";
+                    string suffix = "";
                     if (work_command.Length > 0 && work_command[0] == '[' && work_command[work_command.Length - 1] == ']') //[*]
                     {
                         work_command = work_command.Substring(1, work_command.Length - 2);
-                        addition = "[";
-                        plus = "]";
+                        prefix = "[";
+                        suffix = "]";
                     }
                     else if (work_command.Length > 0 && work_command[0] == '@') //@*
                     {
                         work_command = work_command.Substring(1);
-                        addition = "@";
+                        prefix = "@";
                     }
 
                     CalcCommandNameAndAttributes(out string cmd_name, out Dictionary<string, string> attributes, work_command);
-                    expanded = addition + cmd_name;
+                    expanded = prefix + cmd_name;
                     // Macro attributes overwrite same-named ones. Example: '[bg *]' with file=a
                     // gives '[bg file = a]', with the value written unquoted.
                     foreach (var pair in macro_attr) { attributes[pair.Key] = macro_attr[pair.Key]; }
                     foreach (var key in attributes.Keys) { expanded = expanded + " " + key + " = " + attributes[key]; }
-                    expanded += plus;
+                    expanded += suffix;
                     // Only the first standalone '*' is handled; the rest of the command is not
                     // scanned.
                     break;
