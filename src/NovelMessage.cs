@@ -18,7 +18,7 @@ public class NovelMessage : MonoBehaviour, IUseSm
         mSm = gameObject.AddComponent<SmKeeperObj>();
     }
 
-    public void Init(NovelEngine a, ISoldanexNovelMessagePresenter message_presenter)
+    public void Init(NovelEngine engine, ISoldanexNovelMessagePresenter message_presenter)
     {
         mPresenter = message_presenter;
         mPresenter.Init();
@@ -71,7 +71,7 @@ public class NovelMessage : MonoBehaviour, IUseSm
     /// <summary>
     /// [show_window]
     /// </summary>
-    public UniRx.Async.UniTask DoShowWindow(Dictionary<string, string> a)
+    public UniRx.Async.UniTask DoShowWindow(Dictionary<string, string> attr)
     {
         return mPresenter.SetWindowVisibleAsync(true);
     }
@@ -79,7 +79,7 @@ public class NovelMessage : MonoBehaviour, IUseSm
     /// <summary>
     /// [hide_window]
     /// </summary>
-    public UniRx.Async.UniTask DoHideWindow(Dictionary<string, string> a)
+    public UniRx.Async.UniTask DoHideWindow(Dictionary<string, string> attr)
     {
         return mPresenter.SetWindowVisibleAsync(false);
     }
@@ -94,9 +94,9 @@ public class NovelMessage : MonoBehaviour, IUseSm
         mPresenter.ClearMessage();
     }
 
-    public void DoMessagese(Dictionary<string, string> attributesM, int presenterIndex = 0)
+    public void DoMessagese(Dictionary<string, string> attr, int presenterIndex = 0)
     {
-        foreach (var pair in attributesM)
+        foreach (var pair in attr)
         {
             if (pair.Key == "storage")
             {
@@ -129,9 +129,9 @@ public class NovelMessage : MonoBehaviour, IUseSm
         mPresenter.LogSpeed = speed;
     }
 
-    public void DoDelay(Dictionary<string, string> attributesM)
+    public void DoDelay(Dictionary<string, string> attr)
     {
-        foreach (var pair in attributesM)
+        foreach (var pair in attr)
         {
             if (pair.Key == "speed" && float.TryParse(pair.Value, out float delay_speed))
             {
