@@ -52,11 +52,11 @@ public static class SoldanexNovel
 	{
 		if(ne == null) { return string.Format(format, args); }
 		KscParser script = ne.GetScript();
-		string comStr = string.Format(format, args);
-		string com = ne.GetLastCommand();
+		string message = string.Format(format, args);
+		string lastCommand = ne.GetLastCommand();
 		// Arguments are placed by index, so the script name lands last even though it is passed
 		// first.
-		return string.Format("{1} ([{2}] in {0})", script.GetNovelScrName(), comStr, com);
+		return string.Format("{1} ([{2}] in {0})", script.GetNovelScrName(), message, lastCommand);
 	}
 
 	public static void RequireKeys(NovelEventCallback callback, Dictionary<string, string> attr, params string[] keys)
