@@ -113,8 +113,7 @@ public static class SoldanexNovel
 	public static TextAsset LoadScript(string novel_path)
 	{
 		string str = Ksc.NovelToResourcePath(novel_path);
-		TextAsset ta = SoldanexResource.LoadSafe<TextAsset>(str);
-		return ta;
+		return SoldanexResource.LoadSafe<TextAsset>(str);
 	}
 
 }
