@@ -106,14 +106,14 @@ public static class SoldanexNovel
 	{
 		// Checks under the NovelScript folder here, while LoadScript builds its path with
 		// Ksc.NovelToResourcePath.
-		var str = string.Format("NovelScript/{0}", novel_path);
-		return SoldanexResource.CalcIsExist<TextAsset>(str);
+		var resource_path = string.Format("NovelScript/{0}", novel_path);
+		return SoldanexResource.CalcIsExist<TextAsset>(resource_path);
 	}
 
 	public static TextAsset LoadScript(string novel_path)
 	{
-		string str = Ksc.NovelToResourcePath(novel_path);
-		return SoldanexResource.LoadSafe<TextAsset>(str);
+		string resource_path = Ksc.NovelToResourcePath(novel_path);
+		return SoldanexResource.LoadSafe<TextAsset>(resource_path);
 	}
 
 }
