@@ -8,7 +8,7 @@ public class MyLocalize
     public static eLanguage language { get; set; } // UnityLocalizeの方の設定を使うのでここでの設定は無意味。デフォルトでEnglishであれば問題ない。
 
     static Dictionary<string, Dictionary<string, string[]>> mDictionary = new Dictionary<string, Dictionary<string, string[]>>(); //メッセージの格納
-    static HashSet<ILanguageChangedListener> mLanguipageChangedListeners = new HashSet<ILanguageChangedListener>();
+    static HashSet<ILanguageChangedListener> mLanguageChangedListeners = new HashSet<ILanguageChangedListener>();
 
     public static eLanguage GetLangFromIdx(int idx) { return (eLanguage)idx; }
     public static string GetLangStr(eLanguage lang)
@@ -86,13 +86,13 @@ public class MyLocalize
         }
 
         // Drops the stale tail left by the shifts, one byte per removed CR.
-        byte[] lineEndings = new byte[bytes.Length - DeletedCRByte];
-        for (int i = 0; i < lineEndings.Length; i++)
+        byte[] lfBytes = new byte[bytes.Length - DeletedCRByte];
+        for (int i = 0; i < lfBytes.Length; i++)
         {
-            lineEndings[i] = bytes[i];
+            lfBytes[i] = bytes[i];
         }
 
-        ByteReader reader = new ByteReader(lineEndings);
+        ByteReader reader = new ByteReader(lfBytes);
         BetterList<string> columns = reader.ReadCSV(); //カラムの一行目を読み込む
 
         // A table needs the key column plus at least one more, otherwise null is returned.
@@ -259,8 +259,8 @@ public class MyLocalize
         await LocalizationSettings.InitializationOperation.Task;
 
         // Drops null entries before notifying.
-        mLanguipageChangedListeners.RemoveWhere(x => x == null);
-        foreach (var listener in mLanguipageChangedListeners)
+        mLanguageChangedListeners.RemoveWhere(x => x == null);
+        foreach (var listener in mLanguageChangedListeners)
         {
             listener.OnLanguageChanged();
         }
@@ -277,11 +277,11 @@ public class MyLocalize
 
     public static void RegisterLanguageChangedListener(ILanguageChangedListener listener)
     {
-        mLanguipageChangedListeners.Add(listener);
+        mLanguageChangedListeners.Add(listener);
     }
 
     public static void UnregisterLanguageChangedListener(ILanguageChangedListener listener)
     {
-        mLanguipageChangedListeners.Remove(listener);
+        mLanguageChangedListeners.Remove(listener);
     }
 }

@@ -52,11 +52,11 @@ public static class SoldanexNovel
 	{
 		if(ne == null) { return string.Format(format, args); }
 		KscParser script = ne.GetScript();
-		string comStr = string.Format(format, args);
-		string com = ne.GetLastCommand();
+		string message = string.Format(format, args);
+		string lastCommand = ne.GetLastCommand();
 		// Arguments are placed by index, so the script name lands last even though it is passed
 		// first.
-		return string.Format("{1} ([{2}] in {0})", script.GetNovelScrName(), comStr, com);
+		return string.Format("{1} ([{2}] in {0})", script.GetNovelScrName(), message, lastCommand);
 	}
 
 	public static void RequireKeys(NovelEventCallback callback, Dictionary<string, string> attr, params string[] keys)
@@ -106,15 +106,14 @@ public static class SoldanexNovel
 	{
 		// Checks under the NovelScript folder here, while LoadScript builds its path with
 		// Ksc.NovelToResourcePath.
-		var str = string.Format("NovelScript/{0}", novel_path);
-		return SoldanexResource.CalcIsExist<TextAsset>(str);
+		var resource_path = string.Format("NovelScript/{0}", novel_path);
+		return SoldanexResource.CalcIsExist<TextAsset>(resource_path);
 	}
 
 	public static TextAsset LoadScript(string novel_path)
 	{
-		string str = Ksc.NovelToResourcePath(novel_path);
-		TextAsset ta = SoldanexResource.LoadSafe<TextAsset>(str);
-		return ta;
+		string resource_path = Ksc.NovelToResourcePath(novel_path);
+		return SoldanexResource.LoadSafe<TextAsset>(resource_path);
 	}
 
 }

@@ -15,12 +15,12 @@ namespace Soldanex.Core.NovelEngine
             int pos = start_index;
             for (int i = pos + 1; i < message.Length; ++i)
             {
-                if (message[i] == '|')
+                if (message[i] == SoldanexNovelMessageDef.cSepInMsg)
                 {
-                    string mBefore = message.Substring(0, pos);
-                    string mAfter = message.Substring(i + 1);
+                    string before = message.Substring(0, pos);
+                    string after = message.Substring(i + 1);
                     string replace = message.Substring(pos + 1, (i - (pos + 1))).Replace(" ", "");
-                    message = mBefore + mAfter;
+                    message = before + after;
                     return replace;
                 }
 
@@ -51,8 +51,8 @@ namespace Soldanex.Core.NovelEngine
                         // 置き換えタグでの置き換え処理
                         if (message[j] == '}')
                         {
-                            string mBefore = message.Substring(0, i);
-                            string mAfter = message.Substring(j + 1);
+                            string before = message.Substring(0, i);
+                            string after = message.Substring(j + 1);
                             string replace = message.Substring(i + 1, (j - (i + 1)));
                             replace = replace.Replace(" ", "");
                             if (!replace_tags.ContainsKey(replace))
@@ -62,7 +62,7 @@ namespace Soldanex.Core.NovelEngine
                                 // after its '{'.
                                 break;
                             }
-                            message = mBefore + replace_tags[replace] + mAfter;
+                            message = before + replace_tags[replace] + after;
                             // Stepping i back makes the outer loop check the same position again,
                             // so a value that itself holds "{...}" is also replaced.
                             --i;// NOTE 再帰置き換えできるように
@@ -91,7 +91,7 @@ namespace Soldanex.Core.NovelEngine
             // MAX_LOOPはタグの数
             for (int i = 0; i < MAX_LOOP; ++i)
             {
-                int indexShowWait = message.IndexOf('|');
+                int indexShowWait = message.IndexOf(SoldanexNovelMessageDef.cSepInMsg);
                 if (indexShowWait < 0)
                 {
                     break;
