@@ -22,7 +22,7 @@ public class InputTests : WorldTest
         return sys;
     }
 
-    // ---- J14 Input ----
+    // ---- Input ----
 
     [Fact]
     public void GetIntMove_HoldingRightStepsOnceThenAtPacedCounts()
@@ -244,7 +244,7 @@ public class InputTests : WorldTest
         Assert.True(input.IsInputStylePointing());
     }
 
-    // ---- J15 Input rebinding ----
+    // ---- Input rebinding ----
 
     [Fact]
     public void Rebind_SubmitToSpace_SpaceSubmitsAndZNoLonger()
