@@ -271,7 +271,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
         if (is_two_touch)
         {
             {
-                var pitch_rate = 1.0f;
+                var pinch_rate = 1.0f;
 
                 var touch_max_length = 0.0f;
 
@@ -282,7 +282,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
                 {
                     // On a mouse, each unit of scroll y changes the pinch rate by 7%. For example,
                     // y = 1 gives 1.07.
-                    pitch_rate = 1.0f + vec.y * 0.07f;
+                    pinch_rate = 1.0f + vec.y * 0.07f;
                 }
 
                 if (mIsTwoTouch)
@@ -298,7 +298,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
                         // divide by zero on the first two-finger frame.
                         if (mPreMaxLength > 0)
                         {
-                            pitch_rate = touch_max_length / mPreMaxLength;
+                            pinch_rate = touch_max_length / mPreMaxLength;
                         }
                     }
 
@@ -307,7 +307,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
                     // touches.
                     mPanMoveNormalized = move / Screen.height;
                 }
-                mPinchRate = pitch_rate;
+                mPinchRate = pinch_rate;
                 mPreMaxLength = touch_max_length;
             }
         }
@@ -699,15 +699,15 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
     {
         if (UnityEngine.InputSystem.EnhancedTouch.Touch.activeTouches.Count > 0)
         {
-            Vector2 pressureTotalAveragedPosition = Vector2.zero;
+            Vector2 averagedPosition = Vector2.zero;
 
             foreach (var elem in UnityEngine.InputSystem.EnhancedTouch.Touch.activeTouches)
             {
-                pressureTotalAveragedPosition += elem.screenPosition;
+                averagedPosition += elem.screenPosition;
             }
-            pressureTotalAveragedPosition /= UnityEngine.InputSystem.EnhancedTouch.Touch.activeTouches.Count;
+            averagedPosition /= UnityEngine.InputSystem.EnhancedTouch.Touch.activeTouches.Count;
 
-            return pressureTotalAveragedPosition;
+            return averagedPosition;
         }
         else
         {
@@ -1038,25 +1038,25 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
     /// <returns></returns>
     float CalcVirtualHorizontalRaw()
     {
-        float virtual_horizontaral = 0.0f;
+        float virtual_horizontal = 0.0f;
 
         // 仮スティックの受付
         if (mVirtualStick != null)
         {
-            virtual_horizontaral += mVirtualStick.Horizontal;
+            virtual_horizontal += mVirtualStick.Horizontal;
         }
 
         // 仮ボタンの受付
         if (mVirtualButtonCount.ContainsKey("Right"))
         {
-            virtual_horizontaral += 1.0f;
+            virtual_horizontal += 1.0f;
         }
         else if (mVirtualButtonCount.ContainsKey("Left"))
         {
-            virtual_horizontaral += -1.0f;
+            virtual_horizontal += -1.0f;
         }
 
-        return virtual_horizontaral;
+        return virtual_horizontal;
     }
 
     /// <summary>
@@ -1144,40 +1144,40 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
 
         // The raw axis is zeroed on frames the hold counter does not allow, so a held stick steps
         // once and then repeats at the pace set by IsIntervalCountForUiMove.
-        float v = GetHorizontalRaw();
+        float horizontal = GetHorizontalRaw();
         if (IsIntervalCountForUiMove(mHorizontalInputCount) == false)
         {
-            v = 0.0f;
+            horizontal = 0.0f;
         }
 
-        float vv = GetVerticalRaw();
+        float vertical = GetVerticalRaw();
         if (IsIntervalCountForUiMove(mVerticalInputCount) == false)
         {
-            vv = 0.0f;
+            vertical = 0.0f;
         }
 
-        Veci2 hoge = new Veci2(0, 0);
+        Veci2 move = new Veci2(0, 0);
         // A dead zone of 0.5 in each direction turns the clamped axis into -1, 0 or +1. The
         // vertical axis goes into z, not y.
-        if (v < -0.5f)
+        if (horizontal < -0.5f)
         {
-            hoge.x--;
+            move.x--;
         }
-        else if (v > 0.5f)
+        else if (horizontal > 0.5f)
         {
-            hoge.x++;
-        }
-
-        if (vv > 0.5f)
-        {
-            hoge.z++;
-        }
-        else if (vv < -0.5f)
-        {
-            hoge.z--;
+            move.x++;
         }
 
-        return hoge;
+        if (vertical > 0.5f)
+        {
+            move.z++;
+        }
+        else if (vertical < -0.5f)
+        {
+            move.z--;
+        }
+
+        return move;
     }
 
     public static bool IsIntervalCountForUiMove(int count)
