@@ -539,7 +539,7 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
     Touch MakeDefaultTouch()
     {
         var mouse_position = Input.mousePosition;
-        var ret = new Touch()
+        return new Touch()
         {
             position = mouse_position,
             rawPosition = mouse_position,
@@ -547,7 +547,6 @@ public class MyInput : SingletonBehaviourCreateDontDestroy<MyInput>
             fingerId = cTouchIdMouse,
             phase = TouchPhase.Moved
         };
-        return ret;
     }
 
     /// <summary>
