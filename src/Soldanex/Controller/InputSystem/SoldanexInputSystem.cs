@@ -432,8 +432,8 @@ namespace Soldanex.Controller.InputSystem
 		{
 			var results = new List<IInputSystemConfig>();
 			var mask = InputBinding.MaskByGroup(group);
-			var a = GetAction(map, action);
-			results.AddRange(ResetBindingsCore(a, mask));
+			var inputAction = GetAction(map, action);
+			results.AddRange(ResetBindingsCore(inputAction, mask));
 
 			OnRebindReset?.Invoke(results);
 		}
@@ -446,8 +446,8 @@ namespace Soldanex.Controller.InputSystem
 				// Builds the mask again on each pass; it depends only on group, so every action
 				// gets the same mask.
 				var mask = InputBinding.MaskByGroup(group);
-				var a = GetAction(map, actionName);
-				results.AddRange(ResetBindingsCore(a, mask));
+				var inputAction = GetAction(map, actionName);
+				results.AddRange(ResetBindingsCore(inputAction, mask));
 			}
 
 			OnRebindReset?.Invoke(results);
