@@ -79,16 +79,16 @@ public class OnPressCaller : KuiComponent,
 		}
 		if(enabled)
 		{
-			var res = false;
+			var isUsed = false;
 			if(mIsUseHold){
 				mIsHold = isPressed;
-				res = true;
+				isUsed = true;
 			}
 			if(mpReceiver){
 				mpReceiver.OnPress(gameObject, isPressed);
-				res = true;
+				isUsed = true;
 			}
-			if(res){
+			if(isUsed){
 				// Only a press that something consumed marks the touch as used, so objects
 				// underneath do not also react.
 				if(isPressed)MyInput.gi().SetTouchDownUsed();
