@@ -14,9 +14,6 @@ namespace UnityEngine
         float m_NearClipPlane = 0.3f;
         Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 
-        /// <summary>The first enabled camera tagged "MainCamera".</summary>
-        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
-
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
@@ -27,8 +24,6 @@ namespace UnityEngine
             set => m_Aspect = value;
         }
 
-        /// <summary>Viewport rect, normalised.</summary>
-        public Rect rect { get => m_Rect; set => m_Rect = value; }
         public Rect pixelRect => new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height);
         public int pixelWidth => (int)pixelRect.width;
         public int pixelHeight => (int)pixelRect.height;
