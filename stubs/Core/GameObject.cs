@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject (Unity engine): components, active state, tag/layer, SendMessage, Find.
+// Stand-in for UnityEngine.GameObject (Unity engine): components, active state, SendMessage, Find.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,6 @@ namespace UnityEngine
         [NoClone] internal bool m_ActiveSelf = true;
         [NoClone] internal bool m_DontDestroyOnLoad;
         [NoClone] internal bool m_Activated; // has been active in hierarchy at least once (Awake done)
-        string m_Tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         internal GameObject(bool raw) { World.Register(this); } // bare object for Instantiate
@@ -31,7 +30,6 @@ namespace UnityEngine
 
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
-        public bool CompareTag(string tag) => m_Tag == tag;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy
         {
