@@ -18,13 +18,6 @@ public partial class BetterList<T>
         if (size == buffer.Length) System.Array.Resize(ref buffer, size * 2);
         buffer[size++] = item;
     }
-
-    public T[] ToArray()
-    {
-        var a = new T[size];
-        System.Array.Copy(buffer, a, size);
-        return a;
-    }
 }
 
 /// <summary>Reads UTF-8 text (BOM skipped) one CSV record at a time.</summary>

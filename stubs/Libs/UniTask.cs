@@ -104,7 +104,6 @@ namespace UniRx.Async
             readonly UniTask mTask;
             public Awaiter(UniTask task) { mTask = task; }
             public bool IsCompleted => mTask.IsCompleted;
-            public AwaiterStatus Status => mTask.Status;
             public void GetResult() => mTask.mPromise?.ThrowIfFailed();
             public void OnCompleted(Action continuation)
             {
@@ -199,12 +198,6 @@ namespace UniRx.Async
         public T Result => GetAwaiter().GetResult();
 
         public Awaiter GetAwaiter() => new Awaiter(this);
-
-        public void Forget() => mPromise?.Forget();
-
-        public static implicit operator UniTask(UniTask<T> task) => new UniTask(task.mPromise);
-
-        public IEnumerator ToCoroutine() => ((UniTask)this).ToCoroutine();
 
         public bool Equals(UniTask<T> other) =>
             mPromise != null ? ReferenceEquals(mPromise, other.mPromise) : other.mPromise == null && EqualityComparer<T>.Default.Equals(mResult, other.mResult);

@@ -58,14 +58,6 @@ namespace UnityEngine
             return i;
         }
 
-        /// <summary>Adds a key with smoothed tangents.</summary>
-        public int AddKey(float time, float value)
-        {
-            int i = AddKey(new Keyframe(time, value));
-            if (i >= 0) SmoothTangents(i, 0f);
-            return i;
-        }
-
         /// <summary>Replaces the key at index; if another key sits at the new time, the old time is kept. Returns the key's new index.</summary>
         public int MoveKey(int index, Keyframe key)
         {

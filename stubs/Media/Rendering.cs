@@ -4,10 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public partial class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-    }
+    public partial class Shader : Object { }
 
     /// <summary>Keeps its textures by property name; HasProperty is true for a property set on it.</summary>
     public partial class Material : Object

@@ -16,8 +16,6 @@ namespace UnityEngine.Events
         List<UnityAction> mCalls => mCallList ??= new List<UnityAction>();
 
         public void AddListener(UnityAction call) => mCalls.Add(call);
-        public void RemoveListener(UnityAction call) => mCalls.Remove(call);
-        public void RemoveAllListeners() => mCalls.Clear();
 
         // Listeners added or removed during Invoke take effect on the next Invoke.
         public void Invoke()
@@ -34,7 +32,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0>> mCalls => mCallList ??= new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => mCalls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => mCalls.Remove(call);
         public void RemoveAllListeners() => mCalls.Clear();
 
         public void Invoke(T0 arg0)
@@ -51,7 +48,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0, T1>> mCalls => mCallList ??= new List<UnityAction<T0, T1>>();
 
         public void AddListener(UnityAction<T0, T1> call) => mCalls.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => mCalls.Remove(call);
         public void RemoveAllListeners() => mCalls.Clear();
 
         public void Invoke(T0 arg0, T1 arg1)

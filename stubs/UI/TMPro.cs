@@ -36,12 +36,6 @@ namespace TMPro
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
 
-        public float alpha
-        {
-            get => color.a;
-            set { var c = color; c.a = value; color = c; }
-        }
-
         /// <summary>Layout of the current text (recomputed on each read).</summary>
         public TMP_TextInfo textInfo
         {

@@ -58,7 +58,6 @@ namespace UnityEngine
         readonly List<UILineInfo> mLines = new List<UILineInfo>();
 
         public IList<UILineInfo> lines => mLines;
-        public int lineCount => mLines.Count;
         public int characterCount { get; private set; }
 
         /// <summary>Lays out str by the fixed-width rule within settings.generationExtents.x.</summary>
