@@ -54,8 +54,6 @@ namespace UnityEngine
         public int yMax { get => Math.Max(m_Position.y, m_Position.y + m_Size.y); set => m_Size.y = value - m_Position.y; }
         public int zMax { get => Math.Max(m_Position.z, m_Position.z + m_Size.z); set => m_Size.z = value - m_Position.z; }
 
-        // every cell from min (inclusive) to max (exclusive), x fastest
-
         public static bool operator ==(BoundsInt a, BoundsInt b) => a.m_Position == b.m_Position && a.m_Size == b.m_Size;
         public static bool operator !=(BoundsInt a, BoundsInt b) => !(a == b);
         public bool Equals(BoundsInt other) => this == other;

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.RectTransform (Unity engine): UI rectangle layout on top of the Transform; localPosition stays the
-// single stored position, anchoredPosition is derived from it and the parent's rect.
+// single stored position.
 namespace UnityEngine
 {
     public partial class RectTransform : Transform
@@ -13,8 +13,6 @@ namespace UnityEngine
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
         Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
-
-        // the parent-local point the anchored position is measured from
 
         /// <summary>Size from sizeDelta and the anchors' share of the parent's rect; origin at -pivot*size.</summary>
         public Rect rect
