@@ -81,7 +81,7 @@ namespace UnityEngine
             return go;
         }
 
-        /// <summary>Copies every instance field (not [NoClone]; readonly ones only when allReadonly) from src to dst.</summary>
+        /// <summary>Copies every instance field (not [NoClone]; readonly ones only when not skipReadonly) from src to dst.</summary>
         static void CopyFields(object src, object dst, Dictionary<object, object> map, bool skipReadonly)
         {
             for (var t = src.GetType(); t != null && t != typeof(object); t = t.BaseType)
