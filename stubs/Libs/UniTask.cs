@@ -170,9 +170,8 @@ namespace UniRx.Async
             var p = new UniTaskPromise();
             int left = tasks.Length;
             if (left == 0) return CompletedTask;
-            foreach (var t in tasks)
+            foreach (var task in tasks)
             {
-                var task = t;
                 task.GetAwaiter().OnCompleted(() =>
                 {
                     try { task.GetAwaiter().GetResult(); }
