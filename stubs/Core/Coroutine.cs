@@ -79,10 +79,10 @@ namespace UnityEngine
                     }
                     continue;
                 }
-                var y = top.Current;
+                var yielded = top.Current;
                 co.waitFrame = Time.frameCount;
                 co.waitTick = sTick;
-                switch (y)
+                switch (yielded)
                 {
                     case null: co.wait = Wait.NextFrame; return;
                     case WaitForEndOfFrame _: co.wait = Wait.EndOfFrame; return;
@@ -92,8 +92,8 @@ namespace UnityEngine
                     case IEnumerator e: co.stack.Push(e); continue;
                     default:
                         // an operation with isDone (AsyncOperation and the like) is waited on; anything else waits a frame
-                        if (y.GetType().GetProperty("isDone", BindingFlags.Instance | BindingFlags.Public) != null)
-                        { co.wait = Wait.Done; co.waitOn = y; return; }
+                        if (yielded.GetType().GetProperty("isDone", BindingFlags.Instance | BindingFlags.Public) != null)
+                        { co.wait = Wait.Done; co.waitOn = yielded; return; }
                         co.wait = Wait.NextFrame; return;
                 }
             }
