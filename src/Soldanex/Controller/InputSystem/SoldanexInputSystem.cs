@@ -134,15 +134,15 @@ namespace Soldanex.Controller.InputSystem
 		}
 
 		/// <summary>
-		/// Splits "Map/Composite/Part" into its first segment and the rest. With "Move/Up" this
-		/// gives ("Move", ["Up"]); with no slash the rest is empty.
+		/// Splits "Action/Composite/Part" into the action name and the composite path after it. With
+		/// "Move/Up" this gives ("Move", ["Up"]); with no slash the composite path is empty.
 		/// </summary>
-		public static (string ActionMap, string[] Action) ParseActionPath(string actionPath)
+		public static (string Action, string[] CompositePath) ParseActionPath(string actionPath)
 		{
 			var split = actionPath.Split('/');
-			var actionMap = split[0];
-			if (split.Length == 1) return (actionMap, new string[0]);
-			return (actionMap, split.Skip(1).ToArray());
+			var actionName = split[0];
+			if (split.Length == 1) return (actionName, new string[0]);
+			return (actionName, split.Skip(1).ToArray());
 		}
 
 		public static string NewBindingPath(string device, string control)
